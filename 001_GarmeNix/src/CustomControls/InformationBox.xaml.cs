@@ -1,0 +1,19 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using GarmeNix.Models;
+using Xamarin.Forms;
+
+
+namespace GarmeNix.CustomControls
+{
+  public partial class InformationBox : ContentView, INotifyPropertyChanged
+  {
+    /// <summary>
+    /// Plain auto-property that raises no change notification, so bindings only see a value
+    /// assigned before binding.
+    /// </summary>
+    public Summary Summary { get; set; }
+
+  }
+
+}

@@ -1,0 +1,12 @@
+using GarmeNix.API;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace GarmeNix
+{
+    public partial class HistoryView : ContentView
+    {
+    }
+
+}

@@ -1,0 +1,51 @@
+using Acr.UserDialogs;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using GarmeNix.Responses;
+using Xamarin.CommunityToolkit.Helpers;
+
+namespace GarmeNix.ServerMessages
+{
+    /// <summary>
+    /// Handles the reply to a limit-order request: known negative codes are errors, every other
+    /// value is treated as the new order id.
+    /// </summary>
+    class HandleNewLimitRequest : ServerResult
+    {
+        public Task DoActionAsync(List<string> ProcessParameters)
+        {
+            return null;
+        }
+
+        public void DoAction(List<string> ProcessParameters)
+        {
+            long RequestStatus = long.Parse(ProcessParameters[0]);
+            switch (RequestStatus)
+            {
+                case -5:
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("TradeIsClose"), isError: true);
+                    App.SaveInJournal($"Trading is Closed for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
+                    break;
+                case -1:
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("CannotMakeLimitOrder"), isError: true);
+                    App.SaveInJournal($"Cannot Make Limit Order for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
+                    break;
+                case -50:
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("MarketConditionViolated"), isError: true);
+                    App.SaveInJournal($"Market Condition Violated for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
+                    break;
+                case -51:
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("BadConnection"), isError: true);
+                    App.SaveInJournal($"Bad Connection for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
+                    break;
+                // Any unlisted status, including 0 and other negatives, is reported as a placed
+                // order with that number.
+                default:
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("NewEntryOrder") + $" #{RequestStatus} " + LocalizationResourceManager.Current.GetValue("WasPlaced"));
+                    App.SaveInJournal($"New Entry Order #{RequestStatus} was placed for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
+                    break;
+            }
+            return;
+        }
+    }
+}
