@@ -18,7 +18,7 @@ using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static SqliteDB;
+using static GarmeNix.SqliteDB;
 
 namespace GarmeNix
 {

@@ -9,7 +9,7 @@ using Xamarin.Forms;
 using Syncfusion.ListView.XForms;
 using System.CodeDom.Compiler;
 using GarmeNix.Views;
-using SqliteDB;
+using static GarmeNix.SqliteDB;
 namespace GarmeNix.CustomControls
 {
     public partial class OneClickQuotesListView : ContentView

@@ -9,7 +9,7 @@ using GarmeNix.Views;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static SqliteDB;
+using static GarmeNix.SqliteDB;
 
 namespace GarmeNix.CustomControls
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
-using SqliteDB;
+using static GarmeNix.SqliteDB;
 using DVConverters = GarmeNix.multilanguage.Converters;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms;

@@ -9,7 +9,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Essentials;
 using System.Globalization;
-using SqliteDB;
+using static GarmeNix.SqliteDB;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 

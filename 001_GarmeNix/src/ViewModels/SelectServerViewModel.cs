@@ -1,7 +1,7 @@
 using Acr.UserDialogs;
 using CSharp.OperationResult;
 using MvvmHelpers;
-using SqliteDB;
+using static GarmeNix.SqliteDB;
 using GarmeNix.Responses;
 using GarmeNix.Views;
 using Xamarin.CommunityToolkit.Helpers;

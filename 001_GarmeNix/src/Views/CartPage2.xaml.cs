@@ -1,6 +1,6 @@
 using FFImageLoading;
 using Newtonsoft.Json;
-using SqliteDB;
+using static GarmeNix.SqliteDB;
 using Syncfusion.SfNumericUpDown.XForms;
 using Syncfusion.XForms.Buttons;
 using System;

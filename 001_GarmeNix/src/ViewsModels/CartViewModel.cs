@@ -1,4 +1,4 @@
-using SqliteDB;
+using static GarmeNix.SqliteDB;
 using GarmeNix.Responses;
 using GarmeNix.Views;
 using System;
