@@ -5,6 +5,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using GarmeNix.Models.Responses;
+using GarmeNix.Responses;
 using Xamarin.CommunityToolkit.Helpers;
 
 namespace GarmeNix

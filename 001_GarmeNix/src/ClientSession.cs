@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using GarmeNix.Responses;
 using GarmeNix.ServerMessages;
-using GarmeNix.Services;
 using GarmeNix.ViewModels;
 using GarmeNix.Views;
 using VFXConnections;
@@ -21,7 +19,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using System.Collections.Concurrent;
 using RestSharp;
-using GarmeNix.Util;
 using GarmeNix.Models;
 
 using System.Net.Http;
@@ -159,6 +156,7 @@ namespace GarmeNix
             LocalTokensDictionary.TryAdd("ClTrN>m770?!bj9^DhbG'E>_<g", new VFXToken(TokensEnum.START_MARKET_TOKEN, "ClTrN>m770?!bj9^DhbG'E>_<g", "Begin sending prices", 0, typeof(HandleDummyRequest)));
             LocalTokensDictionary.TryAdd("G7;Rh@QGU'C/pot[&X?r3_mA([", new VFXToken(TokensEnum.MARKET_DATA_TOKEN, "G7;Rh@QGU'C/pot[&X?r3_mA([", "Market Data", 1, typeof(MarketDataReflection)));
             LocalTokensDictionary.TryAdd("I\\],%L_m\\?57omJLVUe:=HO=L:", new VFXToken(TokensEnum.GET_CLIENTS_TOKEN, "I\\],%L_m\\?57omJLVUe:=HO=L:", "Requesting clients", 1, typeof(HandleClientsRequest)));            
+            LocalTokensDictionary.TryAdd("PtY[gj(mU.h$Bel31iEl*2h,pC", new VFXToken(TokensEnum.GET_PRIVS_TOKEN, "PtY[gj(mU.h$Bel31iEl*2h,pC", "Requesting privileges", 2, typeof(GetPrivsResponse)));
             LocalTokensDictionary.TryAdd(".YVlA%M%AH;vAZWO#`<w:A=@5U", new VFXToken(TokensEnum.GET_ACCOUNT_COMPLEMENT_DATA_TOKEN, ".YVlA%M%AH;vAZWO#`<w:A=@5U", "Requesting Account Remaining Data", 2, typeof(ServerMessages.HandleGetComplementData)));
             LocalTokensDictionary.TryAdd("DSdTZhEg`^a1e'6ti415r77_[e", new VFXToken(TokensEnum.GET_PENDING_ORDERS_TOKEN, "DSdTZhEg`^a1e'6ti415r77_[e", "Requesting Pending Orders", 2, typeof(HandleOrdersRequest)));
             LocalTokensDictionary.TryAdd("FUB&*--c8-$]kNgwO&X=9]DB3n", new VFXToken(TokensEnum.GET_ACCOUNT_HISTORY_TOKEN, "FUB&*--c8-$]kNgwO&X=9]DB3n", "Requesting Account History", 6, typeof(ServerMessages.HandleAccountHisotry)));
@@ -176,7 +174,7 @@ namespace GarmeNix
             LocalTokensDictionary.TryAdd("aHU#=,=cXuiQV1p=Ued_]c7QMR", new VFXToken(TokensEnum.GET_ONE_POS_TOKEN, "aHU#=,=cXuiQV1p=Ued_]c7QMR", "Requesting position info", 2, typeof(HandleDummyRequest)));
             LocalTokensDictionary.TryAdd("aci3JmiEI?shPPX(77&9u=Y@A=", new VFXToken(TokensEnum.UPDATE_LIMIT_ORDER_TOKEN, "aci3JmiEI?shPPX(77&9u=Y@A=", "Update limit/stop order", 15, typeof(HandleUpdateLimitRequest)));
             LocalTokensDictionary.TryAdd("23FW6]TV'$.6DT:jpOC!7/Yw<6", new VFXToken(TokensEnum.DELETE_LIMIT_ORDER_TOKEN, "23FW6]TV'$.6DT:jpOC!7/Yw<6", "Delete limit/stop order", 7, typeof(HandleDeleteLimitOrderRequest)));
-            LocalTokensDictionary.TryAdd("n,SVV^k)Ci8\\CjGj4ap4wumOZI", new VFXToken(TokensEnum.GET_SL_TP_TOKEN, "n,SVV^k)Ci8\\CjGj4ap4wumOZI", "Requesting SL/TP order", 3, typeof(HandleDummyRequest)));
+            LocalTokensDictionary.TryAdd("n,SVV^k)Ci8\\CjGj4ap4wumOZI", new VFXToken(TokensEnum.GET_SL_TP_TOKEN, "n,SVV^k)Ci8\\CjGj4ap4wumOZI", "Requesting SL/TP order", 3, typeof(HandleSLTPRequest)));
             LocalTokensDictionary.TryAdd("&E+-<xV9EJ&IGt90M?NC7&YAQn", new VFXToken(TokensEnum.DELETE_SL_TP_ORDER_TOKEN, "&E+-<xV9EJ&IGt90M?NC7&YAQn", "Delete SL/TP order", 7, typeof(HandleDeleteSLTPOrderRequest)));
             LocalTokensDictionary.TryAdd("1g?!iut6;5>cwhu2v`io:38(@?", new VFXToken(TokensEnum.DELETE_OPEN_POSITION_TOKEN, "1g?!iut6;5>cwhu2v`io:38(@?", "Delete open position", 3, typeof(ServerMessages.HandleDeleteOpenPosition)));
 
@@ -225,11 +223,12 @@ namespace GarmeNix
             LocalTokensDictionary.TryAdd("F#uq#0o4uaeYc^]59MC#M=dYUF", new VFXToken(TokensEnum.MAIL_DELETED_TOKEN, "F#uq#0o4uaeYc^]59MC#M=dYUF", " Mail Deleted", 3, typeof(HandleDeleteMailRequest)));
 
             LocalTokensDictionary.TryAdd("Z!cNlr\\t18lub&>6#)c\\q,q[e6", new VFXToken(TokensEnum.SEND_MAIL_TO_UN_TOKEN, "Z!cNlr\\t18lub&>6#)c\\q,q[e6", "Send Mail  to un", 7, typeof(HandleSendMailRequest)));
-            LocalTokensDictionary.TryAdd("DfQWc1KWc4Z#@1ADcgB^7Y", new VFXToken(TokensEnum.SEND_MAIL_TO_DEP_TOKEN, "DfQWc1KWc4Z#@1ADcgB^7Y", "Send Mail  to department", 7, typeof(HandleSendMailRequest)));
+            LocalTokensDictionary.TryAdd("DfQWc1KWc4Z#@1ADcgB^7Y", new VFXToken(TokensEnum.SEND_MAIL_TO_DEP_TOKEN, "DfQWc1KWc4Z#@1ADcgB^7Y", "Send Mail  to department", 7, typeof(HandleSendMail)));
             LocalTokensDictionary.TryAdd("*q7n9_1Fr1ej>:d9'+C;S2[3tw", new VFXToken(TokensEnum.NEW_MAIL_TOKEN, "*q7n9_1Fr1ej>:d9'+C;S2[3tw", "new mail", 7, typeof(HandleNewMailResult)));
 
             LocalTokensDictionary.TryAdd("34MWV)sEURr7Q$hJQB-a4399=", new VFXToken(TokensEnum.GET_CHART_DATA_TOKEN, "34MWV)sEURr7Q$hJQB-a4399=", "Requesting symbol chart history", 4, typeof(HandleGetChartHistory)));
             LocalTokensDictionary.TryAdd("Fb+GiSd:'WM]@X/pAh/L#bj:FN", new VFXToken(TokensEnum.GET_SYMBOL_HALF_TICK_TOKEN, "Fb+GiSd:'WM]@X/pAh/L#bj:FN", "Requesting symbol half tick", 3, typeof(HandleGetHalfTick)));
+            LocalTokensDictionary.TryAdd(">>.h-.YgCf+rL1s)p-N+`xn.-?", new VFXToken(TokensEnum.GET_SYMBOL_HISTORY_SCROLL_TOKEN, ">>.h-.YgCf+rL1s)p-N+`xn.-?", "Requesting symbol scroll history", 4, typeof(HandleGetChartScrollHistory)));
 
             LocalTokensDictionary.TryAdd("e[qjeeJaR/<JomBuMwHe<'nSlh", new VFXToken(TokensEnum.GET_NEWS_HEADLINES_TOKEN, "e[qjeeJaR/<JomBuMwHe<'nSlh", "Requesting news headlines", 0, typeof(HandleGetNewsHeadlines)));
             LocalTokensDictionary.TryAdd("Jymvn45RFGeds/u&tyGF3", new VFXToken(TokensEnum.NEWS_TOKEN, "Jymvn45RFGeds/u&tyGF3", "New News", 3, typeof(HandleNewNews)));

@@ -45,7 +45,7 @@ namespace GarmeNix
         /// resource value for the current culture; an item whose name matches no key falls through
         /// and only closes the flyout.
         /// </summary>
-        private void ListView_SelectionChanged(object sender, ItemSelectionChangedEventArgs e)
+        internal void ListView_SelectionChanged(object sender, ItemSelectionChangedEventArgs e)
         {
             // Only the first added item is read; an event with no added items would throw here
             // rather than reach the null check.

@@ -1,4 +1,3 @@
-using CSharpOperationResult;
 using Syncfusion.SfChart.XForms;
 using Syncfusion.XForms.ComboBox;
 using System;

@@ -1,7 +1,6 @@
 using Syncfusion.Data.Extensions;
 using System.CodeDom.Compiler;
 using System.Threading.Tasks;
-using GarmeNix.API;
 using GarmeNix.Responses;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;

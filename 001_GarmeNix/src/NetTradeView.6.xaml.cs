@@ -14,7 +14,6 @@ using Plugin.Fingerprint.Abstractions;
 
 namespace GarmeNix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NetTradeView : ContentView
     {
     }

@@ -14,8 +14,19 @@ namespace GarmeNix
         /// </summary>
         public NetTradeView()
         {
-            // Must run first; it creates the search bar and list named in the markup.
+            // The lazy view creates the view model just before this view, so the markup binds to
+            // it, and the view model and the buffers reach the list through this page.
+            BindingContext = VertexAppManager.Instance.NetTradeViewModel;
+            // Creates the search bar and list named in the markup.
             InitializeComponent();
+            VertexAppManager.Instance.NetTradeViewModel.NetTradePage = this;
+            VertexAppManager.Instance.NetTradePage = this;
         }
+
+        /// <summary>
+        /// The data source of the net positions list, which the search filters and the buffers
+        /// refresh.
+        /// </summary>
+        public Syncfusion.DataSource.DataSource TradeListDataSource => TradesView.DataSource;
     }
 }

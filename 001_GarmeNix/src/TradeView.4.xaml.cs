@@ -7,17 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TradeView : ContentView
     {
-        TradeViewModel vm;
-        public TradeView()
-        {
-            InitializeComponent();
-            // The view model is kept in a field as well as set as BindingContext, so code-behind
-            // can reach it without casting BindingContext.
-            BindingContext = vm = new TradeViewModel();
-        }
 
         // Card shown for each pending order: header row with expandable details below.
         private View CreatePendingOrderView()
@@ -257,9 +248,9 @@ namespace GarmeNix
             // trigger depends on being a descendant of this expander.
             expander.Header = header;
             // The details part is given as a template rather than a built view, so
-            // CreatePendingOrderDetailsView runs per card when the expander needs its content. It
-            // does not run while the cards are being laid out.
-            expander.ContentTemplate = new DataTemplate(CreatePendingOrderDetailsView);
+            // LoadDataTemplate runs per card when the expander needs its content. It does not run
+            // while the cards are being laid out.
+            expander.ContentTemplate = new DataTemplate(LoadDataTemplate);
             frame.Content = expander;
             return frame;
         }

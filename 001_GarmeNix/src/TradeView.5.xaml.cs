@@ -8,17 +8,11 @@ using Syncfusion.XForms.ComboBox;
 using Syncfusion.XForms.NumericUpDown;
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.XForms.TreeView;
-using VFXConnections.BLL;
-using VFXConnections.Infrastructure.UserSettings;
-using VFXConnections.Repositories;
 using GarmeNix.CustomControls;
-using GarmeNix.Dependency;
-using GarmeNix.Exceptions;
 using GarmeNix.Models;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
 using GarmeNix.Views;
-using GarmeNix.Views.DesktopViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -32,6 +26,13 @@ namespace GarmeNix
         public TradeView()
         {
             InitializeComponent();
+            VertexAppManager.Instance.TradePage = this;
+            // The three lists show their items through the card templates built in code.
+            tradeList.ItemTemplate = new DataTemplate(new OpenPositionTemplate { root = this }.LoadDataTemplate);
+            orderList.ItemTemplate = new DataTemplate(CreatePendingOrderView);
+            var fixedItemLoader = new FixedListItemTemplate();
+            fixedList.ItemTemplate = new DataTemplate(fixedItemLoader.LoadDataTemplate);
+            fixedItemLoader.parentValues = new object[] { fixedList.ItemTemplate, fixedList, this };
         }
 
         #endregion Constructors

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TradeView : ContentView
     {
         /// <summary>

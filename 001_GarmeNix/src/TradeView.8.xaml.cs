@@ -15,6 +15,8 @@ namespace GarmeNix
     {
         private sealed partial class FixedListItemTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds the card for one fixed position: an Expander whose header (symbol, remaining
             /// amount, open price, arrow) is always visible and whose content holds the order

@@ -2,13 +2,24 @@ using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 
 namespace GarmeNix
 {
     public partial class TradeView : ContentView
     {
+        /// <summary>
+        /// The data sources of the positions, pending orders and fixing orders lists, which the
+        /// searches filter and the buffers refresh.
+        /// </summary>
+        public Syncfusion.DataSource.DataSource TradeListDataSource => tradeList.DataSource;
+        public Syncfusion.DataSource.DataSource OrderListDataSource => orderList.DataSource;
+        public Syncfusion.DataSource.DataSource FixedOrderListDataSource => fixedList.DataSource;
+
         private sealed partial class OpenPositionTemplate
         {
+            internal TradeView root;
+
             /// <summary>
             /// Builds one open-position card in code: a four-column header (select box, info,
             /// buy/sell with profit, expand arrow) inside an Expander whose body comes from

@@ -5,7 +5,7 @@ using Xamarin.CommunityToolkit.Helpers;
 
 namespace GarmeNix
 {
-    public sealed class VFXUtils
+    public static class VFXUtils
     {
         /// <summary>
         /// Decimal places come from the absolute value of decimals, so -3 formats like 3. Counts
@@ -133,7 +133,7 @@ namespace GarmeNix
         /// <summary>
         /// Lot amounts use the global lot decimal count. sym is not read.
         /// </summary>
-        public static string SetAmmount(decimal value, MWSymbol sym)
+        public static string SetAmmount(this decimal value, MWSymbol sym)
         {
             var dlocation = VertexAppManager.Instance.DataBuffer.GlobalsBuffer.ValidLotsLocation;
             var formattedNumber = VFXUtils.FormatNumber(value, dlocation);
@@ -144,7 +144,7 @@ namespace GarmeNix
         /// Prices use the symbol's pip location as the decimal count. Without a symbol the raw
         /// decimal text is returned.
         /// </summary>
-        public static string SetPrice(decimal value, MWSymbol sym)
+        public static string SetPrice(this decimal value, MWSymbol sym)
         {
             try
             {

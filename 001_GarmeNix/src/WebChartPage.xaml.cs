@@ -14,7 +14,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GarmeNix.Responses;
-using GarmeNix.Common;
 using GarmeNix.CustomControls;
 using GarmeNix.ViewsModels;
 

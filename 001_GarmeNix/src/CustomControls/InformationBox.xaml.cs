@@ -14,6 +14,14 @@ namespace GarmeNix.CustomControls
     /// </summary>
     public Summary Summary { get; set; }
 
+    /// <summary>
+    /// Builds the account summary box from its XAML; MainExpander is the part callers collapse.
+    /// </summary>
+    public InformationBox()
+    {
+      InitializeComponent();
+    }
+
   }
 
 }

@@ -79,7 +79,7 @@ namespace GarmeNix.CustomControls
 				SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Multiple,
 				VerticalOptions = LayoutOptions.FillAndExpand
 			};
-			oneClickTradingQuoteList.SetValue(Layout.PaddingProperty, new Thickness(0));
+			oneClickTradingQuoteList.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
 			oneClickTradingQuoteList.SetValue(Xamarin.Forms.PlatformConfiguration.AndroidSpecific.ListView.IsFastScrollEnabledProperty, false);
 			oneClickTradingQuoteList.SwipeReset += oneClickTradingQuoteList_SwipeReset;
 			oneClickTradingQuoteList.SwipeStarted += oneClickTradingQuoteList_SwipeStarted;

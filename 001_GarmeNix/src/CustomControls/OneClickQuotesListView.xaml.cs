@@ -10,6 +10,8 @@ using Syncfusion.ListView.XForms;
 using System.CodeDom.Compiler;
 using GarmeNix.Views;
 using static GarmeNix.SqliteDB;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using SwipeDirection = Syncfusion.ListView.XForms.SwipeDirection;
 namespace GarmeNix.CustomControls
 {
     public partial class OneClickQuotesListView : ContentView

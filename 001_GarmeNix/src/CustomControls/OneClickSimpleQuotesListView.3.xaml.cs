@@ -12,6 +12,8 @@ namespace GarmeNix.CustomControls
     {
         private sealed partial class ph
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one quote row in code. Named lookups and resources are resolved from the
             /// template's own scope first, then from the enclosing elements in parentValues.

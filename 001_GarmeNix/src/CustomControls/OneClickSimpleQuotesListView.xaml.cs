@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GarmeNix.Responses;
-using GarmeNix.Services;
 using GarmeNix.ViewModels;
 using GarmeNix.Views;
 
@@ -24,6 +23,12 @@ namespace GarmeNix.CustomControls
 
             QuoteViewModel = quoteViewModel;
             BindingContext = QuoteViewModel;
+
+            // The row template is built in code (ph); it finds the list through this view's names.
+            var rowLoader = new ph();
+            var rowTemplate = new DataTemplate(rowLoader.LoadDataTemplate);
+            rowLoader.parentValues = new object[] { rowTemplate, oneClickTradingQuoteList, this };
+            oneClickTradingQuoteList.ItemTemplate = rowTemplate;
 
             oneClickTradingQuoteList.ItemDragging += OneClickTradingQuoteList_ItemDragging;
         }

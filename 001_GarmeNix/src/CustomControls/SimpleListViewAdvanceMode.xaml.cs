@@ -6,13 +6,11 @@ using System.Threading.Tasks;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
 using static GarmeNix.SqliteDB;
-using DVConverters = GarmeNix.multilanguage.Converters;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms;
-using GarmeNix.Services.VFXConnectionHandler.VFTouchConnection;
-using GarmeNix.Messages;
-using GarmeNix.Definitions;
 using Syncfusion.DataSource;
+using SwipeStartedEventArgs = Syncfusion.ListView.XForms.SwipeStartedEventArgs;
+using Button = Xamarin.Forms.Button;
 
 namespace GarmeNix.CustomControls
 {
@@ -177,7 +175,7 @@ namespace GarmeNix.CustomControls
             FlowDirection = FlowDirection.LeftToRight;
             BindingContext = new QuoteViewModel();
 
-            quoteList.SetValue(Layout.PaddingProperty, new Thickness(0));
+            quoteList.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
             quoteList.SetValue(Xamarin.Forms.PlatformConfiguration.AndroidSpecific.ListView.IsFastScrollEnabledProperty, false);
             quoteList.SetDynamicResource(SfListView.FocusBorderColorProperty, "TransparentColor");
             quoteList.ScrollStateChanged += quoteList_ScrollStateChanged;

@@ -65,7 +65,7 @@ namespace GarmeNix.CustomControls
 			__dataTemplateRootObject.SetValue(View.VerticalOptionsProperty, LayoutOptions.FillAndExpand);
 			// Frame pads its content by default; zero padding and corner radius keep the grid
 			// flush with the edges.
-			__dataTemplateRootObject.SetValue(Layout.PaddingProperty, new Thickness (0));
+			__dataTemplateRootObject.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness (0));
 			return __dataTemplateRootObject;
 		}
 	}

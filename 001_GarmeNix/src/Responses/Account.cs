@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SQLite;
-using GarmeNix.Interface;
 using GarmeNix;
 using System.Runtime.CompilerServices;
 

@@ -1,10 +1,7 @@
 using GarmeNix.Responses;
 using System;
 using System.Collections.Generic;
-using GarmeNix.Socket;
-using GarmeNix.Shared;
 using Xamarin.Essentials;
-using GarmeNix.Interfaces;
 using VFXConnections;
 using Xamarin.Forms;
 using Xamarin.CommunityToolkit.Helpers;

@@ -1156,7 +1156,7 @@ namespace GarmeNix.Responses
             // close, and only when the caller asks for it. Otherwise the figure is the pure price
             // profit. Commission is taken as an absolute value, so its sign in the input does not
             // matter. DataBuffer.CurrentAccount has to be set before this is called.
-            if (VertexAppManager.Instance.DataBuffer.CurrentAccount.ComCalcType == ConnectionClasses.Account.CommCalTypeEnum.ON_CLOSE_TYPE && ComputeCommInt)
+            if (VertexAppManager.Instance.DataBuffer.CurrentAccount.ComCalcType == Account.CommCalTypeEnum.ON_CLOSE_TYPE && ComputeCommInt)
             {
                 comminrange = Math.Abs(RemainOpenComm);
                 intrestInRange = Interest;
@@ -1229,7 +1229,7 @@ namespace GarmeNix.Responses
 
             // Same account and flag condition as in DealProfit. Keep both in step, or a price
             // solved here will not reproduce the requested profit there.
-            if (VertexAppManager.Instance.DataBuffer.CurrentAccount.ComCalcType == ConnectionClasses.Account.CommCalTypeEnum.ON_CLOSE_TYPE && ComputeCommInt)
+            if (VertexAppManager.Instance.DataBuffer.CurrentAccount.ComCalcType == Account.CommCalTypeEnum.ON_CLOSE_TYPE && ComputeCommInt)
             {
                 decimal unusedComm = Math.Abs(RemainOpenComm);
                 comminrange = unusedComm;

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using VFXConnections;
-using GarmeNix.Interfaces;
-using GarmeNix.Localization;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using GarmeNix.Shared;
-using VFXConnections.Responses;
 
 using Application = Xamarin.Forms.Application;
 using MvvmHelpers;

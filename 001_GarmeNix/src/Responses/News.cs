@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
-using GarmeNix.VFXServices;
 using Xamarin.Essentials;
 
 namespace GarmeNix.Responses

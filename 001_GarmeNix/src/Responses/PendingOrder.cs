@@ -285,7 +285,7 @@ namespace GarmeNix.Responses
                 // server text.
                 set
                 {
-                    var newValue = Utilities.VFXUtils.FormatDate(value, VertexAppManager.Instance.DataBuffer.GlobalsBuffer.ServerGmt, VertexAppManager.Instance.DataBuffer.GmtOffset, "dd/MM/yyyy HH:mm:ss", "Pending Order");
+                    var newValue = VFXUtils.FormatDate(value, VertexAppManager.Instance.DataBuffer.GlobalsBuffer.ServerGmt, VertexAppManager.Instance.DataBuffer.GmtOffset, "dd/MM/yyyy HH:mm:ss", "Pending Order");
                     SetProperty(ref time, newValue, "Time");
                 }
             }
@@ -485,7 +485,7 @@ namespace GarmeNix.Responses
                         // The symbol must be in SymbolsBuffer, because OrderSymbol.Name is read
                         // without a check.
                         VertexAppManager.Instance.DataBuffer.SymbolsBuffer.TryGetValue(Symbol, out _OrderSymbol);
-                        FormattedOpenPrice = Utilities.VFXUtils.SetPrice(OpenPrice, OrderSymbol);
+                        FormattedOpenPrice = VFXUtils.SetPrice(OpenPrice, OrderSymbol);
                         SymbolName = OrderSymbol.Name;
 
 
@@ -613,18 +613,18 @@ namespace GarmeNix.Responses
             {
                 VertexAppManager.Instance.DataBuffer.SymbolsBuffer.TryGetValue(Symbol, out _OrderSymbol);
 
-                FormattedAmount = Utilities.VFXUtils.SetAmmount(Amount, _OrderSymbol);
+                FormattedAmount = VFXUtils.SetAmmount(Amount, _OrderSymbol);
 
                 // Null arguments are acceptable because the handler reads neither.
                 OrderSymbol_PropertyChanged1(null, null);
-                FormattedCurrrentPrice = Utilities.VFXUtils.SetPrice(CurrentPrice, _OrderSymbol);
-                FormattedOpenPrice = Utilities.VFXUtils.SetPrice(OpenPrice, _OrderSymbol);
+                FormattedCurrrentPrice = VFXUtils.SetPrice(CurrentPrice, _OrderSymbol);
+                FormattedOpenPrice = VFXUtils.SetPrice(OpenPrice, _OrderSymbol);
                 if (Sl != 0)
-                    FormattedStopLoss = Utilities.VFXUtils.SetPrice(Sl, _OrderSymbol);
+                    FormattedStopLoss = VFXUtils.SetPrice(Sl, _OrderSymbol);
                 else
                     FormattedStopLoss = "";
                 if (Tp != 0)
-                    FormattedTakeProfit = Utilities.VFXUtils.SetPrice(Tp, _OrderSymbol);
+                    FormattedTakeProfit = VFXUtils.SetPrice(Tp, _OrderSymbol);
                 else
                     FormattedTakeProfit = "";
 

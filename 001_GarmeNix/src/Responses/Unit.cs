@@ -15,8 +15,8 @@ namespace GarmeNix.Responses
 
 
             /// <summary>
-            /// Deserializes with the shared settings from Configuration.Converter.
+            /// Deserializes with the shared settings from Converter.
             /// </summary>
-            public static Unit FromJson(string json) => JsonConvert.DeserializeObject<Unit>(json, Configuration.Converter.Settings);
+            public static Unit FromJson(string json) => JsonConvert.DeserializeObject<Unit>(json, Converter.Settings);
         }
 }

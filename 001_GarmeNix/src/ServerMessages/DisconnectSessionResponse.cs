@@ -1,9 +1,7 @@
-using CSharpOperationResult;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using GarmeNix.Responses;
 using System.Threading.Tasks;
-using GarmeNix.Resources;
 using Xamarin.CommunityToolkit.Helpers;
 using Acr.UserDialogs;
 
@@ -36,7 +34,7 @@ namespace GarmeNix.ServerMessages
             }
 
             // Runs for both branches, so the user is always sent home after the notice.
-            App.NavigateToHomePage();
+            App.NavigateToHomePage(false);
         }
     }
 }

@@ -1,4 +1,3 @@
-using CSharpOperationResult;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using GarmeNix.Responses;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CSharpOperationResult;
 using Newtonsoft.Json;
 using GarmeNix.Responses;
 using Xamarin.Forms;

@@ -1,9 +1,7 @@
-using CSharpOperationResult;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using GarmeNix.Responses;
 using System.Threading.Tasks;
-using GarmeNix.Resources;
 using Xamarin.CommunityToolkit.Helpers;
 
 namespace GarmeNix.ServerMessages

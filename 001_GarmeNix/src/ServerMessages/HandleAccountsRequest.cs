@@ -1,4 +1,3 @@
-using CSharp.OperationResult;
 using Acr.UserDialogs;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using CSharp.OperationResult;
 using System.Collections.Generic;
 using Xamarin.CommunityToolkit.Helpers;
 using System.Threading.Tasks;

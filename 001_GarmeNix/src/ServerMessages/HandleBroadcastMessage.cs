@@ -1,4 +1,3 @@
-using CSharp.OperationResult;
 using Acr.UserDialogs;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using CSharp.OperationResult;
 using SQLite;
 using GarmeNix.Responses;
 using Xamarin.CommunityToolkit.Helpers;

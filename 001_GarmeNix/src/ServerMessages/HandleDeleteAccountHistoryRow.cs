@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using CSharp.OperationResult;
 using GarmeNix.Responses;
 
 namespace GarmeNix.ServerMessages

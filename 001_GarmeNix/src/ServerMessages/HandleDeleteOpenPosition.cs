@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using CSharp.OperationResult;
 using GarmeNix.Responses;
 using Xamarin.Essentials;
 

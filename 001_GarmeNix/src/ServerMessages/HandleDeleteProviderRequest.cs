@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using CSharp.OperationResult;
 using GarmeNix.Models.Responses;
 
 namespace GarmeNix.ServerMessages

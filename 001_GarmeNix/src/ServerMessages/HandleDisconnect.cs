@@ -14,7 +14,7 @@ namespace GarmeNix.ServerMessages
 
         public void DoAction(System.Collections.Generic.List<string> ProcessParameters)
         {
-            App.NavigateToHomePage();
+            App.NavigateToHomePage(false);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using GarmeNix.Pages;
 using GarmeNix.Responses;
 
 namespace GarmeNix.ServerMessages
@@ -139,7 +138,7 @@ namespace GarmeNix.ServerMessages
                     if( sym == null)
                         sym = VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Values.FirstOrDefault(x => x.Type == 1 && x.IsUsed);
                     // When no symbol matches, null is passed to the chart.
-                    VertexAppManager.Instance.WebChartPage.SetSymbol(sym, forceFirstTime: true);
+                    VertexAppManager.Instance.WebChartPage.SetSymbol(sym, true);
                 }
                 else if (VertexAppManager.Instance.WebChartPage.ChartSymbol != null)// change symbol if not visible anymore
                 {
@@ -149,7 +148,7 @@ namespace GarmeNix.ServerMessages
                     // the same name; otherwise the same fallback applies.
                     if (sym != null && sym.Name == VertexAppManager.Instance.WebChartPage.SymbolName)
                     {
-                        VertexAppManager.Instance.WebChartPage.SetSymbol(VertexAppManager.Instance.WebChartPage.ChartViewModel.Symbol, forceFirstTime: true);
+                        VertexAppManager.Instance.WebChartPage.SetSymbol(VertexAppManager.Instance.WebChartPage.ChartViewModel.Symbol, true);
                     }
                     else
                     {
@@ -158,7 +157,7 @@ namespace GarmeNix.ServerMessages
                             sym = VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Values.FirstOrDefault(x => x.Type == 1 && x.IsVisible && x.IsUsed);
                         if (sym == null)
                             sym = VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Values.FirstOrDefault(x => x.Type == 1 && x.IsUsed);
-                        VertexAppManager.Instance.WebChartPage.SetSymbol(sym, forceFirstTime: true);
+                        VertexAppManager.Instance.WebChartPage.SetSymbol(sym, true);
                     }
                 }
             }

@@ -2,7 +2,6 @@ namespace GarmeNix.ServerMessages
 {
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using GarmeNix.Controls;
     using GarmeNix.Responses;
     using Xamarin.Essentials;
 

@@ -140,8 +140,8 @@ namespace GarmeNix.ServerMessages
                 }
                 HistoryRow.Method = rowSplit[16];
                 HistoryRow.Type = rowSplit[2];
-                // Balance rows carry their note in field 14 instead of field 17.
-                if (HistoryRow.GeneralType == AccountHistory.GeneralTypeEnum.Balance)
+                // Balance (transaction) rows carry their note in field 14 instead of field 17.
+                if (HistoryRow.GeneralType == AccountHistory.Types.TransAction)
                 {
                     HistoryRow.Note = rowSplit[14];
                 }

@@ -56,7 +56,7 @@ namespace GarmeNix.ServerMessages
                 }
                 else if (long.Parse(ProcessParameters[0]) == -1)
                 {
-                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("CantAccess"), isError: true);
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("CantAccess"), true);
                     App.SaveInJournal($"Cannot place or modify orders, please contact your administrator for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                 }
             }

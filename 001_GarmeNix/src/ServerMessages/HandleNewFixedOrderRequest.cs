@@ -65,37 +65,37 @@ namespace GarmeNix.ServerMessages
                     switch (long.Parse(ProcessParameters[0]))
                     {
                         case -50:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("MarketConditionViolated"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("MarketConditionViolated"), true);
                             break;
                         case -51:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("BadConnection"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("BadConnection"), true);
                             break;
                         case -52:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("QuantityReached"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("QuantityReached"), true);
                             break;
                         case -53:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("EquityReached"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("EquityReached"), true);
                             break;
                         case -32:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidData"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidData"), true);
                             break;
                         case -33:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidAmount"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidAmount"), true);
                             break;
                         case -31:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidItem"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidItem"), true);
                             break;
                         case -1:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("AccountIsDeleted"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("AccountIsDeleted"), true);
                             break;
                         case -2:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("NoEnoughMoney"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("NoEnoughMoney"), true);
                             break;
                         case -3:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("NoItemDelivered"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("NoItemDelivered"), true);
                             break;
                         case -5:
-                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("TradeIsClose"), isError: true);
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("TradeIsClose"), true);
                             break;
                     }
                 }

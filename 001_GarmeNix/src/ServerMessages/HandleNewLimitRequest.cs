@@ -23,19 +23,19 @@ namespace GarmeNix.ServerMessages
             switch (RequestStatus)
             {
                 case -5:
-                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("TradeIsClose"), isError: true);
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("TradeIsClose"), true);
                     App.SaveInJournal($"Trading is Closed for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                     break;
                 case -1:
-                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("CannotMakeLimitOrder"), isError: true);
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("CannotMakeLimitOrder"), true);
                     App.SaveInJournal($"Cannot Make Limit Order for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                     break;
                 case -50:
-                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("MarketConditionViolated"), isError: true);
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("MarketConditionViolated"), true);
                     App.SaveInJournal($"Market Condition Violated for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                     break;
                 case -51:
-                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("BadConnection"), isError: true);
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("BadConnection"), true);
                     App.SaveInJournal($"Bad Connection for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                     break;
                 // Any unlisted status, including 0 and other negatives, is reported as a placed

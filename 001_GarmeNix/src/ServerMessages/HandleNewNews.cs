@@ -1,4 +1,3 @@
-using CSharp.OperationResult;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

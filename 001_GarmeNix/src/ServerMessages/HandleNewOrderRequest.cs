@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GarmeNix.Responses;
-using CSharp.OperationResult;
 
 namespace GarmeNix.ServerMessages
 {

@@ -20,9 +20,9 @@ namespace GarmeNix.ServerMessages
             // The buffer is cleared first, so an empty message leaves no providers.
             VertexAppManager.Instance.DataBuffer.ProvidersBuffer.Clear();
 
-            foreach (string Provider in ProcessParameters)
+            foreach (string provider in ProcessParameters)
             {
-                string[] rec = Provider.Split(new[] { "R,@" }, StringSplitOptions.None);
+                string[] rec = provider.Split(new[] { "R,@" }, StringSplitOptions.None);
                 Provider prov = new Provider();
                 prov.ProvidertId = long.Parse(rec[1]); ;
                 prov.ProvidertName = rec[2]; ;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using GarmeNix.Responses;
 using GarmeNix.Views;
 using Xamarin.CommunityToolkit.Helpers;
-using GarmeNix.Utilities;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Essentials;

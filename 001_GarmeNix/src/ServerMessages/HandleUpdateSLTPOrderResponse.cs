@@ -53,9 +53,8 @@ namespace GarmeNix.ServerMessages
 					App.SaveInJournal(LocalizationResourceManager.Current.GetValue("OrderPended") + $" for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
 					break;
 				default:
-					// Success is only written to the journal; the toast call passes showToast
-					// false.
-					App.ToastMSG(LocalizationResourceManager.Current.GetValue("Order") + $" #{rv} " + LocalizationResourceManager.Current.GetValue("HasUpdated"), showToast: false);
+					// Success shows a plain, non-warning toast and is written to the journal.
+					App.ToastMSG(LocalizationResourceManager.Current.GetValue("Order") + $" #{rv} " + LocalizationResourceManager.Current.GetValue("HasUpdated"), false);
 					App.SaveInJournal($"Order #{rv} has been updated for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
 					break;
 			}

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using GarmeNix.Service;
 using Xamarin.CommunityToolkit.Helpers;
 using GarmeNix.Responses;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Net.Mail;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GarmeNix.Responses;
-using GarmeNix.Service;
 using GarmeNix.Views;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;

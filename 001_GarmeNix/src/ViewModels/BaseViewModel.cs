@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using GarmeNix.Views;
 using Xamarin.Forms;
-using GarmeNix.Service;
 using Acr.UserDialogs;
 
 namespace GarmeNix.ViewModels

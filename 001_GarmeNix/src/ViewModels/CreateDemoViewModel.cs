@@ -3,7 +3,6 @@ using System.Net.Mail;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GarmeNix.Responses;
-using GarmeNix.Service;
 using GarmeNix.Views;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
@@ -219,7 +218,7 @@ namespace GarmeNix.ViewModels
                 // Ignores further taps while a request is in progress.
                 if (IsLoading)
                     return;
-                if (!App.HasInternetAsync())
+                if (!App.HasInternetAsync(false))
                 {
                     IsLoading = false;
                     return;
@@ -277,7 +276,7 @@ namespace GarmeNix.ViewModels
                 // The loading dialog is shown only once every check has passed.
                 IsLoading = true;
 
-                VertexAppManager.Instance.ClientDemoService = new Service.ClientService(SelectedServer.DomainHostedUrl + "webservice.svc");
+                VertexAppManager.Instance.ClientDemoService = new ClientService(SelectedServer.DomainHostedUrl + "webservice.svc");
 
                 this.isEnabled = false;
 

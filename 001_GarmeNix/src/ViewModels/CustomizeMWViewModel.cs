@@ -9,8 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using GarmeNix.Responses;
-using GarmeNix.Service;
-using GarmeNix.ViewModels.CellTemplates;
 using GarmeNix.Views;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using CSharp.OperationResult;
 using MvvmHelpers;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
@@ -539,7 +538,7 @@ namespace GarmeNix.ViewModels
                 return;
             }
 
-            if (!App.HasInternetAsync())
+            if (!App.HasInternetAsync(false))
             {
                 return;
             }
@@ -640,7 +639,7 @@ namespace GarmeNix.ViewModels
                     se.IsCurrentLogin = false;
                 }
                 UserInfo = tempUserInfo;
-                VertexAppManager.Instance.ClientService = new ClientSession(selectederver.ip, int.Parse(selectederver.port), UserInfo.Username, UserInfo.Password, selectederver.WLID, this, App.ReadPreferences("FCMToken"));
+                VertexAppManager.Instance.ClientService = new ClientSession(selectederver.ip, int.Parse(selectederver.port), UserInfo.Username, UserInfo.Password, selectederver.WLID, this, App.ReadPreferences("FCMToken"), false);
             }
             catch (Exception e)
             {

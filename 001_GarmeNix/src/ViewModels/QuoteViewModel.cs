@@ -1,4 +1,3 @@
-using CSChartStudy;
 using FFImageLoading;
 using PopupLib.Popup.Symbols;
 using System;
@@ -18,8 +17,6 @@ using Acr.UserDialogs;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.ListView.XForms;
 using GarmeNix.Responses;
-using GarmeNix.Controls.BidAskIndicator;
-using GarmeNix.ViewModels.AddTradeViewModels;
 using GarmeNix.Views.AddTradesPage;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Plugin.FirebasePushNotification;

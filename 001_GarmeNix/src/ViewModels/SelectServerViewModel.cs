@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using CSharp.OperationResult;
 using MvvmHelpers;
 using static GarmeNix.SqliteDB;
 using GarmeNix.Responses;

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using GarmeNix.Data;
 using GarmeNix.Responses;
 using GarmeNix.Views;
 using Xamarin.CommunityToolkit.Helpers;

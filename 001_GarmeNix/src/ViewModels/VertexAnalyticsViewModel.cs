@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GarmeNix.Responses;
-using GarmeNix.Services;
 using System.ComponentModel;
 using Acr.UserDialogs;
 using System.Runtime.CompilerServices;

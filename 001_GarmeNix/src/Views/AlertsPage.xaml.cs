@@ -2,7 +2,6 @@ using Syncfusion.DataSource;
 using Syncfusion.SfNumericTextBox.XForms;
 using GarmeNix.Models;
 using GarmeNix.Responses;
-using GarmeNix.Services;
 using GarmeNix.ViewsModels;
 using Xamarin.Forms;
 

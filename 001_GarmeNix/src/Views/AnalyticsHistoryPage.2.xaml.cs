@@ -1,4 +1,3 @@
-using GarmeNix.ViewModels.OrdeCenter;
 using Syncfusion.XForms.EffectsView;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -10,13 +9,16 @@ namespace GarmeNix.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AnalyticsHistoryPage : ContentPage
     {
+        private Label TitleTex;
+        private CollectionView collectionView;
+
         public AnalyticsHistoryPage()
         {
             InitializeComponent();
             // Repeats the safe-area and hidden-navigation-bar settings already applied inside
             // InitializeComponent; setting them twice leaves the same result.
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
         }
 
         /// <summary>
@@ -25,7 +27,7 @@ namespace GarmeNix.Views
         private void InitializeComponent()
         {
             On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             SetDynamicResource(BackgroundColorProperty, "PageBackgroundColor1");
             SetDynamicResource(FlowDirectionProperty, "FlowDirction");
 
@@ -117,6 +119,36 @@ namespace GarmeNix.Views
 
             rootGrid.Children.Add(collectionView);
             Content = rootGrid;
+        }
+
+        /// <summary>
+        /// Builds one history row: ticket, symbol, side, amount and profit or loss.
+        /// </summary>
+        private sealed class HistoryItemTemplateLoader
+        {
+            internal object[] parentValues;
+            internal AnalyticsHistoryPage root;
+
+            internal object LoadDataTemplate()
+            {
+                var row = new StackLayout { Padding = new Thickness(5), Spacing = 2 };
+                var symbol = new Label { FontAttributes = FontAttributes.Bold };
+                symbol.SetBinding(Label.TextProperty, "SymbolName");
+                var ticket = new Label();
+                ticket.SetBinding(Label.TextProperty, "Ticket");
+                var side = new Label();
+                side.SetBinding(Label.TextProperty, "BuySell");
+                var amount = new Label();
+                amount.SetBinding(Label.TextProperty, "Amount");
+                var profit = new Label();
+                profit.SetBinding(Label.TextProperty, "ProfitLoss");
+                row.Children.Add(symbol);
+                row.Children.Add(ticket);
+                row.Children.Add(side);
+                row.Children.Add(amount);
+                row.Children.Add(profit);
+                return row;
+            }
         }
     }
 }

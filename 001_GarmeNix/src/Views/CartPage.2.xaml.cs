@@ -6,7 +6,6 @@ using GarmeNix.ViewsModels;
 using MvvmHelpers;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
 using VFXConnections;
-using VFXConnections.Models;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;

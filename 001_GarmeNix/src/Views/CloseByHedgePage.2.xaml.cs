@@ -1,12 +1,9 @@
-using APIDtos.Response;
 using Syncfusion.SfNumericUpDown.XForms;
 using Syncfusion.XForms.EffectsView;
 using Syncfusion.XForms.TextInputLayout;
 using System;
 using GarmeNix.CustomControls;
 using GarmeNix.Models;
-using GarmeNix.Services;
-using GarmeNix.Utility;
 using GarmeNix.ViewModels;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
@@ -14,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CloseByHedgePage : ContentPage
     {
         private Label TitleText;
@@ -23,11 +19,6 @@ namespace GarmeNix.Views
         private SfTextInputLayout Picker;
         private Xamarin.Forms.Picker PosPicker;
         private Button CloseBtn;
-
-        public CloseByHedgePage()
-        {
-            InitializeComponent();
-        }
 
         private static BindingBase Translate(string key)
         {
@@ -348,6 +339,7 @@ namespace GarmeNix.Views
             txtAmount.SetDynamicResource(SfNumericUpDown.TextColorProperty, "PageTitleColor");
             txtAmount.SetDynamicResource(StyleProperty, "SfNumericUpDownStyle");
             txtAmount.SetBinding(SfNumericUpDown.ValueProperty, "Amount", BindingMode.TwoWay);
+            txtAmount.ValueChanged += txtAmount_ValueChanged;
 
             var incrementSettings = new UpDownButtonSettings
             {
@@ -423,24 +415,6 @@ namespace GarmeNix.Views
             mainGrid.Children.Add(CloseBtn);
 
             Content = mainGrid;
-        }
-
-        private void PosPicker_SelectedIndexChanged(object sender, EventArgs e)
-        {
-            // Clamps only downward: if the chosen position holds less than the typed amount, the
-            // amount is cut to the position's size; a larger position leaves the amount as is.
-            // Positions with zero or negative amount skip the clamp.
-            if (PosPicker.SelectedItem is OpenPositionModel positionDetail && positionDetail.Amount > 0)
-            {
-                // Value is boxed by the control, so it is converted to double before comparing.
-                if (Convert.ToDouble(txtAmount.Value) > (double)positionDetail.Amount)
-                    txtAmount.Value = positionDetail.Amount;
-            }
-        }
-        void Button_Clicked(object sender, System.EventArgs e)
-        {
-            // SelectedItem is null when no ticket has been picked.
-            closebyhedge(PosPicker.SelectedItem as OpenPositionModel);
         }
     }
 }

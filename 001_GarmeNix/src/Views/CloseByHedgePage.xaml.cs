@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using GarmeNix.Responses;
 using GarmeNix.ViewsModels;
-using VFXConnection.Requests;
 using VFXConnections;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;

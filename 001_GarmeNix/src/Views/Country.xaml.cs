@@ -1,5 +1,4 @@
 using Rg.Plugins.Popup.Pages;
-using GarmeNix.Services;
 using GarmeNix.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

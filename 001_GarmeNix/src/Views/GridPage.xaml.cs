@@ -35,7 +35,6 @@ namespace GarmeNix.Views
     using SQLite;
     using GarmeNix;
     using GarmeNix.Responses;
-    using GarmeNix.Connections;
     using GarmeNix.Models;
     using Syncfusion.Compression;
     using Syncfusion.SfBusyIndicator.XForms;

@@ -1,6 +1,5 @@
 using System;
 using GarmeNix;
-using GarmeNix.DataServices;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
 using Xamarin.Forms;

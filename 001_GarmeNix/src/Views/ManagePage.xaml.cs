@@ -1,9 +1,7 @@
 using System;
 using System.Globalization;
 using GarmeNix.Responses;
-using GarmeNix.ViewFactory;
 using GarmeNix.ViewModels;
-using GarmeNix.Views.Popups;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

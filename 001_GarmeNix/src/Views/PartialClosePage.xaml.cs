@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using GarmeNix.Common;
 using GarmeNix.Responses;
 using GarmeNix.ViewsModels;
 using Xamarin.CommunityToolkit.Helpers;

@@ -16,12 +16,6 @@ namespace GarmeNix.Views
         private SearchBar searchBar;
         private SfListView list;
 
-        public SelectServerPage()
-        {
-            // Builds the whole view tree in code, replacing generated XAML loading.
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             var converter = new InverseBoolConverter();
@@ -232,8 +226,8 @@ namespace GarmeNix.Views
             list.SetBinding(IsVisibleProperty, new Binding("IsListEmpty", converter: converter));
             list.SetBinding(SfListView.ItemsSourceProperty, "Servers");
             list.SelectionChanged += list_SelectionChanged;
-            list.GroupHeaderTemplate = new DataTemplate(LoadGroupHeaderTemplate);
-            list.ItemTemplate = new DataTemplate(LoadItemTemplate);
+            list.GroupHeaderTemplate = CreateServerItemTemplate();
+            list.ItemTemplate = new DataTemplate(CreateServerItemCell);
             cardGrid.Children.Add(list);
 
             card.Content = cardGrid;

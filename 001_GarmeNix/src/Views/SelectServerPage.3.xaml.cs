@@ -5,17 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SelectServerPage : ContentPage
     {
-        public SelectServerPage()
-        {
-            InitializeComponent();
-            // This must follow InitializeComponent, because the named list field is only assigned
-            // there and is null before it.
-            list.ItemTemplate = CreateServerItemTemplate();
-        }
-
         private static DataTemplate CreateServerItemTemplate()
         {
             // The factory runs once per cell, so each cell gets its own label, frame and layout

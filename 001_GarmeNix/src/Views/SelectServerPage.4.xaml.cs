@@ -1,4 +1,3 @@
-using VertexBusinessLogic;
 using GarmeNix.Helper;
 using GarmeNix.ViewModels;
 using Xamarin.CommunityToolkit.Extensions;

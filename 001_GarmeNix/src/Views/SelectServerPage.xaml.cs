@@ -1,5 +1,3 @@
-using Connections.LMCore;
-using Rg.Plugins.Popup.Extensions;
 using Syncfusion.DataSource;
 using Syncfusion.ListView.XForms;
 using System;

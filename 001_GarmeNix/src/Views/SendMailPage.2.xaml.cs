@@ -10,6 +10,9 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views {
 	public partial class SendMailPage : global::Xamarin.Forms.ContentPage {
+		private CustomEntry recievers;
+		private SfPopupLayout Filterpopup;
+
 		/// <summary>
 		/// Builds the page in code; the view model is set before bindings so the "SendMailCommand"
 		/// and popup bindings resolve against it.
@@ -279,11 +282,7 @@ namespace GarmeNix.Views {
 			((global::Xamarin.Forms.Internals.IDynamicResourceHandler)popupStyle).SetDynamicResource(PopupStyle.HeaderBackgroundColorProperty, "PageBackgroundColor1");
 			popupView.PopupStyle = popupStyle;
 
-			var popupContentLoader = new et();
-			var popupContentTemplate = new DataTemplate(popupContentLoader.LoadDataTemplate);
-			popupContentLoader.parentValues = new object[] { popupContentTemplate, popupView, Filterpopup, rootLayout, this };
-			popupContentLoader.root = this;
-			popupView.ContentTemplate = popupContentTemplate;
+			popupView.ContentTemplate = new DataTemplate(CreateTradeList);
 
 			Filterpopup.PopupView = popupView;
 			rootLayout.Children.Add(Filterpopup);

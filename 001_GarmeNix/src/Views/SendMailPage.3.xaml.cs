@@ -1,5 +1,4 @@
 using Syncfusion.ListView.XForms;
-using GarmeNix.Infrastructure;
 using GarmeNix.ViewsModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -30,6 +29,23 @@ namespace GarmeNix.Views
             // Departments.
             tradeList.SetBinding(SfListView.ItemsSourceProperty, "Departments");
             return tradeList;
+        }
+
+        /// <summary>
+        /// One department row: a tick bound to the department's IsSelected, which
+        /// SelectDeptCommand reads, and its name.
+        /// </summary>
+        private object CreateTradeListItem()
+        {
+            var row = new StackLayout { Orientation = StackOrientation.Horizontal };
+            var tick = new CheckBox();
+            tick.SetBinding(CheckBox.IsCheckedProperty, "IsSelected", BindingMode.TwoWay);
+            var name = new Label { VerticalOptions = LayoutOptions.Center };
+            name.SetBinding(Label.TextProperty, "Name");
+            name.SetDynamicResource(Label.TextColorProperty, "PageTitleColor");
+            row.Children.Add(tick);
+            row.Children.Add(name);
+            return row;
         }
     }
 }

@@ -11,7 +11,6 @@ using GarmeNix.BaseView;
 using MvvmHelpers;
 using GarmeNix.ViewsModels;
 using GarmeNix.Services;
-using CSharp.OperationResult;
 using GarmeNix.CustomControls;
 
 namespace GarmeNix.Views

@@ -1,9 +1,7 @@
-using CSharp.OperationResult;
 using Plugin.Connectivity;
 using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using System;
-using GarmeNix.Services;
 using GarmeNix.ViewModels;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;

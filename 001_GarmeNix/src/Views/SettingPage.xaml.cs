@@ -1,7 +1,6 @@
 using Syncfusion.SfNavigationDrawer.XForms;
 using System;
 using System.ComponentModel;
-using GarmeNix.Services;
 using GarmeNix.ViewModels;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;

@@ -12,6 +12,15 @@ namespace GarmeNix.Views
 {
     public partial class StatementPage : ContentPage
     {
+        private SfComboBox picker;
+        private BorderlessDatePicker FromDatePicker;
+        private BorderlessDatePicker ToDatePicker;
+        private BorderlessTimePicker FromTimePicker;
+        private BorderlessTimePicker ToTimePicker;
+        private SfCheckBox CancelledCheckbox;
+        private SfRadioGroup radioGroup;
+        private SfRadioButton PDF;
+
         /// <summary>
         /// Builds the page in code; picker, date/time pickers, checkbox and PDF button are assigned
         /// to fields used by handlers.

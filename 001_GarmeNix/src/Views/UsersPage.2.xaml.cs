@@ -12,10 +12,13 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UsersPage : ContentPage
     {
-        public UsersPage() => InitializeComponent();
+        internal SfPopupLayout popup;
+        private CachedImage companyLogo;
+        private Frame demoFrame;
+        private Frame readOnlyFrame;
+        private SfListView listView;
 
         /// <summary>
         /// Lets code-built labels bind to a translation key the same way XAML markup does;
@@ -162,7 +165,7 @@ namespace GarmeNix.Views
             popup = new SfPopupLayout();
 
             var popupContentTemplate = new DataTemplate();
-            var popupContentLoader = new PopupContentTemplate
+            var popupContentLoader = new LoginFormTemplate
             {
                 parentValues = new object[] { popupContentTemplate, popupView, popup, contentGrid, rootGrid, this },
                 root = this
@@ -378,7 +381,7 @@ namespace GarmeNix.Views
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
             Grid.SetRow(listView, 2);
-            listView.SetValue(Layout.PaddingProperty, new Thickness(0));
+            listView.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
             listView.SetDynamicResource(BackgroundColorProperty, "PageBackgroundColor1");
             listView.SetBinding(SfListView.ItemsSourceProperty, "AllUserinfo");
 

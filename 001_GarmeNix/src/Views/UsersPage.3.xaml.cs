@@ -3,6 +3,7 @@ using Syncfusion.XForms.TextInputLayout;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views
 {
@@ -14,6 +15,9 @@ namespace GarmeNix.Views
         /// </summary>
         private sealed class LoginFormTemplate
         {
+            internal object[] parentValues;
+            internal UsersPage root;
+
             internal object LoadDataTemplate()
             {
                 var layout = new StackLayout

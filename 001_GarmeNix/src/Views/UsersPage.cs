@@ -9,6 +9,9 @@ namespace GarmeNix.Views
     {
         private sealed partial class UserItemTemplate
         {
+            internal object[] parentValues;
+            internal UsersPage root;
+
             /// <summary>
             /// Builds one account row: a rounded frame holding a grid with the logo, the server and
             /// user names, and a delete button.

@@ -13,8 +13,6 @@ using System.Runtime.CompilerServices;
 using System.Timers;
 using System.Windows.Input;
 using GarmeNix.CustomControls;
-using GarmeNix.DataAccessLayer;
-using GarmeNix.Requests;
 using GarmeNix.Responses;
 using Xamarin.Forms.PancakeView;
 

@@ -7,8 +7,6 @@ using System.Drawing;
 using System.Linq;
 using System.Reflection.Emit;
 using System.Windows.Input;
-using GarmeNix.DataAccessLayer;
-using GarmeNix.Requests;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
 using Xamarin.Forms.Internals;

@@ -466,12 +466,12 @@ namespace GarmeNix.ViewsModels
                     // only that type.
                     var item = history as AccountHistory;
 
-                    // Money movements arrive under the Trades general type, told apart by a short
+                    // Money movements arrive under the TransAction general type, told apart by a short
                     // Type code. Positions add only their ProfitLoss. Other general types add
                     // nothing.
                     switch (item.GeneralType)
                     {
-                        case AccountHistory.Types.Trades:
+                        case AccountHistory.Types.TransAction:
                             // Codes are compared in lower case, so "DP" and "dp" both count.
                             // Unknown codes are ignored.
                             switch (item.Type.ToLower())
@@ -532,7 +532,7 @@ namespace GarmeNix.ViewsModels
 
                     switch (history.GeneralType)
                     {
-                        case AccountHistory.Types.Trades:
+                        case AccountHistory.Types.TransAction:
                             switch (history.Type.ToLower())
                             {
                                 case "dp":
@@ -594,7 +594,7 @@ namespace GarmeNix.ViewsModels
 
                     switch (item.GeneralType)
                     {
-                        case AccountHistory.Types.Trades:
+                        case AccountHistory.Types.TransAction:
                             switch (item.Type.ToLower())
                             {
                                 case "dp":
@@ -681,7 +681,7 @@ namespace GarmeNix.ViewsModels
 
                 switch (item.GeneralType)
                 {
-                    case AccountHistory.Types.Trades:
+                    case AccountHistory.Types.TransAction:
                         switch (item.Type.ToLower())
                         {
                             case "dp":

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
-using GarmeNix.Utils;
 using Xamarin.CommunityToolkit.Helpers;
 using GarmeNix.Views;
 using Xamarin.Essentials;
@@ -12,9 +11,7 @@ using Xamarin.Forms;
 using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
-using GarmeNix.Registry;
 using Xamarin.Forms.Internals;
-using GarmeNix.ServerRequest;
 using System.Timers;
 
 namespace GarmeNix.ViewsModels

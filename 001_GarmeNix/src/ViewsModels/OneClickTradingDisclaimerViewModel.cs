@@ -1,6 +1,5 @@
 using MvvmHelpers.Commands;
 using System.Windows.Input;
-using GarmeNix.ServerRequest;
 using GarmeNix.ViewModels;
 
 namespace GarmeNix.ViewsModels

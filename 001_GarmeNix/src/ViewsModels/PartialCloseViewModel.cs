@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Input;
-using GarmeNix.ServerRequest;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
-using GarmeNix.Utils;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
-using GarmeNix.Utils;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 

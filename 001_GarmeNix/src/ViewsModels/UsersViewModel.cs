@@ -11,7 +11,6 @@ using SQLite;
 using Syncfusion.ListView.XForms;
 using GarmeNix;
 using GarmeNix.Responses;
-using GarmeNix.Services;
 using GarmeNix.ViewModels;
 using GarmeNix.Views;
 using Xamarin.CommunityToolkit.Helpers;

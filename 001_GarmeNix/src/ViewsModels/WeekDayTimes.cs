@@ -2,9 +2,7 @@ using System;
 
 using System.Collections.Generic;
 using GarmeNix.Responses;
-using GarmeNix.Utils;
 using Xamarin.Forms;
-using GarmeNix.Resources;
 using System.ComponentModel;
 using GarmeNix.ViewModels;
 using System.Collections.Specialized;

@@ -32,6 +32,8 @@ namespace GarmeNix.style
 
 			this.Add("PageBackgroundColor", Color.FromRgb(23, 30, 38));
 			this.Add("PageBackgroundColor1", Color.FromRgb(023, 030, 038));
+			this.Add("BackgroundColor", Color.FromRgb(23, 30, 38));
+			this.Add("ListViewColor", Color.FromRgb(23, 30, 38));
 			this.Add("PrimaryColor", Color.FromRgb(32, 56, 123));
 			this.Add("SecoundaryColor", Color.FromRgb(255, 255, 255));
 			this.Add("TertiaryColor", Color.FromRgb(255, 255, 255));
@@ -201,6 +203,10 @@ namespace GarmeNix.style
 			this.Add("SegmentFontColor", Color.FromRgb(142, 141, 142));
 			this.Add("SegmentBgColor", Color.FromRgb(31, 38, 48));
 			this.Add("SearchBorderColor", Color.FromRgb(135, 142, 156));
+			this.Add("SearchBarBackground", Color.FromRgb(31, 38, 48));
+			this.Add("SearchBarPlaceholderTextColor", Color.FromRgb(133, 142, 157));
+			this.Add("Gray-900", Color.FromRgb(49, 49, 49));
+			this.Add("White", Color.FromRgb(255, 255, 255));
 			this.Add("SearchTextColor", Color.FromRgb(133, 142, 157));
 			this.Add("GrdFilterTabBgColor", Color.FromRgb(31, 38, 48));
 
@@ -228,6 +234,20 @@ namespace GarmeNix.style
 			
 			entrystyle.Setters.Add(new Setter { Property = Entry.FontSizeProperty, Value = 14d });
 			this.Add("EntryStyle", entrystyle);
+
+			var numericUpDownStyle = new Style(typeof(Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown));
+			numericUpDownStyle.Setters.Add(new Setter { Property = Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown.TextColorProperty, Value = new DynamicResource("PageTitleColor") });
+			this.Add("SfNumericUpDownStyle", numericUpDownStyle);
+
+			var textInputLayoutStyle = new Style(typeof(Syncfusion.XForms.TextInputLayout.SfTextInputLayout));
+			textInputLayoutStyle.Setters.Add(new Setter { Property = Syncfusion.XForms.TextInputLayout.SfTextInputLayout.FocusedColorProperty, Value = new DynamicResource("TextBoxFocusColor") });
+			textInputLayoutStyle.Setters.Add(new Setter { Property = Syncfusion.XForms.TextInputLayout.SfTextInputLayout.UnfocusedColorProperty, Value = new DynamicResource("TextBoxUnFocusColor") });
+			this.Add("SfTextInputLayoutStyle", textInputLayoutStyle);
+
+			var loginTextInputLayoutStyle = new Style(typeof(Syncfusion.XForms.TextInputLayout.SfTextInputLayout));
+			loginTextInputLayoutStyle.Setters.Add(new Setter { Property = Syncfusion.XForms.TextInputLayout.SfTextInputLayout.FocusedColorProperty, Value = new DynamicResource("TextBoxFocusColor") });
+			loginTextInputLayoutStyle.Setters.Add(new Setter { Property = Syncfusion.XForms.TextInputLayout.SfTextInputLayout.UnfocusedColorProperty, Value = new DynamicResource("TextBoxUnFocusColor") });
+			this.Add("LoginSfTextInputLayoutStyle", loginTextInputLayoutStyle);
 
 			#endregion
 
@@ -345,6 +365,9 @@ namespace GarmeNix.style
 			this.Add("NTExpanderBgColor", Color.FromRgb(133, 142, 157));
 			this.Add("NTExpanderTextColor", Color.FromRgb(31, 38, 48));
 			this.Add("NTExpanderTextValueColor", Color.FromRgb(31, 38, 48));
+			this.Add("LeadIndicatorColor1", Color.FromRgb(31, 38, 48));
+			this.Add("LongCurruncyColor", Color.FromRgb(79, 168, 79));
+			this.Add("ShortCurruncyColor", Color.FromRgb(196, 69, 62));
 
 			#endregion
 

@@ -261,7 +261,7 @@ namespace GarmeNix.Views.AddTradesPage
                     Amount = TradeSymbol.FormattedMinAmount;
 
                     PipLocation = Math.Abs(TradeSymbol.PipLocation);
-                    if (value.TradingType == VFX.Trader.Globals.TradingType.All)
+                    if (value.TradingType == MWSymbol.TrdaingTypeEnum.Fulltrade)
                     {
                         ShowSell = true;
                     }
@@ -897,7 +897,7 @@ namespace GarmeNix.Views.AddTradesPage
             }
             // The amount is parsed with NumberStyles.Float here, while the checks above use the
             // default style. A string can pass one and not the other.
-            VertexAppManager.Instance.ClientService.NewBuyOrder(TradeSymbol.Id, 1, decimal.Parse(Amount, NumberStyles.Float), TradeSymbol.AskWithSpread, margin, VertexAppManager.Instance.DataBuffer.LastTickTime, TradeSymbol.LastQuoteTime, "", Comment);
+            VertexAppManager.Instance.ClientService.NewBuyOrder(TradeSymbol.Id, 1, decimal.Parse(Amount, NumberStyles.Float), TradeSymbol.AskWithSpread, margin, VertexAppManager.Instance.DataBuffer.LastTickTime, TradeSymbol.LastQuoteTime, "", Comment, "", 0L, -1L, "", "");
         }
 
         void SellTrade()
@@ -924,7 +924,7 @@ namespace GarmeNix.Views.AddTradesPage
                 margin = VertexAppManager.Instance.DataBuffer.AccountSummary.Balance + VertexAppManager.Instance.DataBuffer.AccountSummary.Credit - VertexAppManager.Instance.DataBuffer.AccountSummary.NetProfit;
             }
             // Sells go through newSellOrder with direction -1 at BidWithSpread.
-            VertexAppManager.Instance.ClientService.newSellOrder(TradeSymbol.Id, -1, decimal.Parse(Amount, NumberStyles.Float), TradeSymbol.BidWithSpread, margin, VertexAppManager.Instance.DataBuffer.LastTickTime, TradeSymbol.LastQuoteTime, "", Comment);
+            VertexAppManager.Instance.ClientService.newSellOrder(TradeSymbol.Id, -1, decimal.Parse(Amount, NumberStyles.Float), TradeSymbol.BidWithSpread, margin, VertexAppManager.Instance.DataBuffer.LastTickTime, TradeSymbol.LastQuoteTime, "", Comment, "", 0L, -1L, "", "");
         }
         /// <summary>
         /// Re-runs the live checks so the screen shows the current error state, validates the

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views.AddTradesPage
 {
-	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class MarketView : ContentView
 	{
 		/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using GarmeNix;
-using VFXConnections.Models;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -11,10 +11,9 @@ namespace GarmeNix.Views.NewNews
 {
     public partial class BloomNewsPage : ContentPage
     {
-        public BloomNewsPage()
-        {
-            InitializeComponent();
-        }
+        private SfComboBox SymbolsCombo;
+        private SearchBar filterText;
+        private SfListView listView;
 
         /// <summary>
         /// Wraps a translation key as a binding for localized text.
@@ -262,12 +261,12 @@ namespace GarmeNix.Views.NewNews
                 ItemSpacing = new Thickness(5),
                 SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Multiple
             };
-            listView.SetValue(Layout.PaddingProperty, new Thickness(10));
+            listView.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(10));
             Grid.SetRow(listView, 1);
             listView.SetBinding(IsVisibleProperty, new Binding("IsListEmpty", converter: boolConverter));
             listView.SetBinding(SfListView.ItemsSourceProperty, "BloomNewsList");
             listView.SetBinding(SfListView.TapCommandProperty, "TapCommand");
-            listView.ItemTemplate = new DataTemplate(LoadNewsItemTemplate);
+            listView.ItemTemplate = new DataTemplate(new NewsItemTemplate().LoadDataTemplate);
             contentGrid.Children.Add(listView);
 
             rootGrid.Children.Add(contentGrid);

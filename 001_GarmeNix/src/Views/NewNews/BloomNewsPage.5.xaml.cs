@@ -20,18 +20,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views.NewNews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class BloomNewsPage : ContentPage
-    {
-        public BloomNewsPage()
-        {
-            // The page is its own binding context, set before the XAML loads so bindings created
-            // during InitializeComponent resolve against it.
-            BindingContext = this;
-            InitializeComponent();
-        }
-    }
-
     public class BloomNewsViewModel : BaseViewModel
     {
         /// <summary>
@@ -149,7 +137,7 @@ namespace GarmeNix.Views.NewNews
                     string newsUrl = string.IsNullOrEmpty(NewsDetail?.NewsUrl) ? NewsDetails.Where(x => x.InternalName == NewsDetail?.InternalName).FirstOrDefault().NewsUrl : NewsDetail?.NewsUrl;
                     var options = new RestClientOptions(new Uri(newsUrl))
                     {
-                        Timeout = -1
+                        Timeout = System.Threading.Timeout.InfiniteTimeSpan
                     };
                     var client = new RestClient(options);
                     var request = new RestRequest(newsUrl, Method.Get);

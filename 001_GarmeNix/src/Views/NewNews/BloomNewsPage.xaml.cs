@@ -1,5 +1,4 @@
 using System;
-using GarmeNix.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using System;
 using Syncfusion.XForms.EffectsView;
-using GarmeNix.Helpers;
 using GarmeNix.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
@@ -42,7 +41,7 @@ namespace GarmeNix.Views.NewNews
         {
             // This pops through the application's main page, not this page's own navigation, so
             // this page must sit on the main page's navigation stack.
-            Application.Current.MainPage.Navigation.PopAsync();
+            Xamarin.Forms.Application.Current.MainPage.Navigation.PopAsync();
         }
     }
 }

@@ -1,0 +1,150 @@
+// Stand-in for Syncfusion's SfComboBox (Syncfusion.SfComboBox.XForms): a Xamarin.Forms Picker over
+// DataSource (shown through DisplayMemberPath); SelectedIndex, SelectedItem and Text follow the
+// pick, and SelectionChanged is raised.
+using System;
+using System.Collections;
+using System.Linq;
+using Xamarin.Forms;
+
+namespace Syncfusion.XForms.ComboBox
+{
+    /// <summary>
+    /// The item picked in a SelectionChanged.
+    /// </summary>
+    public class SelectionChangedEventArgs : EventArgs
+    {
+        public SelectionChangedEventArgs(object value)
+        {
+            Value = value;
+        }
+
+        public object Value { get; }
+    }
+
+    /// <summary>
+    /// A drop-down list of the DataSource's items, one of which is selected.
+    /// </summary>
+    public class SfComboBox : ContentView
+    {
+        public static readonly BindableProperty DataSourceProperty =
+            BindableProperty.Create(nameof(DataSource), typeof(IEnumerable), typeof(SfComboBox), null,
+                propertyChanged: (b, o, n) => ((SfComboBox)b).OnDataSourceChanged());
+
+        public static readonly BindableProperty SelectedIndexProperty =
+            BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfComboBox), -1, BindingMode.TwoWay,
+                propertyChanged: (b, o, n) => ((SfComboBox)b).picker.SelectedIndex = (int)n);
+
+        public static readonly BindableProperty SelectedItemProperty =
+            BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfComboBox), null, BindingMode.TwoWay,
+                propertyChanged: (b, o, n) => ((SfComboBox)b).picker.SelectedItem = n);
+
+        public static readonly BindableProperty TextProperty =
+            BindableProperty.Create(nameof(Text), typeof(string), typeof(SfComboBox), string.Empty, BindingMode.TwoWay);
+
+        public static readonly BindableProperty TextColorProperty =
+            BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(SfComboBox), Color.Default);
+
+        readonly Picker picker;
+        bool updating;
+
+        public SfComboBox()
+        {
+            picker = new Picker();
+            picker.SetBinding(Picker.TextColorProperty, new Binding(nameof(TextColor), source: this));
+            picker.SelectedIndexChanged += (s, e) => Follow(true);
+            Content = picker;
+        }
+
+        public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
+
+        public IEnumerable DataSource
+        {
+            get => (IEnumerable)GetValue(DataSourceProperty);
+            set => SetValue(DataSourceProperty, value);
+        }
+
+        public int SelectedIndex
+        {
+            get => (int)GetValue(SelectedIndexProperty);
+            set => SetValue(SelectedIndexProperty, value);
+        }
+
+        public object SelectedItem
+        {
+            get => GetValue(SelectedItemProperty);
+            set => SetValue(SelectedItemProperty, value);
+        }
+
+        /// <summary>
+        /// The text of the selected item.
+        /// </summary>
+        public string Text
+        {
+            get => (string)GetValue(TextProperty);
+            set => SetValue(TextProperty, value);
+        }
+
+        public Color TextColor
+        {
+            get => (Color)GetValue(TextColorProperty);
+            set => SetValue(TextColorProperty, value);
+        }
+
+        public bool ShowClearButton { get; set; }
+
+        /// <summary>
+        /// The item property shown for each item (and as Text); the item's ToString() when unset.
+        /// </summary>
+        public string DisplayMemberPath
+        {
+            get => displayMemberPath;
+            set
+            {
+                displayMemberPath = value;
+                picker.ItemDisplayBinding = string.IsNullOrEmpty(value) ? null : new Binding(value);
+                Follow(false);
+            }
+        }
+
+        string displayMemberPath;
+
+        /// <summary>
+        /// Lists the new items and selects again the item (or, failing that, the index) that was
+        /// selected; SelectionChanged is raised only if that gives another item.
+        /// </summary>
+        void OnDataSourceChanged()
+        {
+            int index = SelectedIndex;
+            object item = SelectedItem;
+            var items = DataSource?.Cast<object>().ToList();
+            updating = true;
+            picker.ItemsSource = items;
+            if (item != null && items != null && items.Contains(item))
+            {
+                picker.SelectedItem = item;
+            }
+            else
+            {
+                picker.SelectedIndex = items == null ? -1 : Math.Min(index, items.Count - 1);
+            }
+            updating = false;
+            Follow(!Equals(item, picker.SelectedItem));
+        }
+
+        void Follow(bool raise)
+        {
+            if (updating)
+            {
+                return;
+            }
+            object item = picker.SelectedItem;
+            SelectedIndex = picker.SelectedIndex;
+            SelectedItem = item;
+            Text = picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : string.Empty;
+            if (raise)
+            {
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(item));
+            }
+        }
+    }
+}
