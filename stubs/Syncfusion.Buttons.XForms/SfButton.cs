@@ -1,5 +1,6 @@
-// Stand-in for Syncfusion's SfButton (Syncfusion.Buttons.XForms): shows its text; a tap, while it
-// is enabled, raises Clicked and runs Command with CommandParameter.
+// Stand-in for Syncfusion's SfButton (Syncfusion.Buttons.XForms): shows its text, and its
+// ImageSource before it while ShowIcon is set; a tap, while it is enabled, raises Clicked and runs
+// Command with CommandParameter.
 using System;
 using System.Windows.Input;
 using Syncfusion.XForms.Border;
@@ -8,7 +9,7 @@ using Xamarin.Forms;
 namespace Syncfusion.XForms.Buttons
 {
     /// <summary>
-    /// A label in a border; tapped, it raises Clicked and runs its command.
+    /// A label (after an optional icon) in a border; tapped, it raises Clicked and runs its command.
     /// </summary>
     public class SfButton : SfBorder
     {
@@ -24,6 +25,22 @@ namespace Syncfusion.XForms.Buttons
             BindableProperty.Create(nameof(FontAttributes), typeof(FontAttributes), typeof(SfButton), FontAttributes.None,
                 propertyChanged: (b, o, n) => ((SfButton)b).label.FontAttributes = (FontAttributes)n);
 
+        public static readonly BindableProperty HorizontalTextAlignmentProperty =
+            BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(SfButton), TextAlignment.Center,
+                propertyChanged: (b, o, n) => ((SfButton)b).label.HorizontalTextAlignment = (TextAlignment)n);
+
+        public static readonly BindableProperty VerticalTextAlignmentProperty =
+            BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(SfButton), TextAlignment.Center,
+                propertyChanged: (b, o, n) => ((SfButton)b).label.VerticalTextAlignment = (TextAlignment)n);
+
+        public static readonly BindableProperty ImageSourceProperty =
+            BindableProperty.Create(nameof(ImageSource), typeof(ImageSource), typeof(SfButton), null,
+                propertyChanged: (b, o, n) => ((SfButton)b).UpdateIcon());
+
+        public static readonly BindableProperty ShowIconProperty =
+            BindableProperty.Create(nameof(ShowIcon), typeof(bool), typeof(SfButton), false,
+                propertyChanged: (b, o, n) => ((SfButton)b).UpdateIcon());
+
         public static readonly BindableProperty CommandProperty =
             BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(SfButton));
 
@@ -36,9 +53,20 @@ namespace Syncfusion.XForms.Buttons
             VerticalTextAlignment = TextAlignment.Center
         };
 
+        readonly Image icon = new Image
+        {
+            IsVisible = false,
+            VerticalOptions = LayoutOptions.Center
+        };
+
         public SfButton()
         {
-            Content = label;
+            label.HorizontalOptions = LayoutOptions.FillAndExpand;
+            Content = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Children = { icon, label }
+            };
             var tap = new TapGestureRecognizer();
             tap.Tapped += (sender, e) => SendClicked();
             GestureRecognizers.Add(tap);
@@ -63,6 +91,47 @@ namespace Syncfusion.XForms.Buttons
             get => (FontAttributes)GetValue(FontAttributesProperty);
             set => SetValue(FontAttributesProperty, value);
         }
+
+        public TextAlignment HorizontalTextAlignment
+        {
+            get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty);
+            set => SetValue(HorizontalTextAlignmentProperty, value);
+        }
+
+        public TextAlignment VerticalTextAlignment
+        {
+            get => (TextAlignment)GetValue(VerticalTextAlignmentProperty);
+            set => SetValue(VerticalTextAlignmentProperty, value);
+        }
+
+        public string FontFamily
+        {
+            get => label.FontFamily;
+            set => label.FontFamily = value;
+        }
+
+        public double FontSize
+        {
+            get => label.FontSize;
+            set => label.FontSize = value;
+        }
+
+        /// <summary>
+        /// The icon shown before the text while ShowIcon is set.
+        /// </summary>
+        public ImageSource ImageSource
+        {
+            get => (ImageSource)GetValue(ImageSourceProperty);
+            set => SetValue(ImageSourceProperty, value);
+        }
+
+        public bool ShowIcon
+        {
+            get => (bool)GetValue(ShowIconProperty);
+            set => SetValue(ShowIconProperty, value);
+        }
+
+        public bool EnableRippleEffect { get; set; }
 
         public ICommand Command
         {
@@ -91,6 +160,12 @@ namespace Syncfusion.XForms.Buttons
             {
                 command.Execute(CommandParameter);
             }
+        }
+
+        void UpdateIcon()
+        {
+            icon.Source = ImageSource;
+            icon.IsVisible = ShowIcon && ImageSource != null;
         }
     }
 }

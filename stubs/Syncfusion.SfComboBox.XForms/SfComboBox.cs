@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion's SfComboBox (Syncfusion.SfComboBox.XForms): a Xamarin.Forms Picker over
 // DataSource (shown through DisplayMemberPath); SelectedIndex, SelectedItem and Text follow the
-// pick, and SelectionChanged is raised.
+// pick, and SelectionChanged is raised. TextSize sets the Picker's font size; the other look
+// settings (border, drop-down and watermark colours, drop-down button) are kept only.
 using System;
 using System.Collections;
 using System.Linq;
@@ -19,6 +20,23 @@ namespace Syncfusion.XForms.ComboBox
         }
 
         public object Value { get; }
+    }
+
+    /// <summary>
+    /// How the box completes typed text. The app only sets mode 0, by number, so no mode is named.
+    /// </summary>
+    public enum ComboBoxMode
+    {
+    }
+
+    /// <summary>
+    /// The look of the drop-down button.
+    /// </summary>
+    public class DropDownButtonSettings
+    {
+        public Color FontColor { get; set; }
+
+        public string FontIcon { get; set; }
     }
 
     /// <summary>
@@ -43,6 +61,21 @@ namespace Syncfusion.XForms.ComboBox
 
         public static readonly BindableProperty TextColorProperty =
             BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(SfComboBox), Color.Default);
+
+        public static readonly BindableProperty ComboBoxModeProperty =
+            BindableProperty.Create(nameof(ComboBoxMode), typeof(ComboBoxMode), typeof(SfComboBox), default(ComboBoxMode));
+
+        public static readonly BindableProperty ShowClearButtonProperty =
+            BindableProperty.Create(nameof(ShowClearButton), typeof(bool), typeof(SfComboBox), false);
+
+        public static readonly BindableProperty DropDownBackgroundColorProperty =
+            BindableProperty.Create(nameof(DropDownBackgroundColor), typeof(Color), typeof(SfComboBox), Color.Default);
+
+        public static readonly BindableProperty DropDownTextColorProperty =
+            BindableProperty.Create(nameof(DropDownTextColor), typeof(Color), typeof(SfComboBox), Color.Default);
+
+        public static readonly BindableProperty DropDownBorderColorProperty =
+            BindableProperty.Create(nameof(DropDownBorderColor), typeof(Color), typeof(SfComboBox), Color.Default);
 
         readonly Picker picker;
         bool updating;
@@ -90,7 +123,56 @@ namespace Syncfusion.XForms.ComboBox
             set => SetValue(TextColorProperty, value);
         }
 
-        public bool ShowClearButton { get; set; }
+        public ComboBoxMode ComboBoxMode
+        {
+            get => (ComboBoxMode)GetValue(ComboBoxModeProperty);
+            set => SetValue(ComboBoxModeProperty, value);
+        }
+
+        public bool ShowClearButton
+        {
+            get => (bool)GetValue(ShowClearButtonProperty);
+            set => SetValue(ShowClearButtonProperty, value);
+        }
+
+        public Color DropDownBackgroundColor
+        {
+            get => (Color)GetValue(DropDownBackgroundColorProperty);
+            set => SetValue(DropDownBackgroundColorProperty, value);
+        }
+
+        public Color DropDownTextColor
+        {
+            get => (Color)GetValue(DropDownTextColorProperty);
+            set => SetValue(DropDownTextColorProperty, value);
+        }
+
+        public Color DropDownBorderColor
+        {
+            get => (Color)GetValue(DropDownBorderColorProperty);
+            set => SetValue(DropDownBorderColorProperty, value);
+        }
+
+        public Color BorderColor { get; set; }
+
+        public Color HighlightedTextColor { get; set; }
+
+        public Color IndicatorTextColor { get; set; }
+
+        public Color SelectedDropDownItemColor { get; set; }
+
+        public Color WatermarkColor { get; set; }
+
+        public DropDownButtonSettings DropDownButtonSettings { get; set; }
+
+        /// <summary>
+        /// The font size of the shown text.
+        /// </summary>
+        public double TextSize
+        {
+            get => picker.FontSize;
+            set => picker.FontSize = value;
+        }
 
         /// <summary>
         /// The item property shown for each item (and as Text); the item's ToString() when unset.

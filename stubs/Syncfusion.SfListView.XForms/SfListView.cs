@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion's SfListView (Syncfusion.SfListView.XForms): shows ItemsSource, filtered,
 // sorted and grouped by its DataSource, through HeaderTemplate, GroupHeaderTemplate and
-// ItemTemplate in a Xamarin.Forms StackLayout inside a ScrollView. Each item view's Xamarin.Forms
+// ItemTemplate in a Xamarin.Forms StackLayout inside a ScrollView, held in a Grid (so that Grid's
+// own settings, such as Grid.RowSpacing, can be set on the list). Each item view's Xamarin.Forms
 // gesture recognizers drive the list: a tap raises ItemTapped and TapCommand and then selects; a
 // swipe raises SwipeStarted and Swiping and shows the swipe template; a drag onto another item
 // moves it there and raises ItemDragging.
@@ -20,7 +21,7 @@ namespace Syncfusion.ListView.XForms
     /// <summary>
     /// A list of items shown through templates, with selection, swiping, dragging and grouping.
     /// </summary>
-    public class SfListView : ContentView
+    public class SfListView : Grid
     {
         public static readonly BindableProperty ItemsSourceProperty =
             BindableProperty.Create(nameof(ItemsSource), typeof(object), typeof(SfListView), null,
@@ -49,7 +50,7 @@ namespace Syncfusion.ListView.XForms
             scrollView.Content = VisualContainer;
             scrollView.Scrolled += (sender, e) =>
                 ScrollStateChanged?.Invoke(this, new ScrollStateChangedEventArgs { ScrollState = ScrollState.Dragging });
-            Content = scrollView;
+            Children.Add(scrollView);
             DataSource = new SfDataSource();
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for the broker's trading server: the shape of its data file (data.json beside the
 // program). Users, clients, accounts with their deposit, symbols with their starting prices and
-// terms, units, departments, news items and the broker list. Orders, positions, history and
-// summaries are not in the file; State makes them at run time.
+// terms, units, departments, news items, mails, delivery items and their providers, and the
+// broker list. Orders, positions, history, alerts and summaries are not in the file; State makes
+// them at run time.
 using System.Collections.Generic;
 
 namespace TradingServer
@@ -20,6 +21,9 @@ namespace TradingServer
         public int TickMs { get; set; } = 1000;
         public int HandshakeMs { get; set; } = 4000;
         public int HistoryDays { get; set; } = 3;
+
+        /// <summary>How long the card gateway keeps an order open for its payment before it fails.</summary>
+        public int PaymentWindowMs { get; set; } = 5000;
         public List<Dictionary<string, object>> Brokers { get; set; } = new List<Dictionary<string, object>>();
         public List<User> Users { get; set; } = new List<User>();
         public List<Client> Clients { get; set; } = new List<Client>();
@@ -28,10 +32,14 @@ namespace TradingServer
         public List<Symbol> Symbols { get; set; } = new List<Symbol>();
         public List<Department> Departments { get; set; } = new List<Department>();
         public List<NewsItem> News { get; set; } = new List<NewsItem>();
+        public List<MailItem> Mails { get; set; } = new List<MailItem>();
+        public List<Provider> Providers { get; set; } = new List<Provider>();
+        public List<DeliveryItem> DeliveryItems { get; set; } = new List<DeliveryItem>();
 
         /// <summary>
-        /// A login. Username is compared upper-cased, the password as typed. Otp, when set, is the
-        /// code a later step asks for.
+        /// A login. Username is compared upper-cased, the password as typed. Otp, when set, makes
+        /// each login ask for a one-time code, which the server makes and prints (as a text
+        /// message would carry it).
         /// </summary>
         public class User
         {
@@ -40,7 +48,7 @@ namespace TradingServer
             public long ClientId { get; set; }
             public bool TermsAccepted { get; set; } = true;
             public bool ReadOnly { get; set; }
-            public string Otp { get; set; } = "";
+            public bool Otp { get; set; }
         }
 
         public class Client
@@ -104,6 +112,7 @@ namespace TradingServer
             public bool IsDelivery { get; set; }
             public bool Closed { get; set; }
             public bool Fixed { get; set; }
+            public bool Requotable { get; set; }
             public decimal Step { get; set; }
             public string WeeklyOpen { get; set; } = "00:00";
             public string WeeklyClose { get; set; } = "00:00";
@@ -127,6 +136,46 @@ namespace TradingServer
             public string Time { get; set; } = "";
             public string Title { get; set; } = "";
             public string Body { get; set; } = "";
+        }
+
+        /// <summary>
+        /// A mail in a client's inbox at start: from a department (FromDepartment) or a user
+        /// (FromUsername), to a username; Time is "yyyy-MM-dd HH:mm:ss" in server time.
+        /// </summary>
+        public class MailItem
+        {
+            public long FromDepartment { get; set; }
+            public string FromUsername { get; set; } = "";
+            public string To { get; set; } = "";
+            public string Time { get; set; } = "";
+            public string Subject { get; set; } = "";
+            public string Body { get; set; } = "";
+        }
+
+        public class Provider
+        {
+            public long Id { get; set; }
+            public string Name { get; set; } = "";
+            public string Description { get; set; } = "";
+            public string Email { get; set; } = "";
+            public string Mobile { get; set; } = "";
+            public string Address { get; set; } = "";
+        }
+
+        /// <summary>
+        /// A deliverable item of a symbol: Weight is the amount of the symbol one piece takes.
+        /// </summary>
+        public class DeliveryItem
+        {
+            public long Id { get; set; }
+            public int SymbolId { get; set; }
+            public long ProviderId { get; set; }
+            public string Name { get; set; } = "";
+            public string Description { get; set; } = "";
+            public string Image { get; set; } = "";
+            public decimal Weight { get; set; } = 1;
+            public decimal Markup { get; set; }
+            public long Stock { get; set; } = 100;
         }
     }
 }

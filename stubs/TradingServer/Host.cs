@@ -1,8 +1,9 @@
 // Stand-in for the broker's trading server and its web services (the app's ClientSession talks to
 // it over TCP, and fetches the broker list from it over HTTP). It listens on 127.0.0.1 only: the
-// TCP port takes the app's sessions, the HTTP port serves the broker list. A market loop moves the
-// prices and pushes them, with the time, highs and lows, candles and the handshake, to every
-// session that has asked for START_MARKET.
+// TCP port takes the app's sessions, the HTTP port serves the broker list, the demo-account web
+// service, the news feeds and the card gateway (Gateway). A market loop moves the prices and
+// pushes them, with the time, highs and lows, candles and the handshake, to every session that
+// has asked for START_MARKET.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,13 +26,20 @@ namespace TradingServer
 
         public State State { get; }
 
+        /// <summary>The card-payment gateway; a test sets an order paid with Gateway.SetPaid.</summary>
+        public Gateway Gateway { get; }
+
         public int TcpPort { get; }
 
         public int HttpPort => http.Port;
 
+        /// <summary>While set, no handshake is pushed (as when the server stalls), so the app's watchdog reconnects.</summary>
+        public bool HandshakePaused { get; set; }
+
         Host(int tcpPort, int httpPort, string dataFilePath)
         {
             State = new State(dataFilePath);
+            Gateway = new Gateway(State.Data);
             listener = new TcpListener(IPAddress.Loopback, tcpPort);
             listener.Start();
             TcpPort = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -106,7 +114,7 @@ namespace TradingServer
                 }
                 foreach (var push in step.Pushes)
                     Publish(push);
-                if ((DateTime.UtcNow - lastShake).TotalMilliseconds >= State.Data.HandshakeMs)
+                if (!HandshakePaused && (DateTime.UtcNow - lastShake).TotalMilliseconds >= State.Data.HandshakeMs)
                 {
                     lastShake = DateTime.UtcNow;
                     foreach (var s in Streaming())
@@ -122,15 +130,60 @@ namespace TradingServer
         }
 
         /// <summary>
-        /// Sends a push to every session that shows its account.
+        /// Sends a push to every session that shows its account (or, for a push to a client, that
+        /// the client is logged in on; or to every logged-in session).
         /// </summary>
         public void Publish(Push push)
         {
             List<Session> targets;
             lock (sessions)
-                targets = sessions.Where(s => s.AccountId == push.AccountId && !s.Closed).ToList();
+                targets = sessions.Where(s => !s.Closed && (push.ToAll ? s.ClientId != 0 : push.ClientId != 0 ? s.ClientId == push.ClientId : s.AccountId == push.AccountId)).ToList();
             foreach (var s in targets)
                 s.Send(s.Rows(push.Token, push.Params));
+        }
+
+        /// <summary>
+        /// Publishes a news item now: NEWS goes to every logged-in session, and the feeds carry it.
+        /// </summary>
+        public void AddNews(string title, string body)
+        {
+            Publish(State.AddNews(title, body));
+        }
+
+        /// <summary>
+        /// ROUT_SERVER to every logged-in session: log in again at this server's address.
+        /// </summary>
+        public void Reroute()
+        {
+            Publish(new Push { ToAll = true, Token = Tokens.RoutServer, Params = new List<string> { "127.0.0.1", TcpPort.ToString() } });
+        }
+
+        /// <summary>
+        /// DISCONNECT to the sessions of a user ("1": another session took the login, else "0"),
+        /// then closes them, as the dealer ending a session would.
+        /// </summary>
+        public void Disconnect(string username, bool otherSession)
+        {
+            List<Session> targets;
+            lock (sessions)
+                targets = sessions.Where(s => !s.Closed && s.Username == (username ?? "").ToUpperInvariant()).ToList();
+            foreach (var s in targets)
+            {
+                s.Send(s.Rows(Tokens.Disconnect, new List<string> { otherSession ? "1" : "0" }));
+                s.Close();
+            }
+        }
+
+        /// <summary>
+        /// A mail from a department to a user (the desk writing); a session of the user gets
+        /// NEW_MAIL. False when the user is unknown.
+        /// </summary>
+        public bool SendMail(long departmentId, string toUsername, string subject, string body)
+        {
+            var push = State.MailFromDepartment(departmentId, toUsername, subject, body);
+            if (push != null)
+                Publish(push);
+            return push != null;
         }
 
         public void Dispose()

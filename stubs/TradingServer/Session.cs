@@ -60,6 +60,37 @@ namespace TradingServer
         public const string GetChartData = @"34MWV)sEURr7Q$hJQB-a4399=";
         public const string GetSymbolHalfTick = @"Fb+GiSd:'WM]@X/pAh/L#bj:FN";
         public const string GetDeliveryItems = @"![r)e$ux(]00v^n,.1#=p6^f(F";
+        public const string GetPrivs = @"PtY[gj(mU.h$Bel31iEl*2h,pC";
+        public const string GetSymbolHistoryScroll = @">>.h-.YgCf+rL1s)p-N+`xn.-?";
+        public const string SubmitOtp = @"gnYJfHagnmtfFbiser.hdr6ACe1";
+        public const string SendOtp = @"HRJ9Hagnmtilmi$er.oduOAC*0";
+        public const string ChangePassword = @"WEqjeeJaR-<JomBuMwHe<'nSlh";
+        public const string OrderAudit = @"':tMoMR)&Cr72IN9p4r9Lw-)s4";
+        public const string AcceptOrder = @"wcTV8Mfl)PE'H^LDtwUOW(19).";
+        public const string RejectOrder = @"EQRe$D&<VNU>qdSFa/&6ct?]f$";
+        public const string GetStmtAccounts = @".DVQa+=!er;4t1E@=wSO,p#f`6";
+        public const string GetStmtAccTrans = @"sJ`C5VQIZd&.)%Qu4?oK5k',uj";
+        public const string GetStmtAccPos = @"ix2[XvF%n/6VaOq&udfcSH%$@E";
+        public const string NewAlert = @"e&E,+?9%[sx]]x@ZkvZtE:(_J2";
+        public const string UpdateAlert = @"05er:4(KK<19Tl+lLqcmiOCiZ5";
+        public const string DeleteAlert = @"v>[hY6EBbmwOuIEthcJa?vYK$k";
+        public const string AlertHit = @"a2r^qw2w4d4d5d4rew./mP=$bl";
+        public const string GetMail = @"XT&LfToh]S&+WP5a[wBzheP79)";
+        public const string DeleteMail = @"[g&ctIfZ1.gXMdJA?>ccWD)@3]";
+        public const string SendMailToUn = @"Z!cNlr\t18lub&>6#)c\q,q[e6";
+        public const string SendMailToDep = @"DfQWc1KWc4Z#@1ADcgB^7Y";
+        public const string NewMail = @"*q7n9_1Fr1ej>:d9'+C;S2[3tw";
+        public const string News = @"Jymvn45RFGeds/u&tyGF3";
+        public const string OnlinePaymentTrans = @"a]l(1s%W((40vcnn!Wbnne1#=";
+        public const string SentDelivery = @"FRWvb$orZtilmizerd!duOAC*9";
+        public const string GetSymDelItem = @"LNHHg$9aRaBmBnmVneirHRAC^8";
+        public const string GetAllDeliveryItem = @"DVSYg$5aRawaBnmVneiHrRAC^8";
+        public const string GetAllProvider = @"BFSYH$5aZacdklznei!HrRAC^8";
+        public const string GetFixedOrder = @"b3s&8ye{FKhlIoeoel./mP=$bl";
+        public const string NewFixedOrder = @"3<tdrSwaZacFLBznei!grRAC<5";
+        public const string NewFixed = @"6?fgyrwiDeSFLBznei!grRAC<5";
+        public const string RoutServer = @"/eC*J5)u1N7itLb8$-8S`L4kfw";
+        public const string Disconnect = @"I@?`9P1Eonfmpr]Cxq-ro!i>RT";
     }
 
     /// <summary>
@@ -79,6 +110,13 @@ namespace TradingServer
         readonly object writeLock = new object();
         string sid = "0";
         User user;
+        bool otpPassed;
+
+        /// <summary>The client logged in here (0 before the login, and its one-time code, are done).</summary>
+        public long ClientId => user != null && otpPassed ? user.ClientId : 0;
+
+        /// <summary>The username logged in here, upper-cased, or null.</summary>
+        public string Username => user?.Username.ToUpperInvariant();
 
         /// <summary>The account the app last asked about; pushes for it come here.</summary>
         public long AccountId { get; private set; }
@@ -131,6 +169,8 @@ namespace TradingServer
             catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is SocketException)
             {
             }
+            if (user != null)
+                Console.WriteLine("TradingServer: session " + sid + " of " + user.Username + " ended");
             Close();
         }
 
@@ -170,9 +210,9 @@ namespace TradingServer
         /// </summary>
         void Answer(string key, List<string> p, List<Push> pushes)
         {
-            if (key != Tokens.Login && user == null)
+            if (key != Tokens.Login && (user == null || (!otpPassed && key != Tokens.SubmitOtp && key != Tokens.SendOtp)))
             {
-                Console.Error.WriteLine("TradingServer: request before login");
+                Console.Error.WriteLine(user == null ? "TradingServer: request before login" : "TradingServer: request before the login code");
                 Send(Rows(Tokens.NoRows, null));
                 return;
             }
@@ -186,8 +226,40 @@ namespace TradingServer
                         return;
                     }
                     sid = state.NewSid().ToString(CultureInfo.InvariantCulture);
+                    otpPassed = !user.Otp;
+                    Console.WriteLine("TradingServer: session " + sid + " logged in as " + user.Username);
+                    if (user.Otp)
+                        state.NewOtp(user);
                     Reply(state.LoginRow(user, long.Parse(sid, CultureInfo.InvariantCulture)));
                     return;
+                case Tokens.SubmitOtp:
+                {
+                    // The login reply's layout again, field 36 saying whether the code was right.
+                    var row = state.LoginRow(user, long.Parse(sid, CultureInfo.InvariantCulture));
+                    otpPassed = otpPassed || state.CheckOtp(user, p[0]);
+                    row[36] = otpPassed ? "1" : "0";
+                    Reply(row);
+                    return;
+                }
+                case Tokens.SendOtp:
+                    state.NewOtp(user);
+                    Reply(new List<string> { "1" });
+                    return;
+                case Tokens.ChangePassword:
+                    Reply(new List<string> { state.ChangePassword(user, p[2], p[3]) });
+                    return;
+                case Tokens.GetPrivs:
+                    List(state.Privs(Long(p[0])));
+                    return;
+                case Tokens.GetSymbolHistoryScroll:
+                {
+                    var bars = state.ScrollHistory(Int(p[0]), Int(p[1]), p[2], p[3]);
+                    if (bars == null)
+                        Send(Rows(Tokens.NoRows, null));
+                    else
+                        Reply(bars);
+                    return;
+                }
                 case Tokens.AcceptTerms:
                     state.AcceptTerms(user.ClientId);
                     Reply(new List<string> { "1" });
@@ -227,16 +299,95 @@ namespace TradingServer
                     Reply(state.NewsBody(p[0]));
                     return;
                 case Tokens.GetAllMails:
-                case Tokens.GetAllAlerts:
-                case Tokens.GetDeliveryItems:
-                    List(new List<string>());
+                    List(state.Mails(user.ClientId));
                     return;
+                case Tokens.GetMail:
+                    Reply(state.MailBody(user.ClientId, p[2]));
+                    return;
+                case Tokens.DeleteMail:
+                    Reply(state.DeleteMail(user.ClientId, p[2]));
+                    return;
+                case Tokens.SendMailToUn:
+                    Reply(state.SendMailToUsers(user, p[3], p[4], p[5], pushes));
+                    return;
+                case Tokens.SendMailToDep:
+                    Reply(state.SendMailToDepartments(user, p[2], p[3], p[4]));
+                    return;
+                case Tokens.GetAllAlerts:
+                    AccountId = Long(p[1]);
+                    List(state.Alerts(AccountId));
+                    return;
+                case Tokens.NewAlert:
+                    Reply(state.NewAlert(Long(p[1]), Int(p[2]), Int(p[3]), State.Dec(p[4]), p.Count > 5 ? Int(p[5]) : 0, pushes));
+                    return;
+                case Tokens.UpdateAlert:
+                    Reply(state.UpdateAlert(Long(p[1]), Long(p[2]), Int(p[3]), Int(p[4]), State.Dec(p[5]), p[6] == "1", Int(p[7])));
+                    return;
+                case Tokens.DeleteAlert:
+                    Reply(state.DeleteAlert(Long(p[1]), Long(p[2])));
+                    return;
+                case Tokens.GetDeliveryItems:
+                    List(state.DeliveryItems(Int(p[0])));
+                    return;
+                case Tokens.GetAllDeliveryItem:
+                    List(state.AllDeliveryItems());
+                    return;
+                case Tokens.GetSymDelItem:
+                    List(state.SymbolDeliveryItems(Int(p[0])));
+                    return;
+                case Tokens.GetAllProvider:
+                    List(state.Providers());
+                    return;
+                case Tokens.GetFixedOrder:
+                    List(state.FixedOrders(Long(p[1])));
+                    return;
+                case Tokens.NewFixedOrder:
+                    Reply(state.NewFixedOrder(Long(p[1]), Int(p[2]), State.Dec(p[3]), p[9], pushes));
+                    return;
+                case Tokens.SentDelivery:
+                    // p[13] is the position, or with p[17] "1" the fixing order, delivered from.
+                    Reply(new List<string> { state.Deliver(Long(p[1]), Long(p[13]), State.Dec(p[4]), p[12], Long(p[14]), p[11], pushes, p[17] == "1").ToString(CultureInfo.InvariantCulture) });
+                    return;
+                case Tokens.AcceptOrder:
+                    Reply(state.AcceptRequote(Long(p[1]), Long(p[2]), pushes));
+                    return;
+                case Tokens.RejectOrder:
+                    Reply(state.RejectRequote(Long(p[1]), Long(p[2])));
+                    return;
+                case Tokens.GetStmtAccounts:
+                    Reply(state.StatementSummary(Long(p[0]), Long(p[1]), p[2], p[3]));
+                    return;
+                case Tokens.GetStmtAccTrans:
+                    List(state.StatementTransactions(Long(p[1]), p[2], p[3]));
+                    return;
+                case Tokens.GetStmtAccPos:
+                    List(state.StatementPositions(Long(p[1]), p[3]));
+                    return;
+                case Tokens.OnlinePaymentTrans:
+                {
+                    // Booked only for a gateway order that is paid and not yet booked; the
+                    // description ends with the gateway's order reference.
+                    const string prefix = "Online Payment-";
+                    var reference = p[3].StartsWith(prefix, StringComparison.Ordinal) ? p[3].Substring(prefix.Length) : "";
+                    var amount = State.Dec(p[2]);
+                    long booked = host.Gateway.TakeForBooking(reference, amount) ? state.BookDeposit(Long(p[0]), Long(p[1]), amount, p[3], pushes) : -1;
+                    Reply(new List<string> { booked.ToString(CultureInfo.InvariantCulture) });
+                    return;
+                }
                 case Tokens.StartMarket:
                     Send(Rows(Tokens.NoRows, null));
                     Streaming = true;
                     return;
                 case Tokens.NewOrder:
-                    Reply(state.NewOrder(Long(p[1]), Int(p[2]), Int(p[3]), State.Dec(p[4]), p[11], pushes));
+                    if (p[10] == "DeliveryFromMobileLite")
+                    {
+                        // The cart's delivery of a position (p[12] the pieces, p[13] the position).
+                        var id = state.Deliver(Long(p[1]), Long(p[13]), State.Dec(p[4]), p[12], Long(p[14]), p[11], pushes);
+                        Reply(id > 0 ? new List<string> { id.ToString(CultureInfo.InvariantCulture), "2", state.Now.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture), p[4], "1", "", p[2], p[10] }
+                            : new List<string> { id.ToString(CultureInfo.InvariantCulture), "0" });
+                        return;
+                    }
+                    Reply(state.NewOrder(Long(p[1]), Int(p[2]), Int(p[3]), State.Dec(p[4]), p[11], pushes, State.Dec(p[5])));
                     return;
                 case Tokens.NewLimitOrder:
                     Reply(state.NewLimit(Long(p[1]), Int(p[2]), Int(p[5]), State.Dec(p[3]), State.Dec(p[4]), p[6], p[7], p[14], pushes));

@@ -2,6 +2,8 @@
 // the prices (a small random walk with its tick history), positions, pending orders, history and
 // each account's booked money, and answers every request from them. Records are built in the
 // layouts the app's handlers read (ServerMessages/*.cs); numbers are written culture-invariantly.
+// Services.cs holds the rest of it: one-time codes, passwords, requotes, statements, alerts,
+// mails, news, fixing orders, delivery, demo accounts and card deposits.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +19,10 @@ namespace TradingServer
     /// </summary>
     public class Push
     {
+        /// <summary>The account whose sessions get it; or, when ClientId is set, that client's sessions; or all with ToAll.</summary>
         public long AccountId;
+        public long ClientId;
+        public bool ToAll;
         public string Token;
         public List<string> Params;
     }
@@ -26,7 +31,7 @@ namespace TradingServer
     /// Everything the server knows. Each public method takes the lock, so sessions and the market
     /// loop may call in from their own threads.
     /// </summary>
-    public class State
+    public partial class State
     {
         public const string Sep = "R,@";
         const string TimeFormat = "dd/MM/yyyy HH:mm:ss";
@@ -113,6 +118,7 @@ namespace TradingServer
                 if (!s.Fixed)
                     SeedTicks(q, now);
             }
+            SeedMails();
         }
 
         // ---------------------------------------------------------------- login and lists
@@ -150,7 +156,7 @@ namespace TradingServer
                 p[20] = Now.ToString(TimeFormat, Inv);
                 p[27] = "3";
                 p[30] = Flag(user.TermsAccepted);
-                p[36] = Flag(!string.IsNullOrEmpty(user.Otp));
+                p[36] = Flag(user.Otp);
                 return p;
             }
         }
@@ -237,7 +243,7 @@ namespace TradingServer
             f[18] = "0";
             f[20] = s.UnitId.ToString(Inv);
             f[21] = "0";
-            f[22] = "0";
+            f[22] = Flag(s.Requotable);
             f[25] = s.Description;
             f[26] = "1";
             f[27] = "1";
@@ -365,34 +371,65 @@ namespace TradingServer
         /// NEW_ORDER: fills at once at the current price (buy at the ask, sell at the bid), or
         /// refuses: -1 no such account, -219 read-only or locked account, -32 unknown symbol,
         /// -5 trading closed, -33 amount out of range, -2 not enough free margin. On an account
-        /// without hedging it first closes opposite positions of the symbol, oldest first.
+        /// without hedging it first closes opposite positions of the symbol, oldest first. A
+        /// requotable symbol does not fill: the order waits for the client to take the current
+        /// price (see Requote), and the reply says it is pending.
         /// </summary>
-        public List<string> NewOrder(long accountId, int symbolId, int side, decimal lots, string note, List<Push> pushes)
+        public List<string> NewOrder(long accountId, int symbolId, int side, decimal lots, string note, List<Push> pushes, decimal asked = 0)
         {
             lock (sync)
             {
-                long code = Refusal(accountId, symbolId, lots, true);
-                var opposite = code == 0 && !books[accountId].A.Hedging
-                    ? positions.Where(x => x.AccountId == accountId && x.SymbolId == symbolId && x.Side == -side).ToList() : new List<Position>();
-                var netted = Math.Min(lots, opposite.Sum(x => x.Amount));
-                if (code == 0 && lots > netted && !HasMoney(accountId, symbolId, lots - netted, netted))
-                    code = -2;
+                long code = OrderRefusal(accountId, symbolId, side, lots);
                 if (code != 0)
                     return new List<string> { code.ToString(Inv), "0" };
                 var price = side == 1 ? quotes[symbolId].Ask : quotes[symbolId].Bid;
-                long ticket = 0;
-                var left = netted;
-                foreach (var x in opposite.TakeWhile(x => left > 0))
-                {
-                    var amount = Math.Min(x.Amount, left);
-                    ticket = ClosePart(x, amount, price, "Closed by the hedging rule", pushes, true);
-                    left -= amount;
-                }
-                if (lots > netted)
-                    ticket = Open(accountId, symbolId, side, lots - netted, price, note, pushes).Ticket;
-                pushes.Add(SummaryPush(accountId));
+                if (quotes[symbolId].S.Requotable)
+                    return Requote(accountId, symbolId, side, lots, asked, note, pushes);
+                var ticket = Fill(accountId, symbolId, side, lots, price, note, pushes);
                 return new List<string> { ticket.ToString(Inv), "1", Now.ToString(TimeFormat, Inv), Num(lots), side.ToString(Inv), "", symbolId.ToString(Inv) };
             }
+        }
+
+        /// <summary>The refusal code of a market order, 0 when it may fill (-32 on a fixing symbol, see NewFixedOrder).</summary>
+        long OrderRefusal(long accountId, int symbolId, int side, decimal lots)
+        {
+            long code = Refusal(accountId, symbolId, lots, true);
+            if (code == 0 && quotes[symbolId].S.TradingType == 2)
+                code = -32;
+            var opposite = code == 0 ? Opposite(accountId, symbolId, side) : new List<Position>();
+            var netted = Math.Min(lots, opposite.Sum(x => x.Amount));
+            if (code == 0 && lots > netted && !HasMoney(accountId, symbolId, lots - netted, netted))
+                code = -2;
+            return code;
+        }
+
+        /// <summary>On an account without hedging, the opposite positions of the symbol, oldest first.</summary>
+        List<Position> Opposite(long accountId, int symbolId, int side)
+        {
+            return !books[accountId].A.Hedging
+                ? positions.Where(x => x.AccountId == accountId && x.SymbolId == symbolId && x.Side == -side).ToList() : new List<Position>();
+        }
+
+        /// <summary>
+        /// Fills a market order at price: nets opposite positions first (no hedging), opens the
+        /// rest. Returns the last ticket made.
+        /// </summary>
+        long Fill(long accountId, int symbolId, int side, decimal lots, decimal price, string note, List<Push> pushes)
+        {
+            var opposite = Opposite(accountId, symbolId, side);
+            var netted = Math.Min(lots, opposite.Sum(x => x.Amount));
+            long ticket = 0;
+            var left = netted;
+            foreach (var x in opposite.TakeWhile(x => left > 0))
+            {
+                var amount = Math.Min(x.Amount, left);
+                ticket = ClosePart(x, amount, price, "Closed by the hedging rule", pushes, true);
+                left -= amount;
+            }
+            if (lots > netted)
+                ticket = Open(accountId, symbolId, side, lots - netted, price, note, pushes).Ticket;
+            pushes.Add(SummaryPush(accountId));
+            return ticket;
         }
 
         /// <summary>
@@ -928,6 +965,7 @@ namespace TradingServer
                 r.MarketData = r.Moved.Count > 0 ? string.Join(",", data) : null;
                 r.HighLow = hl.Count > 0 ? string.Join(",", hl) : null;
                 FillOrders(r.Pushes);
+                HitAlerts(r.Pushes);
                 return r;
             }
         }
