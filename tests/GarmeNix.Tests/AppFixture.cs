@@ -1,6 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
+using GarmeNix.Responses;
+using GarmeNix.ViewModels;
+using GarmeNix.Views;
 using PhoneHost;
+using Syncfusion.ListView.XForms;
+using Xamarin.Forms;
 using Xunit;
 
 namespace GarmeNix.Tests
@@ -19,7 +25,8 @@ namespace GarmeNix.Tests
         public AppFixture()
         {
             var home = Path.Combine(Path.GetTempPath(), "garmenix-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
+            Directory.CreateDirectory(Path.Combine(home, ".local", "share"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
             Server = TradingServer.Host.Start(0, 0);
@@ -34,7 +41,30 @@ namespace GarmeNix.Tests
         /// </summary>
         public void WaitFor(Func<bool> condition, string what)
         {
-            Assert.True(Phone.WaitUntil(condition, TimeSpan.FromSeconds(20)), "timed out waiting for " + what);
+            Assert.True(Phone.WaitUntil(condition, TimeSpan.FromSeconds(20)), "timed out waiting for " + what
+                 + " on " + Phone.VisiblePage?.GetType().Name + "; dialogs: " + string.Join(" | ", Phone.Dialogs.Select(d => d.Title + ": " + d.Message)) + "; errors: " + string.Join(" | ", Phone.Errors.Select(e => e.ToString())));
+        }
+
+        /// <summary>
+        /// On the login page: picks the broker from the broker list, types the username and password and
+        /// taps Login, as a user does.
+        /// </summary>
+        public void TypeLogin(string username, string password, string broker = "GarmeNix Demo")
+        {
+            WaitFor(() => Phone.VisiblePage is LoginPage, "the login page");
+            Phone.InvokeOnMainThread(() => ((LoginViewModel)Phone.VisiblePage.BindingContext).SelectServerCommand.Execute(null));
+            WaitFor(() => Phone.VisiblePage is SelectServerPage, "the broker list");
+            Phone.InvokeOnMainThread(() => Ui.Find<SearchBar>(Phone.VisiblePage).Text = broker);
+            WaitFor(() => Ui.Rows(Ui.Find<SfListView>(Phone.VisiblePage)).Any(row => (row as Server)?.CompanyName == broker), "the broker found");
+            Phone.InvokeOnMainThread(() => Ui.TapRow(Ui.Find<SfListView>(Phone.VisiblePage), item => (item as Server)?.CompanyName == broker));
+            WaitFor(() => Phone.VisiblePage is LoginPage page && ((LoginViewModel)page.BindingContext).ServerUsersInfoList != null, "the broker's saved logins");
+            Phone.InvokeOnMainThread(() =>
+            {
+                var page = Phone.VisiblePage;
+                Ui.Find<Entry>(page, e => e.Placeholder == "Username").Text = username;
+                Ui.Find<Entry>(page, e => e.IsPassword).Text = password;
+                Ui.Tap(Ui.Find<Button>(page, b => b.Text == "Login"));
+            });
         }
 
         public void Dispose()

@@ -30,13 +30,15 @@ namespace GarmeNix.Responses
 
         /// <summary>
         /// The key is read from the logged-in client on every access, not from a stored field, so
-        /// it reflects whoever is logged in when the row is saved or loaded.
+        /// it reflects whoever is logged in when the row is saved or loaded; the empty setter only
+        /// lets SQLite map the column.
         /// </summary>
         [PrimaryKey]
         [Column("LoginId")]
         public string LoginId
         {
             get { return VertexAppManager.Instance.ClientService.LoginClientID.ToString(); }
+            set { }
         }
 
 

@@ -131,6 +131,7 @@ namespace GarmeNix.ViewModels
         /// </summary>
         private async void SelectServerClicked()
         {
+            await VertexAppManager.Instance.Navigation.PushAsync(new SelectServerPage(this));
         }
 
         //Method to check email format is correct or not.

@@ -103,7 +103,7 @@ namespace GarmeNix.ViewModels
 
         private async void SelectServerClicked()
         {
-            
+            await VertexAppManager.Instance.Navigation.PushAsync(new SelectServerPage(this));
         }
 
         

@@ -392,6 +392,7 @@ namespace GarmeNix.ViewModels
 
         async void SelectServerClicked()
         {
+            await VertexAppManager.Instance.Navigation.PushAsync(new SelectServerPage(this));
         }
 
         public async void CreateDemoClicked()

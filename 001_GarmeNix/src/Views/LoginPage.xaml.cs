@@ -112,6 +112,7 @@ namespace GarmeNix.Views
 
         public async void FillData()
         {
+            LoginViewModel.AllUsersInfoList = VertexAppManager.Instance.DBConn.SelectUsernames();
         }
 
         private void Label_Focused(object sender, FocusEventArgs e)

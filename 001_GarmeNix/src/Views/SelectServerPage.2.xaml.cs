@@ -219,7 +219,7 @@ namespace GarmeNix.Views
                 IsStickyHeader = true,
                 ItemSpacing = new Thickness(6),
                 SelectionGesture = TouchGesture.Tap,
-                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.None,
+                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single,
                 VerticalOptions = LayoutOptions.StartAndExpand
             };
             Grid.SetRow(list, 2);
