@@ -67,6 +67,45 @@ namespace GarmeNix.Tests
             });
         }
 
+        /// <summary>
+        /// Whether the menu (the flyout with its tabs) is the page on top of the app's navigation.
+        /// </summary>
+        public static bool InMenu => Phone.App.MainPage is NavigationPage nav && nav.CurrentPage is FlyoutPage1;
+
+        /// <summary>
+        /// Brings the app to the menu of this user on this broker, with the quotes loaded: closes the pages a
+        /// test left open, logs out another user through the menu, and logs in through the login page.
+        /// </summary>
+        public void LogIn(string username = "demo", string password = "demo", string broker = "GarmeNix Demo")
+        {
+            Phone.InvokeAsync(async () =>
+            {
+                var navigation = Phone.App.MainPage.Navigation;
+                while (navigation.ModalStack.Count > 0)
+                {
+                    await navigation.PopModalAsync(false);
+                }
+                if (navigation.NavigationStack.Count > 1 && navigation.NavigationStack[0] is FlyoutPage1)
+                {
+                    await navigation.PopToRootAsync(false);
+                }
+            }).Wait();
+            var same = Phone.InvokeOnMainThread(() => InMenu && VertexAppManager.Instance.ClientService?.IsConnectedToServer == true
+                && string.Equals(VertexAppManager.Instance.CurrentUserData?.Username, username, StringComparison.OrdinalIgnoreCase)
+                && VertexAppManager.Instance.SelectedServer?.CompanyName == broker);
+            if (same)
+            {
+                return;
+            }
+            if (Phone.InvokeOnMainThread(() => InMenu))
+            {
+                Phone.QueueAnswer(Phone.InvokeOnMainThread(() => Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current.GetValue("Yes")));
+                Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.LogoutCommand.Execute(null));
+            }
+            TypeLogin(username, password, broker);
+            WaitFor(() => InMenu && VertexAppManager.Instance.DataBuffer.SymbolsBuffer?.Count > 0, "the menu with the quotes");
+        }
+
         public void Dispose()
         {
             Server.Dispose();

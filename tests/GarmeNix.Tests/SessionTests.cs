@@ -1,6 +1,4 @@
-using GarmeNix.Views;
 using PhoneHost;
-using Xamarin.Forms;
 using Xunit;
 
 namespace GarmeNix.Tests
@@ -21,9 +19,8 @@ namespace GarmeNix.Tests
         [Fact]
         public void LoginShowsTheMenuWithTheAccountsQuotes()
         {
-            app.TypeLogin("demo", "demo");
-            app.WaitFor(() => Phone.App.MainPage is NavigationPage nav && nav.CurrentPage is FlyoutPage1, "the menu");
-            app.WaitFor(() => VertexAppManager.Instance.DataBuffer.SymbolsBuffer?.Count > 0, "the quotes");
+            app.LogIn("demo", "demo");
+            Assert.True(Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Count) >= app.Server.State.Data.Symbols.Count - 1);
         }
     }
 }
