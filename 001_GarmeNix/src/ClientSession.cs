@@ -1603,13 +1603,16 @@ namespace GarmeNix
 
                     if (CurrentClientRequest == null)
                         return;
+                    // Waiting is set before the send: the reply is read on another thread and may
+                    // arrive before Send returns.
+                    this.IsWaiting = true;
                     if (CurrentClientRequest.Send())
                     {                        
-                        this.IsWaiting = true;
                         this.CurrentClientRequest.WaitingResult = true;
                     }
                     else
                     {
+                        this.IsWaiting = false;
                         App.ToastMSG(LocalizationResourceManager.Current.GetValue("YouAreCurrentlyOffline"), true, true);
                         App.SaveInJournal(string.Format("You are currently offline for {0}: {1}", VertexAppManager.Instance.LoginViewModel.UserInfo.Username, VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID));
                         Acr.UserDialogs.UserDialogs.Instance.HideLoading();
@@ -1638,13 +1641,14 @@ namespace GarmeNix
             if (Queue.Count == 0 && !IsWaiting)
             {
                 this.CurrentClientRequest = ClientRequest;
+                this.IsWaiting = true;
                 if (ClientRequest.Send())
                 {
-                    this.IsWaiting = true;
                     ClientRequest.WaitingResult = true;
                 }
                 else
                 {
+                    this.IsWaiting = false;
                     App.ToastMSG(LocalizationResourceManager.Current.GetValue("YouAreCurrentlyOffline"), true, true);
                     App.SaveInJournal(string.Format("You are currently offline for {0}: {1}", VertexAppManager.Instance.LoginViewModel.UserInfo.Username, VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID));
                     Acr.UserDialogs.UserDialogs.Instance.HideLoading();

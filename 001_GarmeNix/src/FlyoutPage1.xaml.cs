@@ -209,6 +209,12 @@ namespace GarmeNix
 
                 mainselectd = false;
             }
+            else if (item.Name.Equals(LocalizationResourceManager.Current.GetValue("StatementReport")))
+            {
+                VertexAppManager.Instance.Navigation.PushAsync(new StatementPage(), true);
+
+                mainselectd = false;
+            }
             else if (item.Name.Equals(LocalizationResourceManager.Current.GetValue("MenuJournal")))
             {
                 if (JournalPage == null)

@@ -24,7 +24,7 @@ namespace GarmeNix
 
         public Syncfusion.ListView.XForms.SfListView ListView;
 
-        private FlyoutPage1FlyoutViewModel ViewModel = new FlyoutPage1FlyoutViewModel();
+        private FlyoutPage1FlyoutViewModel ViewModel = VertexAppManager.Instance.FlyoutPage1FlyoutViewModel;
 
         public UserInfo UserInfo;
 
@@ -41,8 +41,9 @@ namespace GarmeNix
             Title = "Menu Page";
             BindingContext = ViewModel;
 
-            // Registers this page and its view model with the shared manager so other code can
-            // reach them; a new instance replaces the earlier one.
+            // Registers this page with the shared manager so other code can reach it; a new
+            // instance replaces the earlier one. The view model is the manager's own, so the menu
+            // the symbols handler built stays.
             VertexAppManager.Instance.FlyoutPage1Flyout = this;
             VertexAppManager.Instance.FlyoutPage1FlyoutViewModel = ViewModel;
 

@@ -126,40 +126,40 @@ namespace GarmeNix
         {
             DatePickerImage.IsVisible = false;
             HistoryPageViewModel.IsDateTimePickerEnabled = false;
-            preSelectedIndex = 1;
-            // A request is sent only when the tab's current index differs from this range's index.
+            // A request is sent only when the range picked differs from the one shown before.
             if (HistoryTab.SelectedIndex != preSelectedIndex)
             {
                 VertexAppManager.Instance.DataBuffer.HistoryBuffer.Clear();
                 HistoryPageViewModel.IsDisplayListEmpty = true;
                 VertexAppManager.Instance.ClientService.GetAccountHistory("", "", 7);
             }
+            preSelectedIndex = 1;
         }
 
         private void LastMonthHistory()
         {
             DatePickerImage.IsVisible = false;
             HistoryPageViewModel.IsDateTimePickerEnabled = false;
-            preSelectedIndex = 2;
             if (HistoryTab.SelectedIndex != preSelectedIndex)
             {
                 VertexAppManager.Instance.DataBuffer.HistoryBuffer.Clear();
                 HistoryPageViewModel.IsDisplayListEmpty = true;
                 VertexAppManager.Instance.ClientService.GetAccountHistory("", "", 30);
             }
+            preSelectedIndex = 2;
         }
 
         private void AllHistory()
         {
             DatePickerImage.IsVisible = false;
             HistoryPageViewModel.IsDateTimePickerEnabled = false;
-            preSelectedIndex = 3;
             if (HistoryTab.SelectedIndex != preSelectedIndex)
             {
                 VertexAppManager.Instance.DataBuffer.HistoryBuffer.Clear();
                 HistoryPageViewModel.IsDisplayListEmpty = true;
                 VertexAppManager.Instance.ClientService.GetAccountHistory("", "", -1);
             }
+            preSelectedIndex = 3;
         }
 
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
@@ -210,7 +210,6 @@ namespace GarmeNix
         private void CustomTapped()
         {
             DatePickerImage.IsVisible = true;
-            preSelectedIndex = 4;
             if (HistoryTab.SelectedIndex != preSelectedIndex)
             {
                 VertexAppManager.Instance.DataBuffer.HistoryBuffer.Clear();
@@ -219,6 +218,7 @@ namespace GarmeNix
                 HistoryPageViewModel.IsDateTimePickerEnabled = true;
                 SetDateTimeDefaultValue();
             }
+            preSelectedIndex = 4;
         }
 
         private void OnDateSelected(object sender, DateChangedEventArgs e)

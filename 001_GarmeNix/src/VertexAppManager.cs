@@ -31,10 +31,17 @@ namespace GarmeNix
             }
         }
 
+        VertexAppManager()
+        {
+            DBConn = new SqliteDB();
+        }
+
         /// <summary>
         /// Ends the session and drops every page, view model and buffer, so the next use of
-        /// Instance starts from nothing. The broker list is app data, not session data: the new
-        /// instance keeps it, so the login page can still offer the brokers.
+        /// Instance starts from nothing. The broker list, the language and the local store are app
+        /// data, not session data: the new instance keeps them, so the login page can still offer
+        /// the brokers, the next session's pages (the chart's among them) read the language applied
+        /// at start, and the store stays one connection to its file.
         /// </summary>
         public void KillInstance()
         {
@@ -43,9 +50,16 @@ namespace GarmeNix
             {
                 if (_instance == this)
                 {
-                    _instance = new VertexAppManager { Servers = Servers };
+                    _instance = new VertexAppManager(this);
                 }
             }
+        }
+
+        VertexAppManager(VertexAppManager last)
+        {
+            Servers = last.Servers;
+            SelectedLanguage = last.SelectedLanguage;
+            DBConn = last.DBConn;
         }
 
         /// <summary>
@@ -58,7 +72,7 @@ namespace GarmeNix
         }
 
         public Buffers DataBuffer { get; set; } = new Buffers();
-        public SqliteDB DBConn { get; set; } = new SqliteDB();
+        public SqliteDB DBConn { get; set; }
 
         /// <summary>
         /// The trading session with the broker's server.
@@ -110,7 +124,7 @@ namespace GarmeNix
         public BloomNewsPage BloomNewsPage { get; set; }
         public NewsOptionPage NewsOptionPage { get; set; }
 
-        public FlyoutPage1FlyoutViewModel FlyoutPage1FlyoutViewModel { get; set; }
+        public FlyoutPage1FlyoutViewModel FlyoutPage1FlyoutViewModel { get; set; } = new FlyoutPage1FlyoutViewModel();
         public ViewModels.QuoteViewModel QuoteViewModel { get; set; }
         public ViewModels.TradeViewModel TradeViewModel { get; set; }
         public ViewModels.NetTradeViewModel NetTradeViewModel { get; set; }

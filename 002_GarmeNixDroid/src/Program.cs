@@ -12,7 +12,8 @@ namespace GarmeNix.Droid
     {
         /// <summary>
         /// The broker-list address is the first argument, else the environment variable GARMENIX_SERVERS_URL;
-        /// without either, the address stored by an earlier run stays.
+        /// the news feeds are read from the same host under /news, the brokers' logos under /CompaniesLogo. Without either, the addresses stored by an
+        /// earlier run stay.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -20,6 +21,8 @@ namespace GarmeNix.Droid
             if (!string.IsNullOrEmpty(serversUrl))
             {
                 Xamarin.Essentials.Preferences.Set("ServersListUrl", serversUrl);
+                Xamarin.Essentials.Preferences.Set("NewsFeedsUrl", new Uri(new Uri(serversUrl), "/news").ToString());
+                Xamarin.Essentials.Preferences.Set("CompaniesLogoUrl", new Uri(new Uri(serversUrl), "/CompaniesLogo").ToString());
             }
             Phone.Start();
             Phone.LaunchApp(() => new App());

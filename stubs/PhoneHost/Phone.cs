@@ -208,6 +208,17 @@ namespace PhoneHost
         }
 
         /// <summary>
+        /// Drops the queued answers that no dialog took.
+        /// </summary>
+        public static void ClearAnswers()
+        {
+            lock (Gate)
+            {
+                Answers.Clear();
+            }
+        }
+
+        /// <summary>
         /// Runs the action later on the main thread.
         /// </summary>
         public static void BeginInvokeOnMainThread(Action action)

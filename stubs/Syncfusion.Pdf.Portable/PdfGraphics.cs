@@ -90,7 +90,7 @@ namespace Syncfusion.Pdf.Graphics
 
     /// <summary>
     /// A TrueType font read from a stream (read from its start, so one stream can make several
-    /// fonts).
+    /// fonts); without a stream, the machine's sans-serif.
     /// </summary>
     public class PdfTrueTypeFont : PdfFont
     {
@@ -106,7 +106,9 @@ namespace Syncfusion.Pdf.Graphics
         {
             if (fontStream == null)
             {
-                throw new ArgumentNullException(nameof(fontStream));
+                // No font file in the app (its embedded font is missing): the machine's sans-serif.
+                familyName = PdfFontFamily.Helvetica.ToString();
+                return;
             }
             if (fontStream.CanSeek)
             {

@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion's SfComboBox (Syncfusion.SfComboBox.XForms): a Xamarin.Forms Picker over
 // DataSource (shown through DisplayMemberPath); SelectedIndex, SelectedItem and Text follow the
-// pick, and SelectionChanged is raised. TextSize sets the Picker's font size; the other look
+// pick (a SelectedItem that DataSource does not hold is kept, with nothing shown picked), and
+// SelectionChanged is raised. TextSize sets the Picker's font size; the other look
 // settings (border, drop-down and watermark colours, drop-down button) are kept only.
 using System;
 using System.Collections;
@@ -54,7 +55,7 @@ namespace Syncfusion.XForms.ComboBox
 
         public static readonly BindableProperty SelectedItemProperty =
             BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SfComboBox), null, BindingMode.TwoWay,
-                propertyChanged: (b, o, n) => ((SfComboBox)b).picker.SelectedItem = n);
+                propertyChanged: (b, o, n) => { if (n == null || ((SfComboBox)b).picker.ItemsSource?.Cast<object>().Contains(n) == true) ((SfComboBox)b).picker.SelectedItem = n; });
 
         public static readonly BindableProperty TextProperty =
             BindableProperty.Create(nameof(Text), typeof(string), typeof(SfComboBox), string.Empty, BindingMode.TwoWay);
@@ -192,7 +193,8 @@ namespace Syncfusion.XForms.ComboBox
 
         /// <summary>
         /// Lists the new items and selects again the item (or, failing that, the index) that was
-        /// selected; SelectionChanged is raised only if that gives another item.
+        /// selected; SelectionChanged is raised only if that gives another item. An item not in
+        /// the list that selects nothing stays SelectedItem.
         /// </summary>
         void OnDataSourceChanged()
         {
@@ -210,7 +212,8 @@ namespace Syncfusion.XForms.ComboBox
                 picker.SelectedIndex = items == null ? -1 : Math.Min(index, items.Count - 1);
             }
             updating = false;
-            Follow(!Equals(item, picker.SelectedItem));
+            if (item == null || picker.SelectedItem != null)
+                Follow(!Equals(item, picker.SelectedItem));
         }
 
         void Follow(bool raise)

@@ -120,12 +120,12 @@ namespace Syncfusion.SfNumericUpDown.XForms
     }
 
     /// <summary>
-    /// A number box with spin buttons. Value is null or a double within [Minimum, Maximum].
+    /// A number box with spin buttons. Value (0 at first) is null or a double within [Minimum, Maximum].
     /// </summary>
     public class SfNumericUpDown : ContentView
     {
         public static readonly BindableProperty ValueProperty =
-            BindableProperty.Create(nameof(Value), typeof(object), typeof(SfNumericUpDown), null, BindingMode.TwoWay,
+            BindableProperty.Create(nameof(Value), typeof(object), typeof(SfNumericUpDown), 0d, BindingMode.TwoWay,
                 propertyChanged: (b, o, n) => ((SfNumericUpDown)b).OnValueChanged(o, n),
                 coerceValue: (b, v) => ((SfNumericUpDown)b).Clamp(v));
 

@@ -114,6 +114,7 @@ namespace TradingServer
             public bool Fixed { get; set; }
             public bool Requotable { get; set; }
             public decimal Step { get; set; }
+            public long TickPip { get; set; } = 1;
             public string WeeklyOpen { get; set; } = "00:00";
             public string WeeklyClose { get; set; } = "00:00";
             public string OpenDay { get; set; } = "0";

@@ -87,7 +87,7 @@ namespace TradingServer
 
         /// <summary>
         /// Each tick: MARKET_DATA, NEW_HIGH_LOW when a day's high or low moved, the 30-minute
-        /// candles that closed, the candle of the chart each session shows, TIME_TOKEN and the
+        /// candles that closed, the candles that closed on the chart each session shows, TIME_TOKEN and the
         /// pushes of filled orders; the handshake every HandshakeMs.
         /// </summary>
         void Market()
@@ -106,7 +106,7 @@ namespace TradingServer
                         s.Send(s.Rows(Tokens.NewServerTick, candle));
                     if (s.ChartPeriod > 0 && s.ChartPeriod != 4 && step.Moved.Contains(s.ChartSymbol))
                     {
-                        var candle = State.Candle(s.ChartSymbol, s.ChartPeriod);
+                        var candle = State.Candle(s.ChartSymbol, s.ChartPeriod, ref s.ChartBar);
                         if (candle != null)
                             s.Send(s.Rows(Tokens.NewServerTick, candle));
                     }
@@ -156,6 +156,16 @@ namespace TradingServer
         public void Reroute()
         {
             Publish(new Push { ToAll = true, Token = Tokens.RoutServer, Params = new List<string> { "127.0.0.1", TcpPort.ToString() } });
+        }
+
+        /// <summary>
+        /// How many open sessions a user is logged in on (past the login code), as the dealer's
+        /// session list counts them.
+        /// </summary>
+        public int SessionsOf(string username)
+        {
+            lock (sessions)
+                return sessions.Count(s => !s.Closed && s.ClientId != 0 && s.Username == (username ?? "").ToUpperInvariant());
         }
 
         /// <summary>

@@ -6,7 +6,7 @@
 // "/open-account" in the data file). GET /news/<feed> serves the market-news feeds built from
 // the news items, in the format each news page parses (Views/NewNews), and /news/item/<id> the
 // article. /gateway/... is the card gateway (Gateway.cs): access token, orders, order status,
-// the payment page.
+// the payment page. /CompaniesLogo/<broker>.png is a broker's logo (a blank placeholder image).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -89,6 +89,7 @@ namespace TradingServer
                     var query = Query(target.Contains('?') ? target.Substring(target.IndexOf('?') + 1) : "");
                     int status = 200;
                     string type = "text/xml; charset=utf-8", body = "";
+                    byte[] raw = null;
                     if (line[0] == "GET" && path.TrimEnd('/') == "/servers")
                         body = Servers();
                     else if (line[0] == "GET" && path.EndsWith("/CreateDemoAccount", StringComparison.Ordinal))
@@ -104,6 +105,11 @@ namespace TradingServer
                     }
                     else if (line[0] == "GET" && path.StartsWith("/news/", StringComparison.Ordinal))
                         body = News(path.Substring("/news/".Length), ref status, ref type);
+                    else if (line[0] == "GET" && path.StartsWith("/CompaniesLogo/", StringComparison.Ordinal) && path.EndsWith(".png", StringComparison.Ordinal))
+                    {
+                        type = "image/png";
+                        raw = BlankPng(240, 90);
+                    }
                     else if (path.StartsWith("/gateway/", StringComparison.Ordinal))
                     {
                         type = "application/json; charset=utf-8";
@@ -116,7 +122,7 @@ namespace TradingServer
                         type = "text/plain";
                         body = "Not found";
                     }
-                    var bytes = Encoding.UTF8.GetBytes(body);
+                    var bytes = status == 404 || raw == null ? Encoding.UTF8.GetBytes(body) : raw;
                     var answer = "HTTP/1.1 " + status + " " + Reason(status) + "\r\nContent-Type: " + type
                         + "\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n";
                     stream.Write(Encoding.ASCII.GetBytes(answer));
@@ -174,6 +180,47 @@ namespace TradingServer
                 }
             }
             return value?.ToString() ?? "";
+        }
+
+        /// <summary>A white RGB image as PNG: signature, IHDR, the zlib-packed rows, IEND.</summary>
+        static byte[] BlankPng(int width, int height)
+        {
+            var rows = new byte[height * (1 + width * 3)];
+            for (int i = 0; i < rows.Length; i++)
+                rows[i] = (byte)(i % (1 + width * 3) == 0 ? 0 : 255);
+            var packed = new System.IO.MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(packed, System.IO.Compression.CompressionLevel.Optimal, true))
+                z.Write(rows);
+            var head = new byte[13];
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(head, width);
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(head.AsSpan(4), height);
+            head[8] = 8;
+            head[9] = 2;
+            var png = new System.IO.MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            Chunk(png, "IHDR", head);
+            Chunk(png, "IDAT", packed.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        /// <summary>One PNG chunk: length, type, data, and the CRC-32 of type and data.</summary>
+        static void Chunk(System.IO.Stream png, string name, byte[] data)
+        {
+            var typed = Encoding.ASCII.GetBytes(name).Concat(data).ToArray();
+            uint crc = 0xFFFFFFFF;
+            foreach (var b in typed)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            var number = new byte[4];
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(number, data.Length);
+            png.Write(number);
+            png.Write(typed);
+            System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(number, ~crc);
+            png.Write(number);
         }
 
         static int HeadEnd(List<byte> data)

@@ -348,6 +348,20 @@ namespace TradingServer
         }
 
         /// <summary>
+        /// Moves a symbol's bid (the ask keeps its spread), as the market would; the next market
+        /// step checks the alerts against it.
+        /// </summary>
+        public void SetBid(int symbolId, decimal bid)
+        {
+            lock (sync)
+            {
+                var q = quotes[symbolId];
+                q.Ask += bid - q.Bid;
+                q.Bid = bid;
+            }
+        }
+
+        /// <summary>
         /// After each market step: an enabled alert whose condition now holds is hit once; it is
         /// disabled and ALERT_HIT carries the time and price.
         /// </summary>

@@ -124,9 +124,12 @@ namespace TradingServer
         /// <summary>Set by START_MARKET: from then on the market loop streams prices here.</summary>
         public bool Streaming { get; private set; }
 
-        /// <summary>The symbol and period of the last chart asked for; its candle is pushed on each tick.</summary>
+        /// <summary>The symbol and period of the last chart asked for; its candles are pushed as they close.</summary>
         public int ChartSymbol { get; private set; }
         public int ChartPeriod { get; private set; }
+
+        /// <summary>The start of that chart's bar the app was last told of (by the market loop).</summary>
+        public DateTime ChartBar;
 
         public bool Closed { get; private set; }
 
@@ -419,6 +422,7 @@ namespace TradingServer
                 case Tokens.GetChartData:
                     ChartSymbol = Int(p[0]);
                     ChartPeriod = Int(p[1]);
+                    ChartBar = default;
                     Reply(state.Chart(ChartSymbol, ChartPeriod, p[2], p[3]));
                     return;
                 case Tokens.GetSymbolHalfTick:

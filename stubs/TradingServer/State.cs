@@ -239,6 +239,7 @@ namespace TradingServer
             f[11] = Num(s.Factor);
             f[12] = "1";
             f[13] = "1";
+            f[14] = s.TickPip.ToString(Inv);
             f[17] = "0";
             f[18] = "0";
             f[20] = s.UnitId.ToString(Inv);
@@ -819,24 +820,32 @@ namespace TradingServer
         }
 
         /// <summary>
-        /// NEW_SERVER_TICK for the bar of a symbol and period that is forming now, or null.
+        /// NEW_SERVER_TICK once the bar of a symbol and period that began at shown has closed, or
+        /// null while it is still forming (the app moves its live bar with the prices); shown
+        /// becomes the start of the bar forming now.
         /// </summary>
-        public List<string> Candle(int symbolId, int period)
+        public List<string> Candle(int symbolId, int period, ref DateTime shown)
         {
             lock (sync)
             {
                 if (!quotes.TryGetValue(symbolId, out var q) || period < 1 || period > 9)
                     return null;
                 var b = CurrentBar(q, period);
-                return b == null ? null : CandleParams(q, period, b);
+                if (b == null || b.Start == shown)
+                    return null;
+                var closed = shown == default ? null : Bars(q, period, shown, b.Start.AddTicks(-1)).LastOrDefault();
+                shown = b.Start;
+                return closed == null ? null : CandleParams(q, period, closed, b);
             }
         }
 
-        List<string> CandleParams(Quote q, int period, Bar b)
+        /// <summary>
+        /// The closed bar (time, OHLC, volume), then the new bar: its start, first price and volume.
+        /// </summary>
+        List<string> CandleParams(Quote q, int period, Bar b, Bar next)
         {
-            var t = b.Start.ToString(BarFormat, Inv);
-            return new List<string> { q.S.Id.ToString(Inv), period.ToString(Inv), t, Price(q.S, b.O), Price(q.S, b.H), Price(q.S, b.L), Price(q.S, b.C),
-                b.V.ToString(Inv), t, b.V.ToString(Inv), b.V.ToString(Inv) };
+            return new List<string> { q.S.Id.ToString(Inv), period.ToString(Inv), b.Start.ToString(BarFormat, Inv), Price(q.S, b.O), Price(q.S, b.H), Price(q.S, b.L), Price(q.S, b.C),
+                b.V.ToString(Inv), next.Start.ToString(BarFormat, Inv), Price(q.S, next.O), next.V.ToString(Inv) };
         }
 
         class Bar
@@ -919,6 +928,20 @@ namespace TradingServer
         }
 
         /// <summary>
+        /// Moves a symbol's bid to the given price (keeping its spread), as the market would; the next
+        /// step fills the entry orders it crossed.
+        /// </summary>
+        public void MovePrice(int symbolId, decimal bid)
+        {
+            lock (sync)
+            {
+                var q = quotes[symbolId];
+                q.Ask = bid + (q.Ask - q.Bid);
+                q.Bid = bid;
+            }
+        }
+
+        /// <summary>
         /// Moves each open symbol by a random step of at most its Step (keeping its spread), records
         /// the tick, then fills the entry orders the price crossed and the SL/TP orders it hit.
         /// </summary>
@@ -946,7 +969,7 @@ namespace TradingServer
                     if (q.Ticks.Count > 200000)
                         q.Ticks.RemoveRange(0, 10000);
                     if (lastBar != null && lastBar.Start != BarStart(now, 4))
-                        r.ClosedCandles.Add(CandleParams(q, 4, lastBar));
+                        r.ClosedCandles.Add(CandleParams(q, 4, lastBar, CurrentBar(q, 4)));
                     r.Moved.Add(q.S.Id);
                     data.AddRange(new[] { q.S.Id.ToString(Inv), Price(q.S, q.Bid), Price(q.S, q.Ask) });
                     if (q.Day != now.Date)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GarmeNix.Responses;
@@ -22,6 +23,13 @@ namespace GarmeNix.Tests
 
         public App App { get; }
 
+        /// <summary>
+        /// The page the start showed, and the brokers the app held then.
+        /// </summary>
+        public Page FirstPage { get; }
+
+        public List<string> BrokersAtStart { get; }
+
         public AppFixture()
         {
             var home = Path.Combine(Path.GetTempPath(), "garmenix-tests", Guid.NewGuid().ToString("N"));
@@ -32,8 +40,15 @@ namespace GarmeNix.Tests
             Server = TradingServer.Host.Start(0, 0);
             Xamarin.Essentials.Preferences.Set("ServersListUrl", $"http://127.0.0.1:{Server.HttpPort}/servers");
             Xamarin.Essentials.Preferences.Set("NewsFeedsUrl", $"http://127.0.0.1:{Server.HttpPort}/news");
+            Xamarin.Essentials.Preferences.Set("CompaniesLogoUrl", $"http://127.0.0.1:{Server.HttpPort}/CompaniesLogo");
             Phone.Start();
             App = (App)Phone.LaunchApp(() => new App());
+            FirstPage = Phone.VisiblePage;
+            BrokersAtStart = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.Servers.ServersList.Select(s => s.CompanyName).ToList());
+            // The start fetches the broker list once more in the background and replaces it; the broker page
+            // marks the list it finds, so the tests begin once that is done.
+            var servers = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.Servers);
+            Phone.WaitUntil(() => VertexAppManager.Instance.Servers != servers, TimeSpan.FromSeconds(5));
         }
 
         /// <summary>
@@ -78,6 +93,7 @@ namespace GarmeNix.Tests
         /// </summary>
         public void LogIn(string username = "demo", string password = "demo", string broker = "GarmeNix Demo")
         {
+            Phone.ClearAnswers();
             Phone.InvokeAsync(async () =>
             {
                 var navigation = Phone.App.MainPage.Navigation;
@@ -104,6 +120,9 @@ namespace GarmeNix.Tests
             }
             TypeLogin(username, password, broker);
             WaitFor(() => InMenu && VertexAppManager.Instance.DataBuffer.SymbolsBuffer?.Count > 0, "the menu with the quotes");
+            // The quotes tab loads just after the menu shows; the session takes one request at a time.
+            WaitFor(() => VertexAppManager.Instance.QuoteViewModel != null, "the quotes tab loaded");
+            WaitFor(() => !VertexAppManager.Instance.ClientService.IsWaiting && VertexAppManager.Instance.ClientService.Queue.Count == 0, "the session idle");
         }
 
         public void Dispose()

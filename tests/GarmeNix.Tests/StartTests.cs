@@ -1,6 +1,5 @@
 using System.Linq;
 using GarmeNix.Views;
-using PhoneHost;
 using Xunit;
 
 namespace GarmeNix.Tests
@@ -21,9 +20,8 @@ namespace GarmeNix.Tests
         [Fact]
         public void StartShowsTheLoginPageWithTheBrokersFromTheList()
         {
-            app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page");
-            var names = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.Servers.ServersList.Select(s => s.CompanyName).ToList());
-            Assert.Equal(app.Server.State.Data.Brokers.Select(b => b["companyName"].ToString()), names);
+            Assert.IsType<LoginPage>(app.FirstPage);
+            Assert.Equal(app.Server.State.Data.Brokers.Select(b => b["companyName"].ToString()), app.BrokersAtStart);
         }
     }
 }

@@ -50,13 +50,15 @@ namespace GarmeNix.ServerMessages
                         Type pageType = VertexAppManager.Instance.Navigation.NavigationStack[pos].GetType();
                         var mainPage = VertexAppManager.Instance.UsersPage;
                         var disPage = new DisclaimerPage();
-                        // && binds tighter than ||. The menu is rebuilt when the top page is the
-                        // users page, or when it is the disclaimer page during a silent login.
+                        // && binds tighter than ||. The top page is popped when it is the users
+                        // page, or the disclaimer page during a silent login; the menu is rebuilt
+                        // either way.
                         if (mainPage != null && pageType == mainPage.GetType() || (pageType == disPage.GetType() && VertexAppManager.Instance.ClientService.isSilentLogin))
                         {
                             // The top page is popped before the menu is replaced, so the rebuilt
                             // menu belongs to the page underneath.
                             await VertexAppManager.Instance.Navigation.PopAsync(true);
+                        }
 
                             ObservableCollection<FlyoutPage1FlyoutMenuItem> MenuItems = new ObservableCollection<FlyoutPage1FlyoutMenuItem>();
 
@@ -69,9 +71,8 @@ namespace GarmeNix.ServerMessages
                                 if (VertexAppManager.Instance.SelectedServer.CanCreateRealAccount)
                                 {
                                     // With OnlinePayment set, this is the only branch under
-                                    // CanCreateRealAccount. When CreateDemo is also true,
-                                    // MenuItems stays as the empty collection created above.
-                                    if (!VertexAppManager.Instance.SelectedServer.CreateDemo)
+                                    // CanCreateRealAccount; the demo entry goes in below when
+                                    // CreateDemo is also true.
                                     {
                                         MenuItems = new ObservableCollection<FlyoutPage1FlyoutMenuItem>(new[]
                                                 {
@@ -90,6 +91,10 @@ namespace GarmeNix.ServerMessages
                                                      new FlyoutPage1FlyoutMenuItem { Name = LocalizationResourceManager.Current.GetValue("MenuSettings"), Index = 13, Image = "settings",Badge=""},
                                                     new FlyoutPage1FlyoutMenuItem { Name = LocalizationResourceManager.Current.GetValue("MenuAbout"), Index = 14, Image = "abouticon",Badge="" },
                                                  });
+                                    }
+                                    if (VertexAppManager.Instance.SelectedServer.CreateDemo)
+                                    {
+                                        MenuItems.Insert(MenuItems.Count - 3, new FlyoutPage1FlyoutMenuItem { Index = 11, Name = LocalizationResourceManager.Current.GetValue("MenuOpenDemoAccount"), Image = "acc", Badge = "" });
                                     }
                                 }
                                 else
@@ -225,8 +230,6 @@ namespace GarmeNix.ServerMessages
                             // Assigning a new collection replaces the whole menu, not single
                             // items.
                             VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.MenuItems = MenuItems;
-
-                        }
                     });
                 }
 

@@ -172,10 +172,10 @@ namespace GarmeNix.ViewModels
                     ServerName = SelectedServer.CompanyName,
                 };
                 VertexAppManager.Instance.ClientService.LoginViewModel.AllUsersInfoList.Add(user);
-                // The switch runs before saving, so the IsCurrentLogin flags it sets are the ones
-                // written to the database.
-                RefreshingAndLogout(user);
+                // Saved before the switch: the switch's login replies rewrite the same table on the
+                // connection's thread.
                 RefreshUserInfoDatabase();
+                RefreshingAndLogout(user);
             }
             else
             {

@@ -54,13 +54,13 @@ namespace GarmeNix.Views
             CartViewModel.DBsymbol = DBsymbol;
             // The cart is kept per symbol row as JSON; when there is none, BucketList keeps
             // whatever the view model started with.
-            if (!string.IsNullOrEmpty(DBsymbol.Cart))
+            if (DBsymbol != null && !string.IsNullOrEmpty(DBsymbol.Cart))
             {
                 CartViewModel.BucketList = new List<DeliveryItem>(JsonConvert.DeserializeObject<List<DeliveryItem>>(DBsymbol.Cart));
             }
             // A saved cart belongs to the holding whose Id was stored with it, so a cart saved for
             // another holding of the same symbol is dropped.
-            if (DBsymbol.Id != position.Id)
+            if (DBsymbol != null && DBsymbol.Id != position.Id)
             {
                 CartViewModel.BucketList.Clear();
             }

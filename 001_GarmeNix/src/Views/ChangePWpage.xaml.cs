@@ -291,6 +291,7 @@ namespace GarmeNix.Views
             };
             entry.Focused += Entry_focused;
             entry.SetBinding(Entry.TextProperty, textPath);
+            entry.TextChanged += (sender, e) => ((ChangePWViewmodel)BindingContext).checkPW();
             entry.SetDynamicResource(Entry.TextColorProperty, "PageTitleColor");
             entry.Unfocused += Entry_Unfocused;
             return entry;

@@ -167,7 +167,7 @@ namespace GarmeNix.Views
             PdfPageTemplateElement header = new PdfPageTemplateElement(width, 400);
               var assembly = IntrospectionExtensions.GetTypeInfo(typeof(MainPage)).Assembly;
             //Add the image to header.
-            byte[] downloadedData = DownloadPdfStream("https://trader.example/webtrader/CompaniesLogo/"+VertexAppManager.Instance.SelectedServer.CompanyName + ".png");
+            byte[] downloadedData = DownloadPdfStream(App.ReadPreferences("CompaniesLogoUrl").TrimEnd('/') + "/" + VertexAppManager.Instance.SelectedServer.CompanyName + ".png");
 
             MemoryStream stream = new MemoryStream(downloadedData);
             if(downloadedData!=null)

@@ -24,5 +24,13 @@ namespace GarmeNix.Views
             InitializeComponent();
             VertexAppManager.Instance.NewsPage = this;
         }
+
+        /// <summary>
+        /// Opens the market-news feeds (NewsOptionPage), which show their disclaimer first.
+        /// </summary>
+        private async void MarketNews_Clicked(object sender, System.EventArgs e)
+        {
+            await VertexAppManager.Instance.Navigation.PushAsync(new NewNews.NewsOptionPage());
+        }
     }
 }

@@ -113,6 +113,11 @@ namespace GarmeNix.Views
             backButton.Content = backImage;
             backBorder.Content = backButton;
             headerGrid.Children.Add(backBorder);
+
+            // The view model's AddClientCommand opens the add-login page; nothing else reaches it.
+            var addClientButton = new Button { Text = "Add Client", HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.CenterAndExpand };
+            addClientButton.SetBinding(Button.CommandProperty, "AddClientCommand");
+            headerGrid.Children.Add(addClientButton);
             rootGrid.Children.Add(headerGrid);
 
             var contentGrid = new Grid
@@ -377,10 +382,13 @@ namespace GarmeNix.Views
                 AutoFitMode = AutoFitMode.DynamicHeight,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 ItemSpacing = new Thickness(3),
-                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.None,
+                SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Single,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
             Grid.SetRow(listView, 2);
+            // Named as XAML's x:Name would, so the row template's delete button finds the list.
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, new Xamarin.Forms.Internals.NameScope());
+            Xamarin.Forms.Internals.NameScope.GetNameScope(this).RegisterName("listView", listView);
             listView.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0));
             listView.SetDynamicResource(BackgroundColorProperty, "PageBackgroundColor1");
             listView.SetBinding(SfListView.ItemsSourceProperty, "AllUserinfo");

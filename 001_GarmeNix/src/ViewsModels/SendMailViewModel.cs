@@ -19,8 +19,7 @@ namespace GarmeNix.ViewsModels
 	{
 		#region variable
 		/// <summary>
-		/// The default is the localized "Clients" text, while ExecuteSendMail compares against the
-		/// literal "Client(s)". The two match only if the localization returns exactly that string.
+		/// The localized "Clients" or "Depts" text, as the receivers-type sheet sets it.
 		/// </summary>
 		private string _selectedSenderType = LocalizationResourceManager.Current.GetValue("Clients");
 		private string _senderUsernames;
@@ -78,9 +77,9 @@ namespace GarmeNix.ViewsModels
 		}
 
 		/// <summary>
-		/// This is async void, so an exception from PopAsync does not reach the command's caller.
+		/// Sends the mail; the server's reply (HandleSendMailRequest) pops the page.
 		/// </summary>
-		private async void ExecuteSendMail(object obj)
+		private void ExecuteSendMail(object obj)
 		{
 			// Without internet access the command returns silently, with no toast and no journal
 			// entry.
@@ -96,7 +95,7 @@ namespace GarmeNix.ViewsModels
 				App.SaveInJournal("Enter sender's username before sending new Email for " + VertexAppManager.Instance.LoginViewModel.UserInfo.Username + ": " + VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID);
 				return;
 			}
-			else if (SelectedSenderType != "Client(s)" && string.IsNullOrEmpty(DeptIds))
+			else if (SelectedSenderType != LocalizationResourceManager.Current.GetValue("Clients") && string.IsNullOrEmpty(DeptIds))
 			{
 				// In department mode with no IDs, the recipient text is cleared so the user has to
 				// pick departments again.
@@ -120,7 +119,7 @@ namespace GarmeNix.ViewsModels
 
 			// Client mode sends the typed username text. Department mode sends the accumulated ID
 			// list.
-			if (SelectedSenderType == "Client(s)")
+			if (SelectedSenderType == LocalizationResourceManager.Current.GetValue("Clients"))
 			{
 				VertexAppManager.Instance.ClientService.SendMailToUN(SenderUsernames, Subject, Message);
 			}
@@ -132,8 +131,6 @@ namespace GarmeNix.ViewsModels
 			// The success toast is shown right after the send call is issued, not after a reply.
 			App.ToastMSG(LocalizationResourceManager.Current.GetValue("EmailSent"), false, false);
 			App.SaveInJournal("Mail Sent for " + VertexAppManager.Instance.LoginViewModel.UserInfo.Username + ": " + VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID);
-
-			await VertexAppManager.Instance.Navigation.PopAsync();
 		}
 
 		#region CallBack handling

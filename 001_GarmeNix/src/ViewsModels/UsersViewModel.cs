@@ -198,8 +198,10 @@ namespace GarmeNix.ViewsModels
             this.selectedUser.Username = selectedUserName;
             this.selectedUser.Password = PasswordString;
             this.selectedUser.AutoLogin = AutoLogin;
-            RefreshingAndLogout(selectedUser);
+            // Saved before the switch: the switch's login replies rewrite the same table on the
+            // connection's thread, and marking the current login is theirs.
             RefreshUserInfoDatabase();
+            RefreshingAndLogout(selectedUser);
             UsersPage.popup.IsVisible = false;
             UsersPage.popup.IsOpen = false;
         }
@@ -256,8 +258,8 @@ namespace GarmeNix.ViewsModels
                     }
                     else
                     {
-                        RefreshingAndLogout(selectedUser);
                         RefreshUserInfoDatabase();
+                        RefreshingAndLogout(selectedUser);
                     }
                 });
             }

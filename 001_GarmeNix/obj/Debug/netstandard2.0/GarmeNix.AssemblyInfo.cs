@@ -10,10 +10,11 @@
 using System;
 using System.Reflection;
 
+[assembly: Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 [assembly: System.Reflection.AssemblyCompanyAttribute("GarmeNix")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+b94ab19c064b76056bda1e83d9d6b2ee09136b17")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+656fe372966b5c70e35cd1e7f2280fa71479b09f")]
 [assembly: System.Reflection.AssemblyProductAttribute("GarmeNix")]
 [assembly: System.Reflection.AssemblyTitleAttribute("GarmeNix")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]

@@ -29,13 +29,13 @@ namespace GarmeNix {
         private global::Syncfusion.XForms.Buttons.SfSegmentedControl segmentedControl;
         
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::GarmeNix.CustomControls.InformationBox informationBox;
+        public global::GarmeNix.CustomControls.InformationBox informationBox;
         
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private global::Xamarin.Forms.SearchBar searchBar;
         
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Syncfusion.ListView.XForms.SfListView headerWatchALLView;
+        private global::Syncfusion.ListView.XForms.SfListView headerCollectionView;
         
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private global::Xamarin.Forms.StackLayout ListViewStack;
@@ -49,7 +49,7 @@ namespace GarmeNix {
             segmentedControl = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Syncfusion.XForms.Buttons.SfSegmentedControl>(this, "segmentedControl");
             informationBox = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::GarmeNix.CustomControls.InformationBox>(this, "informationBox");
             searchBar = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.SearchBar>(this, "searchBar");
-            headerWatchALLView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Syncfusion.ListView.XForms.SfListView>(this, "headerWatchALLView");
+            headerCollectionView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Syncfusion.ListView.XForms.SfListView>(this, "headerCollectionView");
             ListViewStack = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "ListViewStack");
         }
     }

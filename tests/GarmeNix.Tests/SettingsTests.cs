@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Input;
+using GarmeNix.ViewModels;
+using GarmeNix.Views;
+using GarmeNix.ViewsModels;
+using PhoneHost;
+using Syncfusion.SfNumericUpDown.XForms;
+using Xamarin.CommunityToolkit.Helpers;
+using Xamarin.Forms;
+using Xunit;
+
+namespace GarmeNix.Tests
+{
+    /// <summary>
+    /// J41–J45: theme, language, password, preferences and the static pages.
+    /// </summary>
+    [Collection("App")]
+    public class SettingsTests
+    {
+        private readonly AppFixture app;
+
+        public SettingsTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        [Fact]
+        public void DarkThemeSwapsTheThemeDictionaryAndIsKept()
+        {
+            LogIn();
+            var before = Phone.InvokeOnMainThread(() => App.ReadPreferences("AppThemeMode"));
+            var settings = OpenSettings();
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(settings, b => b.Command == ((SettingViewModel)settings.BindingContext).DarkModeCommand)));
+            app.WaitFor(() => Phone.VisiblePage is DarkModePage, "the theme page");
+            var page = Phone.InvokeOnMainThread(() => (DarkModePage)Phone.VisiblePage);
+            try
+            {
+                TapCommand(page, page.ViewModel.DarkModeCommand);
+                app.WaitFor(() => Application.Current.UserAppTheme == OSAppTheme.Dark && Application.Current.Resources.MergedDictionaries.Any(d => d is GarmeNix.style.DarkTheme), "the dark dictionary");
+                Assert.Equal("DarkAppTheme", Phone.InvokeOnMainThread(() => App.ReadPreferences("AppThemeMode")));
+                Assert.True(Phone.InvokeOnMainThread(() => page.ViewModel.UseDarkMode && !page.ViewModel.UseLightMode));
+            }
+            finally
+            {
+                TapCommand(page, before == "DarkAppTheme" ? page.ViewModel.DarkModeCommand : before == "LightAppTheme" ? page.ViewModel.LightModeCommand : page.ViewModel.DeviceThemeSettingModeCommand);
+                app.WaitFor(() => App.ReadPreferences("AppThemeMode") == before, "the theme put back");
+            }
+            app.WaitFor(() => Application.Current.Resources.MergedDictionaries.Any(d => d.GetType() == (Application.Current.RequestedTheme == OSAppTheme.Dark ? typeof(GarmeNix.style.DarkTheme) : typeof(GarmeNix.style.LightTheme))), "the theme's dictionary back");
+        }
+
+        [Fact]
+        public void ArabicTextsComeFromTheirResourcesAndFlowRightToLeft()
+        {
+            LogIn();
+            var settings = OpenSettings();
+            try
+            {
+                ChooseLanguage(settings, "Arabic(العربية)");
+                app.WaitFor(() => LocalizationResourceManager.Current.CurrentCulture.Name == "ar" && Equals(Application.Current.Resources["FlowDirction"], FlowDirection.RightToLeft), "Arabic, right to left");
+                Assert.Equal("AR", Phone.InvokeOnMainThread(() => App.ReadPreferences("SelectedLanguage")));
+                Assert.Equal(FlowDirection.RightToLeft, Phone.InvokeOnMainThread(() => settings.FlowDirection));
+                var quotes = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.MainPage.Children[0].Title);
+                Assert.Equal(GarmeNix.MyResources.AppResources.ResourceManager.GetString("Quotes", new System.Globalization.CultureInfo("ar")), quotes);
+                Assert.NotEqual(GarmeNix.MyResources.AppResources.ResourceManager.GetString("Quotes", System.Globalization.CultureInfo.InvariantCulture), quotes);
+            }
+            finally
+            {
+                ChooseLanguage(settings, "English");
+                app.WaitFor(() => LocalizationResourceManager.Current.CurrentCulture.Name == "en" && Equals(Application.Current.Resources["FlowDirction"], FlowDirection.LeftToRight), "English again");
+            }
+            Assert.Equal("EN", Phone.InvokeOnMainThread(() => App.ReadPreferences("SelectedLanguage")));
+        }
+
+        [Fact]
+        public void UrduFlowsRightToLeftWithTheEnglishTexts()
+        {
+            LogIn();
+            var settings = OpenSettings();
+            try
+            {
+                ChooseLanguage(settings, "Urdu(اردو)");
+                app.WaitFor(() => LocalizationResourceManager.Current.CurrentCulture.Name == "ur" && Equals(Application.Current.Resources["FlowDirction"], FlowDirection.RightToLeft), "Urdu, right to left");
+                Assert.Equal(GarmeNix.MyResources.AppResources.ResourceManager.GetString("Quotes", System.Globalization.CultureInfo.InvariantCulture),
+                    Phone.InvokeOnMainThread(() => VertexAppManager.Instance.MainPage.Children[0].Title));
+            }
+            finally
+            {
+                ChooseLanguage(settings, "English");
+                app.WaitFor(() => LocalizationResourceManager.Current.CurrentCulture.Name == "en" && Equals(Application.Current.Resources["FlowDirction"], FlowDirection.LeftToRight), "English again");
+            }
+        }
+
+        [Fact]
+        public void NewPasswordIsKeptByTheBrokerAndNeededAtTheNextLogin()
+        {
+            LogIn();
+            var user = app.Server.State.Data.Users.Single(u => u.Username == "DEMO");
+            try
+            {
+                using (var printed = new Printed())
+                {
+                    var page = OpenChangePassword();
+                    TypePasswords(page, "demo", "demo-2", "demo-2");
+                    Assert.True(Phone.InvokeOnMainThread(() => ConfirmButton(page).IsEnabled));
+                    Phone.InvokeOnMainThread(() => Ui.Tap(ConfirmButton(page)));
+                    app.WaitFor(() => printed.Has(Text("PwdChangedSuccess")) && !(Phone.VisiblePage is ChangePWpage), "the password changed");
+                }
+                Assert.Equal("demo-2", user.Password);
+                Phone.QueueAnswer(Text("Yes"));
+                Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.LogoutCommand.Execute(null));
+                app.TypeLogin("demo", "demo-2");
+                app.WaitFor(() => AppFixture.InMenu && VertexAppManager.Instance.DataBuffer.SymbolsBuffer?.Count > 0 && VertexAppManager.Instance.QuoteViewModel != null, "the menu with the new password");
+            }
+            finally
+            {
+                user.Password = "demo";
+                // The app keeps the password it logged in with: log out, so the next login types the old one.
+                if (Phone.InvokeOnMainThread(() => AppFixture.InMenu))
+                {
+                    Phone.QueueAnswer(Text("Yes"));
+                    Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.LogoutCommand.Execute(null));
+                    app.WaitFor(() => Phone.VisiblePage is GarmeNix.Views.LoginPage, "the login page");
+                }
+            }
+        }
+
+        [Fact]
+        public void WrongOldPasswordIsRefusedByTheBroker()
+        {
+            LogIn();
+            var user = app.Server.State.Data.Users.Single(u => u.Username == "DEMO");
+            var page = OpenChangePassword();
+            using (var printed = new Printed())
+            {
+                TypePasswords(page, "not-demo", "demo-3", "demo-3");
+                Assert.True(Phone.InvokeOnMainThread(() => ConfirmButton(page).IsEnabled));
+                Phone.InvokeOnMainThread(() => Ui.Tap(ConfirmButton(page)));
+                app.WaitFor(() => printed.Has(Text("InvalidOldPwd")), "the wrong old password toast");
+            }
+            Assert.Equal("demo", user.Password);
+            Assert.IsType<ChangePWpage>(Phone.VisiblePage);
+        }
+
+        [Fact]
+        public void MismatchedConfirmationKeepsTheConfirmButtonOff()
+        {
+            LogIn();
+            var page = OpenChangePassword();
+            TypePasswords(page, "demo", "demo-4", "demo-5");
+            Assert.False(Phone.InvokeOnMainThread(() => ConfirmButton(page).IsEnabled));
+            Assert.Equal(Text("PWNotMatch"), Phone.InvokeOnMainThread(() => string.Join("|", All<Syncfusion.XForms.TextInputLayout.SfTextInputLayout>(page).Where(l => l.HasError).Select(l => l.ErrorText))));
+            TypePasswords(page, "demo", "demo", "demo");
+            Assert.False(Phone.InvokeOnMainThread(() => ConfirmButton(page).IsEnabled));
+            Assert.Equal(Text("NewPWSameOld"), Phone.InvokeOnMainThread(() => string.Join("|", All<Syncfusion.XForms.TextInputLayout.SfTextInputLayout>(page).Where(l => l.HasError).Select(l => l.ErrorText))));
+        }
+
+        [Fact]
+        public void PreferencesAreSavedAndReadBackByTheCodeThatUsesThem()
+        {
+            LogIn();
+            var keep = Phone.InvokeOnMainThread(() => DeviceKeepsScreenOn());
+            var grouping = Phone.InvokeOnMainThread(() => App.IsGroupingListEnabled);
+            var chart = Phone.InvokeOnMainThread(() => App.IsChartTradingEnabled);
+            var amount = Phone.InvokeOnMainThread(() => App.ReadPreferences("OneClickTradingAmount"));
+            try
+            {
+                SetPreferences(!keep, !grouping, !chart, "2.5");
+                Assert.Equal((!keep).ToString().ToLower(), Phone.InvokeOnMainThread(() => App.ReadPreferences("IsAlwaysOnDisplayEnabled")));
+                Assert.Equal(!keep, Phone.InvokeOnMainThread(() => DeviceKeepsScreenOn()));
+                Assert.Equal("2.5", Phone.InvokeOnMainThread(() => App.ReadPreferences("OneClickTradingAmount")));
+                Assert.Equal("2.5", Phone.InvokeOnMainThread(() => VertexAppManager.Instance.QuoteViewModel.OneClickTradingAmount));
+                Assert.Equal(!grouping, Phone.InvokeOnMainThread(() => App.IsGroupingListEnabled));
+                Assert.Equal(!grouping, Phone.InvokeOnMainThread(() => VertexAppManager.Instance.QuoteViewModel.IsGroupingListEnabled));
+                Assert.Equal(!chart, Phone.InvokeOnMainThread(() => App.IsChartTradingEnabled));
+
+                // The settings page reads them back when it opens again.
+                var settings = OpenSettings();
+                var model = (SettingViewModel)settings.BindingContext;
+                Assert.Equal(new object[] { !keep, !grouping, !chart, "2.5" }, Phone.InvokeOnMainThread(() => new object[] { model.IsAlwaysOnDisplayEnabled, model.IsGroupingListEnabled, model.isChartTradingEnabled, model.Amount }));
+                Phone.InvokeAsync(() => VertexAppManager.Instance.Navigation.PopAsync(false)).Wait();
+            }
+            finally
+            {
+                SetPreferences(keep, grouping, chart, amount);
+            }
+        }
+
+        [Fact]
+        public void BiometricLoginIsRefusedWithoutAFingerprintSensor()
+        {
+            LogIn();
+            var settings = OpenSettings();
+            Phone.InvokeOnMainThread(() => Switches(settings)[0].IsToggled = true);
+            app.WaitFor(() => !Switches(settings)[0].IsToggled, "the biometric switch back off");
+            Assert.Equal("false", Phone.InvokeOnMainThread(() => App.ReadPreferences("IsFingerprintEnabled")).ToLower());
+            Assert.False(Phone.InvokeOnMainThread(() => ((SettingViewModel)settings.BindingContext).IsFingerprintEnabled));
+        }
+
+        [Fact]
+        public void AboutShowsTheBrokersContactsAndOpensEachLink()
+        {
+            LogIn();
+            OpenMenu("MenuAbout");
+            app.WaitFor(() => Phone.VisiblePage is AboutPage, "the about page");
+            var page = Phone.InvokeOnMainThread(() => (AboutPage)Phone.VisiblePage);
+            var texts = Phone.InvokeOnMainThread(() => Texts(page));
+            Assert.Contains("https://www.example.com", texts);
+            Assert.Contains("support@example.com", texts);
+            Assert.Contains("+1 555 0100", texts);
+            Assert.Contains(Text("Version") + " " + Phone.AppVersion + "." + Phone.AppBuild, texts);
+            Assert.False(Phone.InvokeOnMainThread(() => page.FindByName<ImageButton>("TW").IsVisible));
+            using (var printed = new Printed())
+            {
+                Phone.InvokeOnMainThread(() =>
+                {
+                    foreach (var label in All<Label>(page).Where(l => l.FormattedText != null))
+                    {
+                        foreach (var span in label.FormattedText.Spans.Where(s => s.GestureRecognizers.Count > 0))
+                        {
+                            span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label);
+                        }
+                    }
+                    ((IButtonController)page.FindByName<ImageButton>("FB")).SendClicked();
+                });
+                app.WaitFor(() => printed.Has("https://www.example.com") && printed.Has("mailto:support@example.com") && printed.Has("+1 555 0100")
+                    && printed.Has("https://facebook.example/garmenix"), "each link opened");
+            }
+        }
+
+        [Fact]
+        public void HelpPrivacyAndTermsOpenTheirPages()
+        {
+            LogIn();
+            var settings = OpenSettings();
+            var model = (SettingViewModel)settings.BindingContext;
+            var pages = new (ICommand Command, Type Page, string Url)[]
+            {
+                (model.HelpCommand, typeof(HelpPage), "https://help.example/knowledgebase/lite-zenvovan-mobile-trader-help-index/"),
+                (model.PolicyCommand, typeof(PrivacyPage), "https://privacy.example/en/privacy-and-data-protection-policy-for-mobile/"),
+                (model.TermsEulaCommand, typeof(VertexTermsPage), "https://vendor.example/en/eula-for-mobile/"),
+            };
+            foreach (var (command, type, url) in pages)
+            {
+                Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(settings, b => b.Command == command)));
+                app.WaitFor(() => Phone.VisiblePage?.GetType() == type, type.Name);
+                Assert.Equal(url, Phone.InvokeOnMainThread(() => ((UrlWebViewSource)Ui.Find<WebView>(Phone.VisiblePage).Source).Url));
+                Phone.InvokeAsync(() => VertexAppManager.Instance.Navigation.PopAsync(false)).Wait();
+                app.WaitFor(() => Phone.VisiblePage == settings, "the settings page again");
+            }
+        }
+
+        /// <summary>
+        /// Opens the settings page, sets the keep-screen-on, grouping and chart trading switches and the
+        /// one-click amount on it, and leaves it.
+        /// </summary>
+        private void SetPreferences(bool keep, bool grouping, bool chart, string amount)
+        {
+            var settings = OpenSettings();
+            Phone.InvokeOnMainThread(() =>
+            {
+                var switches = Switches(settings);
+                switches[1].IsToggled = keep;
+                switches[3].IsToggled = grouping;
+                switches[4].IsToggled = chart;
+                Ui.Find<SfNumericUpDown>(settings).Value = double.Parse(amount, System.Globalization.CultureInfo.InvariantCulture);
+            });
+            Phone.InvokeAsync(() => VertexAppManager.Instance.Navigation.PopAsync(false)).Wait();
+            app.WaitFor(() => AppFixture.InMenu, "the menu again");
+        }
+
+        private static bool DeviceKeepsScreenOn() => Xamarin.Essentials.DeviceDisplay.KeepScreenOn;
+
+        /// <summary>
+        /// The settings page's switches: biometric, keep screen on, one-click, grouping, chart trading.
+        /// </summary>
+        private static List<Switch> Switches(Page settings) => Phone.InvokeOnMainThread(() => All<Switch>(settings));
+
+        private ContentPage OpenSettings()
+        {
+            OpenMenu("MenuSettings");
+            app.WaitFor(() => Phone.VisiblePage is SettingPage, "the settings page");
+            return Phone.InvokeOnMainThread(() => (ContentPage)Phone.VisiblePage);
+        }
+
+        private ChangePWpage OpenChangePassword()
+        {
+            var settings = OpenSettings();
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(settings, b => b.Command == ((SettingViewModel)settings.BindingContext).ChangePasswordCommand)));
+            app.WaitFor(() => Phone.VisiblePage is ChangePWpage, "the change password page");
+            return Phone.InvokeOnMainThread(() => (ChangePWpage)Phone.VisiblePage);
+        }
+
+        /// <summary>
+        /// Types the old, the new and the confirmed password into the page's three entries.
+        /// </summary>
+        private static void TypePasswords(ChangePWpage page, string old, string password, string confirmed)
+        {
+            Phone.InvokeOnMainThread(() =>
+            {
+                var entries = All<Entry>(page).Where(e => e.IsPassword).ToList();
+                entries[0].Text = old;
+                entries[1].Text = password;
+                entries[2].Text = confirmed;
+            });
+        }
+
+        private static Button ConfirmButton(ChangePWpage page) => Ui.Find<Button>(page);
+
+        /// <summary>
+        /// Taps the language label and answers the action sheet with this choice.
+        /// </summary>
+        private static void ChooseLanguage(Page settings, string choice)
+        {
+            Phone.QueueAnswer(choice);
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Label>(settings, l => l.GestureRecognizers.Count > 0)));
+        }
+
+        /// <summary>
+        /// Taps the view whose tap gesture runs this command.
+        /// </summary>
+        private static void TapCommand(Page page, ICommand command)
+        {
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<View>(page, v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == command))));
+        }
+
+        /// <summary>
+        /// Picks the menu entry labelled with this resource key (the command its tap runs).
+        /// </summary>
+        private static void OpenMenu(string key)
+        {
+            Phone.InvokeOnMainThread(() =>
+            {
+                var menu = VertexAppManager.Instance.FlyoutPage1FlyoutViewModel;
+                var item = menu.MenuItems.FirstOrDefault(x => x.Name == Text(key));
+                Assert.True(item != null, key + " not in the menu: " + string.Join(", ", menu.MenuItems.Select(x => x.Index + " " + x.Name)));
+                menu.NavigateCommand.Execute(item.Index);
+            });
+        }
+
+        /// <summary>
+        /// Logs in as DEMO and waits for the quotes tab's view, which loads a moment after the menu shows.
+        /// </summary>
+        private void LogIn()
+        {
+            app.LogIn();
+            app.WaitFor(() => VertexAppManager.Instance.QuoteViewModel != null, "the quotes view");
+        }
+
+        private static string Text(string key) => LocalizationResourceManager.Current.GetValue(key);
+
+        /// <summary>
+        /// Every view of type T under root, in order.
+        /// </summary>
+        private static List<T> All<T>(Element root) where T : Element
+        {
+            var found = new List<T>();
+            if (root is T t)
+            {
+                found.Add(t);
+            }
+            foreach (var child in ((IElementController)root).LogicalChildren)
+            {
+                found.AddRange(All<T>(child));
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// The texts of the labels under root, spans included.
+        /// </summary>
+        private static string Texts(Element root)
+        {
+            return string.Join("\n", All<Label>(root).Select(l => l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text));
+        }
+
+        /// <summary>
+        /// Records what the phone prints (toasts, opened links) while it lives.
+        /// </summary>
+        private sealed class Printed : TextWriter
+        {
+            private readonly TextWriter inner = Phone.Out;
+            private readonly StringBuilder text = new StringBuilder();
+
+            public Printed()
+            {
+                Phone.Out = this;
+            }
+
+            public override Encoding Encoding => inner.Encoding;
+
+            public override void Write(char value)
+            {
+                lock (text)
+                {
+                    text.Append(value);
+                }
+                inner.Write(value);
+            }
+
+            public override void Flush() => inner.Flush();
+
+            public bool Has(string part)
+            {
+                lock (text)
+                {
+                    return text.ToString().Contains(part);
+                }
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                Phone.Out = inner;
+                base.Dispose(disposing);
+            }
+        }
+    }
+}
