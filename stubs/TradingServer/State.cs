@@ -928,20 +928,6 @@ namespace TradingServer
         }
 
         /// <summary>
-        /// Moves a symbol's bid to the given price (keeping its spread), as the market would; the next
-        /// step fills the entry orders it crossed.
-        /// </summary>
-        public void MovePrice(int symbolId, decimal bid)
-        {
-            lock (sync)
-            {
-                var q = quotes[symbolId];
-                q.Ask = bid + (q.Ask - q.Bid);
-                q.Bid = bid;
-            }
-        }
-
-        /// <summary>
         /// Moves each open symbol by a random step of at most its Step (keeping its spread), records
         /// the tick, then fills the entry orders the price crossed and the SL/TP orders it hit.
         /// </summary>

@@ -183,7 +183,7 @@ namespace GarmeNix.Tests
             var order = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.First(o => !orders.Contains(o.Id)));
             Assert.Equal((at, sl, tp), (order.OpenPrice, order.Sl, order.Tp));
             var before = Positions("EURUSD");
-            app.Server.State.MovePrice(2, at - 10 * s.PipValue);
+            app.Server.State.SetBid(2, at - 10 * s.PipValue);
             app.WaitFor(() => Positions("EURUSD") == before + 1 && !VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.Id == order.Id), "the order to fill");
             app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.TransType == "ST" && o.Sl == sl && o.Tp == tp), "its stop-loss / take-profit order");
         }
