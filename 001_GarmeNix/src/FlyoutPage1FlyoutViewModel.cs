@@ -53,9 +53,11 @@ namespace GarmeNix
         public Responses.Server SelectedServer => VertexAppManager.Instance.SelectedServer;
 
         /// <summary>
-        /// The login view model of the current session.
+        /// The login view model of the current session; when the start logs a saved user straight in
+        /// (no login page made one), one for that user on the selected broker.
         /// </summary>
-        public ViewModels.LoginViewModel LoginViewModel => VertexAppManager.Instance.LoginViewModel;
+        public ViewModels.LoginViewModel LoginViewModel => VertexAppManager.Instance.LoginViewModel
+            ?? (VertexAppManager.Instance.LoginViewModel = new ViewModels.LoginViewModel { SelectedServer = SelectedServer, UserInfo = VertexAppManager.Instance.CurrentUserData });
 
         /// <summary>
         /// Opens the menu entry whose Index is the parameter, as a pick in the flyout's list would.

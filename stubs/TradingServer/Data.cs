@@ -119,6 +119,10 @@ namespace TradingServer
             public string WeeklyClose { get; set; } = "00:00";
             public string OpenDay { get; set; } = "0";
             public string CloseDay { get; set; } = "0";
+            /// <summary>The group (a type-2 symbol) the symbol is listed under; 0 for none.</summary>
+            public int Parent { get; set; }
+            /// <summary>Up to three daily breaks, each a close and an open time ("HH:mm").</summary>
+            public List<string> Breaks { get; set; } = new List<string>();
         }
 
         public class Department

@@ -628,18 +628,20 @@ namespace TradingServer
         /// <summary>
         /// Delivers lots of a bought position (or, fromFixing, of a fixing order) as the pieces of
         /// items ("item,count,item,count"): the pieces leave the stock, and the lots leave the
-        /// position at its open price (or count as delivered on the fixing order). Returns the
+        /// position at its open price (or count as delivered on the fixing order; ticket 0 is the net
+        /// position of netSymbolId, whose bought positions give the lots oldest first). Returns the
         /// delivery id, or -1 bad account, -219 read-only, -10 position or order gone, -33 a sold
         /// position or more lots than it holds or the pieces weigh, -31 an unknown item or not
         /// enough pieces.
         /// </summary>
-        public long Deliver(long accountId, long ticket, decimal lots, string items, long department, string comment, List<Push> pushes, bool fromFixing = false)
+        public long Deliver(long accountId, long ticket, decimal lots, string items, long department, string comment, List<Push> pushes, bool fromFixing = false, int netSymbolId = 0)
         {
             lock (sync)
             {
                 var p = fromFixing ? null : positions.FirstOrDefault(x => x.Ticket == ticket && x.AccountId == accountId);
                 var f = fromFixing ? fixings.FirstOrDefault(x => x.Id == ticket && x.AccountId == accountId) : null;
-                int symbolId = p?.SymbolId ?? f?.SymbolId ?? 0;
+                var net = !fromFixing && ticket == 0 ? positions.Where(x => x.AccountId == accountId && x.SymbolId == netSymbolId && x.Side == 1).OrderBy(x => x.Ticket).ToList() : null;
+                int symbolId = p?.SymbolId ?? f?.SymbolId ?? (net?.Count > 0 ? netSymbolId : 0);
                 long code = symbolId == 0 ? 0 : Refusal(accountId, symbolId, lots, false);
                 if (code == -1 || code == -219)
                     return code;
@@ -656,7 +658,7 @@ namespace TradingServer
                 }
                 if (pieces.Count == 0)
                     return -31;
-                var held = p != null ? (p.Side == 1 ? p.Amount : 0) : f.Amount - f.Delivered;
+                var held = p != null ? (p.Side == 1 ? p.Amount : 0) : f != null ? f.Amount - f.Delivered : net.Sum(x => x.Amount);
                 if (lots <= 0 || lots > held || pieces.Sum(x => x.Item.Weight * x.Count) > lots)
                     return -33;
                 foreach (var x in pieces)
@@ -664,9 +666,16 @@ namespace TradingServer
                 var d = new Delivery { Id = NewTicket(), AccountId = accountId, Ticket = ticket, SymbolId = symbolId, Lots = lots, Items = items,
                     Department = department, Comment = comment ?? "", Time = Now };
                 deliveries.Add(d);
-                if (p != null)
+                if (f == null)
                 {
-                    ClosePart(p, lots, p.OpenPrice, "Delivered #" + d.Id.ToString(Inv), pushes);
+                    var left = lots;
+                    foreach (var x in p != null ? new List<Position> { p } : net)
+                    {
+                        var part = Math.Min(left, x.Amount);
+                        ClosePart(x, part, x.OpenPrice, "Delivered #" + d.Id.ToString(Inv), pushes);
+                        if ((left -= part) == 0)
+                            break;
+                    }
                     pushes.Add(SummaryPush(accountId));
                 }
                 else
@@ -680,7 +689,7 @@ namespace TradingServer
                     }
                 }
                 Console.WriteLine("TradingServer: delivery #" + d.Id.ToString(Inv) + " of " + Num(lots) + " " + quotes[symbolId].S.Name + " (" + items + ") from "
-                    + (p != null ? "position #" : "fixing order #") + ticket.ToString(Inv) + " of account " + accountId.ToString(Inv));
+                    + (p != null ? "position #" : f != null ? "fixing order #" : "the net position of symbol #") + (net != null ? symbolId : ticket).ToString(Inv) + " of account " + accountId.ToString(Inv));
                 return d.Id;
             }
         }

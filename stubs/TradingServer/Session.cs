@@ -348,8 +348,8 @@ namespace TradingServer
                     Reply(state.NewFixedOrder(Long(p[1]), Int(p[2]), State.Dec(p[3]), p[9], pushes));
                     return;
                 case Tokens.SentDelivery:
-                    // p[13] is the position, or with p[17] "1" the fixing order, delivered from.
-                    Reply(new List<string> { state.Deliver(Long(p[1]), Long(p[13]), State.Dec(p[4]), p[12], Long(p[14]), p[11], pushes, p[17] == "1").ToString(CultureInfo.InvariantCulture) });
+                    // p[13] is the position (0: the net position of the symbol p[2]), or with p[17] "1" the fixing order, delivered from.
+                    Reply(new List<string> { state.Deliver(Long(p[1]), Long(p[13]), State.Dec(p[4]), p[12], Long(p[14]), p[11], pushes, p[17] == "1", Int(p[2])).ToString(CultureInfo.InvariantCulture) });
                     return;
                 case Tokens.AcceptOrder:
                     Reply(state.AcceptRequote(Long(p[1]), Long(p[2]), pushes));

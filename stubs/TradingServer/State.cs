@@ -243,7 +243,7 @@ namespace TradingServer
             f[17] = "0";
             f[18] = "0";
             f[20] = s.UnitId.ToString(Inv);
-            f[21] = "0";
+            f[21] = s.Parent.ToString(Inv);
             f[22] = Flag(s.Requotable);
             f[25] = s.Description;
             f[26] = "1";
@@ -254,6 +254,7 @@ namespace TradingServer
             f[34] = Flag(s.IsDelivery);
             f[38] = "False";
             f[39] = "0";
+            s.Breaks.CopyTo(f, 40);
             f[46] = s.WeeklyOpen;
             f[47] = s.WeeklyClose;
             f[48] = s.OpenDay;

@@ -78,7 +78,7 @@ namespace Xamarin.Essentials
         public static Task ComposeAsync(EmailMessage message)
         {
             Phone.Print("mail app asked to write to " + string.Join(", ", message.To) + " \"" + message.Subject
-                + "\"; this phone opens nothing");
+                + "\"; this phone opens nothing\n" + message.Body);
             return Task.FromResult(true);
         }
     }

@@ -1,13 +1,11 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using GarmeNix.ViewModels;
 using GarmeNix.Views;
 using PhoneHost;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
+using static GarmeNix.Tests.Ui;
 
 namespace GarmeNix.Tests
 {
@@ -62,7 +60,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void DemoAccountWithAMalformedEmailIsRefused()
         {
-            LogIn();
+            app.LogIn();
             var users = app.Server.State.Data.Users.Count;
             OpenMenu("MenuOpenDemoAccount");
             app.WaitFor(() => Phone.VisiblePage is CreateDemoPage, "the demo account form");
@@ -78,7 +76,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void DemoAccountWithANilDepositIsRefusedByTheBroker()
         {
-            LogIn();
+            app.LogIn();
             var users = app.Server.State.Data.Users.Count;
             OpenMenu("MenuOpenDemoAccount");
             app.WaitFor(() => Phone.VisiblePage is CreateDemoPage, "the demo account form");
@@ -92,15 +90,44 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
-        public void LiveAccountWithoutAnOpeningPageShowsTheBrokersContacts()
+        public void LiveAccountWithoutAnOpeningPageMailsTheRequestToTheBroker()
         {
-            LogIn();
-            OpenMenu("MenuOpenLiveAccount");
+            ToLoginPage("GarmeNix Demo");
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == Text("MenuOpenLiveAccount"))));
             app.WaitFor(() => Phone.VisiblePage is RequestCreateAccountPage, "the live account request page");
             var texts = Phone.InvokeOnMainThread(() => Texts(Phone.VisiblePage));
-            Assert.Contains("GarmeNix Demo", texts);
             Assert.Contains("support@example.com", texts);
             Assert.Contains("+1 555 0100", texts);
+
+            using (var printed = new Printed())
+            {
+                SendLiveRequest("ada.example.com");
+                app.WaitFor(() => printed.Has("toast: " + Text("InvalidEmailError")), "the malformed e-mail refused");
+                Assert.False(printed.Has("mail app"));
+            }
+            using (var printed = new Printed())
+            {
+                SendLiveRequest("ada@example.com");
+                app.WaitFor(() => printed.Has("mail app asked to write to support@example.com \"" + Text("MenuOpenLiveAccount") + "\""), "the request mailed to the broker");
+                Assert.True(printed.Has("Ada Byron\n447700900123\nada@example.com"));
+            }
+            Phone.PressBack();
+            app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page again");
+        }
+
+        /// <summary>
+        /// Types the live-account request (name, phone and this e-mail) and taps its send button.
+        /// </summary>
+        private static void SendLiveRequest(string email)
+        {
+            Phone.InvokeOnMainThread(() =>
+            {
+                var page = Phone.VisiblePage;
+                Ui.Find<Entry>(page, e => e.Placeholder == "Full name").Text = "Ada Byron";
+                Ui.Find<Entry>(page, e => e.Keyboard == Keyboard.Telephone).Text = "447700900123";
+                Ui.Find<Entry>(page, e => e.Keyboard == Keyboard.Email).Text = email;
+                Ui.Tap(Ui.Find<Button>(page, b => b.Text == Text("SendMail")));
+            });
         }
 
         [Fact]
@@ -141,7 +168,7 @@ namespace GarmeNix.Tests
         {
             if (!Phone.InvokeOnMainThread(() => Phone.VisiblePage is LoginPage))
             {
-                LogIn();
+                app.LogIn();
                 Phone.QueueAnswer(Text("Yes"));
                 Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.LogoutCommand.Execute(null));
                 app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page");
@@ -152,89 +179,6 @@ namespace GarmeNix.Tests
             app.WaitFor(() => Ui.Rows(Ui.Find<Syncfusion.ListView.XForms.SfListView>(Phone.VisiblePage)).Any(row => (row as Responses.Server)?.CompanyName == broker), "the broker found");
             Phone.InvokeOnMainThread(() => Ui.TapRow(Ui.Find<Syncfusion.ListView.XForms.SfListView>(Phone.VisiblePage), item => (item as Responses.Server)?.CompanyName == broker));
             app.WaitFor(() => Phone.VisiblePage is LoginPage page && ((LoginViewModel)page.BindingContext).SelectedServer?.CompanyName == broker, "the broker picked");
-        }
-
-        /// <summary>
-        /// Picks the menu entry labelled with this resource key (the command its tap runs).
-        /// </summary>
-        private static void OpenMenu(string key)
-        {
-            Phone.InvokeOnMainThread(() =>
-            {
-                var menu = VertexAppManager.Instance.FlyoutPage1FlyoutViewModel;
-                var item = menu.MenuItems.FirstOrDefault(x => x.Name == Text(key));
-                Assert.True(item != null, key + " not in the menu: " + string.Join(", ", menu.MenuItems.Select(x => x.Index + " " + x.Name)));
-                menu.NavigateCommand.Execute(item.Index);
-            });
-        }
-
-        /// <summary>
-        /// Logs in as DEMO and waits for the quotes tab's view, which loads a moment after the menu shows.
-        /// </summary>
-        private void LogIn()
-        {
-            app.LogIn();
-            app.WaitFor(() => VertexAppManager.Instance.QuoteViewModel != null, "the quotes view");
-        }
-
-        private static string Text(string key) => LocalizationResourceManager.Current.GetValue(key);
-
-        /// <summary>
-        /// The texts of the labels under root.
-        /// </summary>
-        private static string Texts(Element root)
-        {
-            var sb = new StringBuilder();
-            if (root is Label label)
-            {
-                sb.Append(label.Text).Append('\n');
-            }
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                sb.Append(Texts(child));
-            }
-            return sb.ToString();
-        }
-
-        /// <summary>
-        /// Records what the phone prints (toasts, opened links) while it lives.
-        /// </summary>
-        private sealed class Printed : TextWriter
-        {
-            private readonly TextWriter inner = Phone.Out;
-            private readonly StringBuilder text = new StringBuilder();
-
-            public Printed()
-            {
-                Phone.Out = this;
-            }
-
-            public override Encoding Encoding => inner.Encoding;
-
-            public override void Write(char value)
-            {
-                lock (text)
-                {
-                    text.Append(value);
-                }
-                inner.Write(value);
-            }
-
-            public override void Flush() => inner.Flush();
-
-            public bool Has(string part)
-            {
-                lock (text)
-                {
-                    return text.ToString().Contains(part);
-                }
-            }
-
-            protected override void Dispose(bool disposing)
-            {
-                Phone.Out = inner;
-                base.Dispose(disposing);
-            }
         }
     }
 }

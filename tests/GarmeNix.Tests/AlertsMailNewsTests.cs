@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using GarmeNix.Responses;
 using GarmeNix.ViewsModels;
@@ -7,9 +6,9 @@ using GarmeNix.Views;
 using GarmeNix.Views.NewNews;
 using PhoneHost;
 using Syncfusion.ListView.XForms;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
+using static GarmeNix.Tests.Ui;
 
 namespace GarmeNix.Tests
 {
@@ -111,15 +110,49 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
+        public void DeleteFromTheOpenedMailAsksThenTakesItOffTheListAndTheServer()
+        {
+            app.LogIn("demo", "demo");
+            OpenMenu("MenuMails");
+            app.WaitFor(() => Phone.VisiblePage is MailPage, "the mail page");
+            var subject = "Old " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+            Assert.True(app.Server.SendMail(1, "DEMO", subject, "<HEAD></HEAD><p>Delete me.</p>"));
+            app.WaitFor(() => Ui.Rows(Ui.Find<SfListView>(Phone.VisiblePage)).Any(m => (m as Mail)?.Subject == subject), "the pushed mail listed");
+            Phone.InvokeOnMainThread(() => Ui.TapRow(Ui.Find<SfListView>(Phone.VisiblePage), m => (m as Mail)?.Subject == subject));
+            app.WaitFor(() => Phone.VisiblePage is MailDetailsPage page && Ui.Find<WebView>(page).Source != null, "the mail opened");
+            var mail = Phone.InvokeOnMainThread(() => ((MailDetailsPage)Phone.VisiblePage).Mail);
+            var client = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.ClientService.LoginClientID);
+            Func<bool> onServer = () => app.Server.State.Mails(client).Any(row => row.StartsWith(mail.ID + TradingServer.State.Sep));
+            Assert.True(onServer());
+
+            // Cancelling the question keeps the mail.
+            var delete = Text("Delete");
+            var asked = Phone.Dialogs.Count;
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == delete)));
+            app.WaitFor(() => Phone.Dialogs.Count > asked, "the question");
+            Assert.Equal(delete, Phone.Dialogs.Last().Title);
+            Assert.True(Phone.InvokeOnMainThread(() => Phone.VisiblePage is MailDetailsPage) && onServer());
+
+            Phone.QueueAnswer(Text("Yes"));
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == delete)));
+            app.WaitFor(() => Phone.VisiblePage is MailPage && !VertexAppManager.Instance.DataBuffer.MailsBuffers.Contains(mail)
+                && !Ui.Rows(Ui.Find<SfListView>(Phone.VisiblePage)).Contains(mail), "the mail gone from the list");
+            Assert.False(onServer());
+        }
+
+        [Fact]
         public void NewMailToAUsernameReachesTheLoggedInRecipient()
         {
             app.LogIn("demo", "demo");
             OpenMenu("MenuMails");
             app.WaitFor(() => Phone.VisiblePage is MailPage, "the mail page");
             var subject = "Note " + System.Guid.NewGuid().ToString("N").Substring(0, 6);
-            var toasts = WriteMail("demo", subject, "Remind me at the close.");
-            app.WaitFor(() => Phone.VisiblePage is MailPage && Ui.Rows(Ui.Find<SfListView>(Phone.VisiblePage)).Any(m => (m as Mail)?.Subject == subject), "the sent mail in the inbox");
-            Assert.Contains(Text("EmailSent"), toasts.ToString());
+            using (var printed = new Printed())
+            {
+                WriteMail("demo", subject, "Remind me at the close.");
+                app.WaitFor(() => Phone.VisiblePage is MailPage && Ui.Rows(Ui.Find<SfListView>(Phone.VisiblePage)).Any(m => (m as Mail)?.Subject == subject), "the sent mail in the inbox");
+                Assert.True(printed.Has("toast: " + Text("EmailSent")));
+            }
         }
 
         [Fact]
@@ -129,8 +162,12 @@ namespace GarmeNix.Tests
             OpenMenu("MenuMails");
             app.WaitFor(() => Phone.VisiblePage is MailPage, "the mail page");
             var count = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.MailsBuffers.Count);
-            var toasts = WriteMail("demo", "", "No subject here.");
-            app.WaitFor(() => toasts.ToString().Contains(Text("EmptySubject")), "the empty-subject toast");
+            var toast = "toast: " + Text("EmptySubject");
+            using (var printed = new Printed())
+            {
+                WriteMail("demo", "", "No subject here.");
+                app.WaitFor(() => printed.Has(toast), "the empty-subject toast");
+            }
             Assert.True(Phone.InvokeOnMainThread(() => Phone.VisiblePage is SendMailPage));
             Assert.Equal(count, Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.MailsBuffers.Count));
         }
@@ -178,16 +215,15 @@ namespace GarmeNix.Tests
 
         /// <summary>
         /// From the mail page: taps the pen, picks "Clients" for the receivers, types the username,
-        /// subject and message and taps Send; returns the phone's printed lines from then on.
+        /// subject and message and taps Send.
         /// </summary>
-        private StringWriter WriteMail(string to, string subject, string message)
+        private void WriteMail(string to, string subject, string message)
         {
             Phone.InvokeOnMainThread(() => ((MailViewModel)Phone.VisiblePage.BindingContext).OpenNewMailCommand.Execute(null));
             app.WaitFor(() => Phone.VisiblePage is SendMailPage, "the new-mail page");
             Phone.QueueAnswer(Text("Clients"));
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == Text("Clients"))));
             app.WaitFor(() => Phone.Dialogs.Count > 0, "the receivers-type sheet");
-            var toasts = Capture();
             Phone.InvokeOnMainThread(() =>
             {
                 var page = Phone.VisiblePage;
@@ -196,7 +232,6 @@ namespace GarmeNix.Tests
                 Ui.Find<Editor>(page).Text = message;
                 Ui.Tap(Ui.Find<Button>(page, b => b.Text == Text("SendMail")));
             });
-            return toasts;
         }
 
         /// <summary>
@@ -208,54 +243,6 @@ namespace GarmeNix.Tests
             app.WaitFor(() => Phone.VisiblePage is NewsPage, "the news page");
             Phone.InvokeOnMainThread(() => ((IMenuItemController)Phone.VisiblePage.ToolbarItems.First()).Activate());
             app.WaitFor(() => Phone.VisiblePage is DesclaimerPopup, "the news disclaimer");
-        }
-
-        /// <summary>
-        /// Copies what the phone prints (toasts among it) from now on, still printing it.
-        /// </summary>
-        private static readonly TextWriter PhoneOut = Phone.Out;
-
-        private static StringWriter Capture()
-        {
-            var copy = new StringWriter();
-            Phone.Out = new Tee(PhoneOut, copy);
-            return copy;
-        }
-
-        private sealed class Tee : TextWriter
-        {
-            private readonly TextWriter first, second;
-
-            public Tee(TextWriter first, TextWriter second)
-            {
-                this.first = first;
-                this.second = second;
-            }
-
-            public override System.Text.Encoding Encoding => first.Encoding;
-
-            public override void Write(char value)
-            {
-                first.Write(value);
-                lock (second)
-                {
-                    second.Write(value);
-                }
-            }
-
-            public override void Write(string value)
-            {
-                first.Write(value);
-                lock (second)
-                {
-                    second.Write(value);
-                }
-            }
-
-            public override void Flush()
-            {
-                first.Flush();
-            }
         }
 
         /// <summary>
@@ -292,28 +279,9 @@ namespace GarmeNix.Tests
                 .FirstOrDefault(f => f[0] == alert.AlertId.ToString())?.Skip(1).ToArray();
         }
 
-        /// <summary>
-        /// Taps the menu entry with this text's key, as its row does: by the entry's Index.
-        /// </summary>
-        private static void OpenMenu(string key)
-        {
-            Phone.InvokeOnMainThread(() =>
-            {
-                var menu = VertexAppManager.Instance.FlyoutPage1FlyoutViewModel;
-                var item = menu.MenuItems.FirstOrDefault(x => x.Name == LocalizationResourceManager.Current.GetValue(key));
-                Assert.True(item != null, key + " not in the menu: " + string.Join(", ", menu.MenuItems.Select(x => x.Index + " " + x.Name)));
-                menu.NavigateCommand.Execute(item.Index);
-            });
-        }
-
         private static long Account()
         {
             return Phone.InvokeOnMainThread(() => VertexAppManager.Instance.SelectedAccount);
-        }
-
-        private static string Text(string key)
-        {
-            return Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue(key));
         }
     }
 }

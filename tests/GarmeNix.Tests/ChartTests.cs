@@ -51,23 +51,7 @@ namespace GarmeNix.Tests
             var sent = new List<JObject>();
             try
             {
-                // Chart trading on, as the settings page's switch leaves it: the chart tab is built anew.
-                Phone.InvokeOnMainThread(() =>
-                {
-                    App.IsChartTradingEnabled = true;
-                    VertexAppManager.Instance.WebChartPage = null;
-                    VertexAppManager.Instance.MainPage.Children[1] = new WebChartPage();
-                });
-                var web = OpenChart();
-                // What the page sends to the chart script, as the web view's renderer receives it.
-                MessagingCenter.Subscribe<WebChartPage, string>(this, "callback", (page, json) =>
-                {
-                    lock (sent)
-                    {
-                        sent.Add(JObject.Parse(json));
-                    }
-                });
-                Assert.NotEmpty(JArray.Parse(History(web, "EURUSD", "60")));
+                var web = OpenTradingChart(sent);
                 var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Select(p => p.Id).ToList());
                 Phone.InvokeOnMainThread(() =>
                 {
@@ -92,13 +76,84 @@ namespace GarmeNix.Tests
             }
             finally
             {
-                MessagingCenter.Unsubscribe<WebChartPage, string>(this, "callback");
+                CloseTradingChart();
+            }
+        }
+
+        [Fact]
+        public void DragALimitOrderLineMovesItsPrice()
+        {
+            app.LogIn("demo", "demo");
+            var sent = new List<JObject>();
+            try
+            {
+                var web = OpenTradingChart(sent);
+                var last = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Select(o => o.Id).DefaultIfEmpty(0).Max());
                 Phone.InvokeOnMainThread(() =>
                 {
-                    App.IsChartTradingEnabled = false;
-                    VertexAppManager.Instance.WebChartPage = null;
-                    VertexAppManager.Instance.MainPage.Children[1] = new WebChartPage();
+                    var symbol = VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Values.First(x => x.Name == "EURUSD");
+                    var at = Math.Floor((symbol.AskWithSpread - symbol.LimitOffsetValue) / Tick(symbol)) * Tick(symbol) - 50 * Tick(symbol);
+                    typeof(ClientSession).GetMethod("newLimitOrder", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(VertexAppManager.Instance.ClientService,
+                        new object[] { symbol.Id, 1, "0.1", at.ToString(CultureInfo.InvariantCulture), "", "", VertexAppManager.Instance.DataBuffer.LastTickTime, symbol.LastQuoteTime, "", "" });
                 });
+                app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.Id > last && o.TransType == "LO"), "the buy limit");
+                var order = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.First(o => o.Id > last && o.TransType == "LO"));
+                app.WaitFor(() => Sent(sent).Any(m => (string)m["ticketId"] == order.Id.ToString() && (decimal)m["price"] == order.OpenPrice), "the order's line on the chart");
+
+                // The order's line dragged 10 ticks lower; the confirmation is answered Yes.
+                var price = order.OpenPrice - 10 * Tick(order.OrderSymbol);
+                Phone.QueueAnswer(Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue("Yes")));
+                Phone.InvokeOnMainThread(() => web.WebChartPage.UpdateOrder(order.Id.ToString(), price.ToString(CultureInfo.InvariantCulture)));
+                app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.Id == order.Id && o.OpenPrice == price), "the order at the line's price");
+                app.WaitFor(() => Sent(sent).Any(m => (string)m["ticketId"] == order.Id.ToString() && (int)m["action"] == 0 && (decimal)m["price"] == price), "the line redrawn there");
+            }
+            finally
+            {
+                CloseTradingChart();
+            }
+        }
+
+        [Fact]
+        public void DragThePositionLineAndTheTakeProfitLine()
+        {
+            app.LogIn("demo", "demo");
+            var sent = new List<JObject>();
+            try
+            {
+                var web = OpenTradingChart(sent);
+                var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Select(p => p.Id).ToList());
+                Phone.InvokeOnMainThread(() =>
+                {
+                    web.WebChartPage.ChartViewModel.Amount = "0.1";
+                    web.WebChartPage.ChartViewModel.BuyCommand.Execute(null);
+                });
+                app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Any(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)), "the position bought from the chart");
+                var position = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)));
+                var tick = Tick(position.PosSymbol);
+                var yes = Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue("Yes"));
+
+                // The position line dragged 50 pips over the bid: a buy's take-profit order.
+                var takeProfit = Phone.InvokeOnMainThread(() => Math.Round((position.PosSymbol.BidWithSpread + 0.0050m) / tick) * tick);
+                Phone.QueueAnswer(yes);
+                Phone.InvokeOnMainThread(() => web.WebChartPage.NewSLTPOrder(position.Id.ToString(), takeProfit.ToString(CultureInfo.InvariantCulture)));
+                app.WaitFor(() => Sent(sent).Any(m => ((string)m["ticketId"]).StartsWith("TP-") && (decimal)m["price"] == takeProfit), "the take-profit line");
+                var order = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.First(o => o.ManagedTktid == position.Id.ToString()));
+
+                // The take-profit line dragged 10 ticks higher: the order's take-profit moves, and the position's with it.
+                takeProfit += 10 * tick;
+                Phone.QueueAnswer(yes);
+                Phone.InvokeOnMainThread(() => web.WebChartPage.UpdateOrder("TP-" + order.Id, takeProfit.ToString(CultureInfo.InvariantCulture)));
+                app.WaitFor(() => order.Tp == takeProfit && position.TPValues == VFXUtils.SetPrice(takeProfit, position.PosSymbol), "the position's new take-profit");
+
+                // The position line, now managed, dragged 50 pips under the bid: the code makes it the same order's stop-loss.
+                var stopLoss = Phone.InvokeOnMainThread(() => Math.Round((position.PosSymbol.BidWithSpread - 0.0050m) / tick) * tick);
+                Phone.QueueAnswer(yes);
+                Phone.InvokeOnMainThread(() => web.WebChartPage.NewSLTPOrder(position.Id.ToString(), stopLoss.ToString(CultureInfo.InvariantCulture)));
+                app.WaitFor(() => order.Sl == stopLoss && order.Tp == takeProfit && position.SLValues == VFXUtils.SetPrice(stopLoss, position.PosSymbol), "the stop-loss on the same order");
+            }
+            finally
+            {
+                CloseTradingChart();
             }
         }
 
@@ -126,6 +181,43 @@ namespace GarmeNix.Tests
             {
                 return sent.ToList();
             }
+        }
+
+        private static decimal Tick(Responses.MWSymbol symbol) => symbol.PipValue * symbol.TickPip;
+
+        /// <summary>
+        /// Turns chart trading on, as the settings page's switch leaves it (the chart tab is built anew), shows
+        /// the chart on EURUSD and records what the page sends to the chart script, as the renderer receives it.
+        /// </summary>
+        private HybridWebView OpenTradingChart(List<JObject> sent)
+        {
+            SetChartTrading(true);
+            var web = OpenChart();
+            MessagingCenter.Subscribe<WebChartPage, string>(this, "callback", (page, json) =>
+            {
+                lock (sent)
+                {
+                    sent.Add(JObject.Parse(json));
+                }
+            });
+            Assert.NotEmpty(JArray.Parse(History(web, "EURUSD", "60")));
+            return web;
+        }
+
+        private void CloseTradingChart()
+        {
+            MessagingCenter.Unsubscribe<WebChartPage, string>(this, "callback");
+            SetChartTrading(false);
+        }
+
+        private static void SetChartTrading(bool on)
+        {
+            Phone.InvokeOnMainThread(() =>
+            {
+                App.IsChartTradingEnabled = on;
+                VertexAppManager.Instance.WebChartPage = null;
+                VertexAppManager.Instance.MainPage.Children[1] = new WebChartPage();
+            });
         }
 
         /// <summary>

@@ -5,9 +5,9 @@ using GarmeNix.Responses;
 using PhoneHost;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Buttons;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
+using static GarmeNix.Tests.Ui;
 
 namespace GarmeNix.Tests
 {
@@ -160,11 +160,6 @@ namespace GarmeNix.Tests
             return Phone.InvokeOnMainThread(() => (Views.StatementPage)Phone.VisiblePage);
         }
 
-        private static string Text(string key)
-        {
-            return Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue(key));
-        }
-
         /// <summary>
         /// Logs in and taps the History tab; returns its view once loaded.
         /// </summary>
@@ -185,45 +180,6 @@ namespace GarmeNix.Tests
         private static List<AccountHistory> Rows(HistoryView view)
         {
             return Ui.Rows(Ui.Find<SfListView>(view)).OfType<AccountHistory>().ToList();
-        }
-
-        /// <summary>
-        /// Records what the phone prints (toasts) while it lives.
-        /// </summary>
-        private sealed class Printed : System.IO.TextWriter
-        {
-            private readonly System.IO.TextWriter inner = Phone.Out;
-            private readonly System.Text.StringBuilder text = new System.Text.StringBuilder();
-
-            public Printed()
-            {
-                Phone.Out = this;
-            }
-
-            public override System.Text.Encoding Encoding => inner.Encoding;
-
-            public bool Has(string part)
-            {
-                lock (text)
-                {
-                    return text.ToString().Contains(part);
-                }
-            }
-
-            public override void Write(char value)
-            {
-                lock (text)
-                {
-                    text.Append(value);
-                }
-                inner.Write(value);
-            }
-
-            protected override void Dispose(bool disposing)
-            {
-                Phone.Out = inner;
-                base.Dispose(disposing);
-            }
         }
     }
 }

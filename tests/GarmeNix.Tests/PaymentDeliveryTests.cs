@@ -1,13 +1,14 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GarmeNix.Views;
 using PhoneHost;
+using Syncfusion.ListView.XForms;
+using Syncfusion.ListView.XForms.Control.Helpers;
 using Syncfusion.SfNumericTextBox.XForms;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
+using static GarmeNix.Tests.Ui;
 
 namespace GarmeNix.Tests
 {
@@ -30,11 +31,11 @@ namespace GarmeNix.Tests
         {
             app.LogIn("demo", "demo");
             var deposit = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.AccountSummary.Deposit);
-            using (var toasts = new Toasts())
+            using (var printed = new Printed())
             {
                 var reference = PayByCard(25m);
-                app.WaitFor(() => toasts.Contains(Text("OrderFailed")), "the order failed toast");
-                Assert.False(toasts.Contains(Text("OrderSuccessful")));
+                app.WaitFor(() => printed.Has("toast: " + Text("OrderFailed")), "the order failed toast");
+                Assert.False(printed.Has("toast: " + Text("OrderSuccessful")));
                 Assert.Equal("FAILED", app.Server.Gateway.StateOf(reference));
                 Assert.False(app.Server.Gateway.SetPaid(reference));
             }
@@ -46,11 +47,11 @@ namespace GarmeNix.Tests
         {
             app.LogIn("demo", "demo");
             var deposit = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.AccountSummary.Deposit);
-            using (var toasts = new Toasts())
+            using (var printed = new Printed())
             {
                 var reference = PayByCard(40m);
                 Assert.True(app.Server.Gateway.SetPaid(reference));
-                app.WaitFor(() => toasts.Contains(Text("OrderSuccessful")), "the order successful toast");
+                app.WaitFor(() => printed.Has("toast: " + Text("OrderSuccessful")), "the order successful toast");
                 app.WaitFor(() => VertexAppManager.Instance.DataBuffer.AccountSummary.Deposit == deposit + 40m, "the deposit in the summary");
             }
             app.WaitFor(() => !Phone.App.MainPage.Navigation.NavigationStack.OfType<ChargeAccountPage>().Any(), "the deposit page closed");
@@ -81,22 +82,48 @@ namespace GarmeNix.Tests
             app.LogIn("demo", "demo", "GarmeNix Bullion");
             var position = Buy("XAUUSD", 1m);
             OpenCart(position);
-            using (var toasts = new Toasts())
-            {
-                Phone.InvokeOnMainThread(() =>
-                {
-                    var page = (CartPage2)Phone.VisiblePage;
-                    // Add to cart shows the row's quantity box, where two pieces are chosen.
-                    var row = Row(Ui.Find<CollectionView>(page), "Gold bar 1 oz");
-                    Ui.Find<Syncfusion.XForms.Buttons.SfButton>(row).SendClicked();
-                    Ui.Find<Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown>(row).Value = 2d;
-                    Assert.Equal(0.2m, page.CartViewModel.DeliveryTotal);
-                    Ui.Find<Picker>(page).SelectedIndex = 0;
-                    Ui.Tap(Ui.Find<Button>(page, b => b.Text == LocalizationResourceManager.Current.GetValue("Delivery")));
-                });
-                app.WaitFor(() => toasts.Contains(" " + Text("DeliveryOrder") + " #"), "the delivery order toast");
-            }
+            Assert.Equal(0.2m, SendCart("Gold bar 1 oz", 2));
             app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.FirstOrDefault(p => p.Id == position.Id)?.Amount == 0.8m, "the delivered lots off the position");
+        }
+
+        [Fact]
+        public void DeliveryFromANetPositionTakesItsPositionsLots()
+        {
+            app.LogIn("demo", "demo", "GarmeNix Bullion");
+            Buy("XAUUSD", 0.5m);
+            Buy("XAUUSD", 0.5m);
+            Phone.InvokeOnMainThread(() => VertexAppManager.Instance.MainPage.CurrentPage = VertexAppManager.Instance.MainPage.Children.OfType<NetTradeLazyViewPage>().First());
+            app.WaitFor(() => Ui.Find<NetTradeView>(VertexAppManager.Instance.MainPage.CurrentPage) != null, "the NetTrade tab");
+            var list = Phone.InvokeOnMainThread(() => Ui.Find<SfListView>(Ui.Find<NetTradeView>(VertexAppManager.Instance.MainPage.CurrentPage)));
+            Func<object, bool> bought = row => (row as Responses.OpenPosition)?.SymbolName == "XAUUSD" && ((Responses.OpenPosition)row).BuySell == 1;
+            OpenCart(list, bought);
+            Assert.Equal(0.7m, SendCart("Gold bar 1 oz", 7));
+            // The server takes the lots off the positions, oldest first; the net row sums what is left.
+            app.WaitFor(() => Ui.Rows(list).Where(bought).Sum(row => ((Responses.OpenPosition)row).Amount) == 0.3m, "the net position's remaining lots");
+        }
+
+        [Fact]
+        public void DeliveryFromAFixingOrderCountsAsDelivered()
+        {
+            app.LogIn("demo", "demo", "GarmeNix Bullion");
+            var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.FixedOrdersBuffer.Select(o => o.Id).ToList());
+            // The chart's Buy on a symbol that trades by fixing places a fixing order.
+            BuyAtChart("GOLDFIX", 3m);
+            app.WaitFor(() => VertexAppManager.Instance.DataBuffer.FixedOrdersBuffer.Any(o => !before.Contains(o.Id)), "the new fixing order");
+            var order = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.FixedOrdersBuffer.First(o => !before.Contains(o.Id)));
+            Phone.InvokeOnMainThread(() =>
+            {
+                VertexAppManager.Instance.MainPage.CurrentPage = VertexAppManager.Instance.MainPage.Children.OfType<TradesLazyViewPage>().First();
+            });
+            app.WaitFor(() => Ui.Find<TradeView>(VertexAppManager.Instance.MainPage.CurrentPage) != null, "the Trades tab");
+            var list = Phone.InvokeOnMainThread(() =>
+            {
+                VertexAppManager.Instance.TradeViewModel.selectedIndex = 2;
+                return Ui.Find<SfListView>(Ui.Find<TradeView>(VertexAppManager.Instance.MainPage.CurrentPage), l => l.ItemsSource == VertexAppManager.Instance.TradeViewModel.FixedOrders);
+            });
+            OpenCart(list, row => (row as Responses.FixedOrder)?.Id == order.Id);
+            Assert.Equal(2m, SendCart("Gold coin 1 oz", 2));
+            app.WaitFor(() => order.RemainingAmount == 1m, "the order's remaining lots");
         }
 
         [Fact]
@@ -105,7 +132,7 @@ namespace GarmeNix.Tests
             app.LogIn("demo", "demo", "GarmeNix Bullion");
             var position = Buy("XAUUSD", 0.5m);
             OpenCart(position);
-            using (var toasts = new Toasts())
+            using (var printed = new Printed())
             {
                 Phone.InvokeOnMainThread(() =>
                 {
@@ -113,7 +140,7 @@ namespace GarmeNix.Tests
                     Ui.Find<Picker>(page).SelectedIndex = 0;
                     Ui.Tap(Ui.Find<Button>(page, b => b.Text == LocalizationResourceManager.Current.GetValue("Delivery")));
                 });
-                app.WaitFor(() => toasts.Contains(Text("EmptyCartError")), "the empty cart toast");
+                app.WaitFor(() => printed.Has("toast: " + Text("EmptyCartError")), "the empty cart toast");
             }
             Assert.True(Phone.InvokeOnMainThread(() => Phone.VisiblePage is CartPage2));
             Assert.Equal(0.5m, Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.Id == position.Id).Amount));
@@ -134,6 +161,47 @@ namespace GarmeNix.Tests
         }
 
         /// <summary>
+        /// Taps the details part of the list's row whose item matches, answers its action sheet "Delivery"
+        /// and waits for the cart.
+        /// </summary>
+        private void OpenCart(SfListView list, Func<object, bool> match)
+        {
+            app.WaitFor(() => Ui.Rows(list).Any(match), "the row");
+            Phone.QueueAnswer(Text("Delivery"));
+            Phone.InvokeOnMainThread(() =>
+            {
+                var row = SfListViewHelper.GetVisualContainer(list).Children.OfType<ListViewItem>().First(item => match(item.BindingContext));
+                Ui.Tap(Ui.Find<View>(row, v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command != null)));
+            });
+            app.WaitFor(() => Phone.VisiblePage is CartPage2, "the delivery cart");
+        }
+
+        /// <summary>
+        /// On the open cart, adds the item (Add to cart shows the row's quantity box, where the pieces are
+        /// chosen), picks the first branch and taps Delivery; waits for the delivery order's toast and
+        /// returns the lots the cart showed.
+        /// </summary>
+        private decimal SendCart(string itemName, int pieces)
+        {
+            using (var printed = new Printed())
+            {
+                var total = Phone.InvokeOnMainThread(() =>
+                {
+                    var page = (CartPage2)Phone.VisiblePage;
+                    var row = Row(Ui.Find<CollectionView>(page), itemName);
+                    Ui.Find<Syncfusion.XForms.Buttons.SfButton>(row).SendClicked();
+                    Ui.Find<Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown>(row).Value = (double)pieces;
+                    var lots = page.CartViewModel.DeliveryTotal;
+                    Ui.Find<Picker>(page).SelectedIndex = 0;
+                    Ui.Tap(Ui.Find<Button>(page, b => b.Text == LocalizationResourceManager.Current.GetValue("Delivery")));
+                    return lots;
+                });
+                app.WaitFor(() => printed.Has("toast: " + " " + Text("DeliveryOrder") + " #"), "the delivery order toast");
+                return total;
+            }
+        }
+
+        /// <summary>
         /// The list's row for the item of that name, made from the list's template as the list's renderer makes
         /// it (the phone stand-in renders nothing).
         /// </summary>
@@ -150,6 +218,13 @@ namespace GarmeNix.Tests
         private Responses.OpenPosition Buy(string name, decimal amount)
         {
             var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Select(p => p.Id).ToList());
+            BuyAtChart(name, amount);
+            app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Any(p => p.PosSymbol.Name == name && !before.Contains(p.Id)), "the new position");
+            return Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.PosSymbol.Name == name && !before.Contains(p.Id)));
+        }
+
+        private static void BuyAtChart(string name, decimal amount)
+        {
             Phone.InvokeOnMainThread(() =>
             {
                 var chart = VertexAppManager.Instance.WebChartPage.ChartViewModel;
@@ -157,8 +232,6 @@ namespace GarmeNix.Tests
                 chart.Amount = amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 chart.BuyCommand.Execute(null);
             });
-            app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Any(p => p.PosSymbol.Name == name && !before.Contains(p.Id)), "the new position");
-            return Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.PosSymbol.Name == name && !before.Contains(p.Id)));
         }
 
         /// <summary>
@@ -185,66 +258,6 @@ namespace GarmeNix.Tests
             // The menu entry's tap runs the flyout's NavigateCommand with the entry's index (7, Deposit).
             Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.NavigateCommand.Execute(7));
             app.WaitFor(() => Phone.VisiblePage is ChargeAccountPage, "the deposit page");
-        }
-
-        private static string Text(string key)
-        {
-            return Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue(key));
-        }
-
-        /// <summary>
-        /// Catches the toasts the phone prints while it lives, passing every line on to the phone's writer.
-        /// </summary>
-        private sealed class Toasts : TextWriter
-        {
-            private readonly TextWriter inner = Phone.Out;
-            private readonly List<string> lines = new List<string>();
-
-            public Toasts()
-            {
-                Phone.Out = this;
-            }
-
-            public List<string> Lines
-            {
-                get
-                {
-                    lock (lines)
-                    {
-                        return lines.ToList();
-                    }
-                }
-            }
-
-            public bool Contains(string toast)
-            {
-                return Lines.Any(line => line.StartsWith(toast, StringComparison.Ordinal));
-            }
-
-            public override System.Text.Encoding Encoding => inner.Encoding;
-
-            public override void WriteLine(string value)
-            {
-                if (value != null && value.StartsWith("[phone] toast: ", StringComparison.Ordinal))
-                {
-                    lock (lines)
-                    {
-                        lines.Add(value.Substring("[phone] toast: ".Length));
-                    }
-                }
-                inner.WriteLine(value);
-            }
-
-            public override void Flush()
-            {
-                inner.Flush();
-            }
-
-            protected override void Dispose(bool disposing)
-            {
-                Phone.Out = inner;
-                base.Dispose(disposing);
-            }
         }
     }
 }

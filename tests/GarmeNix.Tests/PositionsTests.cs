@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using GarmeNix.Responses;
@@ -8,9 +7,9 @@ using GarmeNix.Views;
 using PhoneHost;
 using Syncfusion.ListView.XForms;
 using Syncfusion.ListView.XForms.Control.Helpers;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
+using static GarmeNix.Tests.Ui;
 
 namespace GarmeNix.Tests
 {
@@ -22,65 +21,16 @@ namespace GarmeNix.Tests
     public class PositionsTests : IDisposable
     {
         private readonly AppFixture app;
-        private readonly TextWriter printed;
-        private readonly ToastWriter toasts;
+        private readonly Printed printed = new Printed();
 
         public PositionsTests(AppFixture app)
         {
             this.app = app;
-            printed = Phone.Out;
-            toasts = new ToastWriter(printed);
-            Phone.Out = toasts;
         }
 
         public void Dispose()
         {
-            Phone.Out = printed;
-        }
-
-        /// <summary>
-        /// Hands the phone's printed lines on and keeps the toasts.
-        /// </summary>
-        private sealed class ToastWriter : StringWriter
-        {
-            private readonly TextWriter inner;
-
-            public readonly List<string> Toasts = new List<string>();
-
-            public ToastWriter(TextWriter inner)
-            {
-                this.inner = inner;
-            }
-
-            public override void WriteLine(string value)
-            {
-                inner.WriteLine(value);
-                if (value != null && value.StartsWith("[phone] toast: "))
-                {
-                    lock (Toasts)
-                    {
-                        Toasts.Add(value.Substring("[phone] toast: ".Length));
-                    }
-                }
-            }
-
-            public override void Flush()
-            {
-                inner.Flush();
-            }
-        }
-
-        private bool Toasted(string text)
-        {
-            lock (toasts.Toasts)
-            {
-                return toasts.Toasts.Any(t => t.Contains(text));
-            }
-        }
-
-        private static string Text(string key)
-        {
-            return Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue(key));
+            printed.Dispose();
         }
 
         private static Buffers Buffer => VertexAppManager.Instance.DataBuffer;
@@ -211,7 +161,7 @@ namespace GarmeNix.Tests
             TapRowAction(list, row => (row as OpenPosition)?.Id == position.Id, "ClosePosition");
             app.WaitFor(() => Phone.VisiblePage is PartialClosePage, "the close page");
             CloseOnPage(0.015);
-            app.WaitFor(() => Toasted(Text("InvalidAmount")), "the invalid-amount toast");
+            app.WaitFor(() => printed.Has("toast: " + Text("InvalidAmount")), "the invalid-amount toast");
             Assert.Equal(0.1m, Phone.InvokeOnMainThread(() => Buffer.PositionsBuffer.First(p => p.Id == position.Id).Amount));
             Phone.InvokeAsync(() => VertexAppManager.Instance.Navigation.PopAsync()).Wait();
         }
@@ -229,6 +179,35 @@ namespace GarmeNix.Tests
             Check(list, row => (row as OpenPosition)?.Id == second.Id);
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Ui.Find<TradeView>(VertexAppManager.Instance.MainPage.CurrentPage), b => b.Command == VertexAppManager.Instance.TradeViewModel.CloseSelectedCommand)));
             app.WaitFor(() => !Buffer.PositionsBuffer.Any(p => p.Id == first.Id || p.Id == second.Id), "both positions closed");
+        }
+
+        [Fact]
+        public void CloseAllProfitableThenAllLosing()
+        {
+            app.LogIn();
+            var buy = Open("EURUSD", 1, 0.1m);
+            var sell = Open("EURUSD", -1, 0.1m);
+            app.Server.State.SetBid((int)buy.SymbolId, Phone.InvokeOnMainThread(() => buy.PosSymbol.Bid) + 0.02m);
+            var list = List(ShowTrades(), "tradeList");
+            app.WaitFor(() => buy.ProfitLoss > 0 && sell.ProfitLoss < 0, "the buy winning and the sell losing");
+            var balance = Phone.InvokeOnMainThread(() => Buffer.AccountSummary.Balance);
+            TapRowAction(list, row => (row as OpenPosition)?.Id == sell.Id, "CloseAllProfitablePositions");
+            app.WaitFor(() => !Ui.Rows(list).OfType<OpenPosition>().Any(p => p.Id == buy.Id) && Buffer.AccountSummary.Balance > balance, "the buy closed with its profit");
+            Assert.Equal(new[] { false, true }, ServerHolds(buy, sell));
+            Assert.Contains(sell, Phone.InvokeOnMainThread(() => Ui.Rows(list)));
+            balance = Phone.InvokeOnMainThread(() => Buffer.AccountSummary.Balance);
+            TapRowAction(list, row => (row as OpenPosition)?.Id == sell.Id, "CloseAllUnprofitablePositions");
+            app.WaitFor(() => !Ui.Rows(list).OfType<OpenPosition>().Any(p => p.Id == sell.Id) && Buffer.AccountSummary.Balance < balance, "the sell closed with its loss");
+            Assert.Equal(new[] { false, false }, ServerHolds(buy, sell));
+        }
+
+        /// <summary>
+        /// Whether the stand-in server still holds each position open.
+        /// </summary>
+        private bool[] ServerHolds(params OpenPosition[] positions)
+        {
+            var held = app.Server.State.OpenPositions(5001);
+            return positions.Select(p => held.Any(row => row.Split(new[] { TradingServer.State.Sep }, StringSplitOptions.None)[2] == p.Id.ToString())).ToArray();
         }
 
         [Fact]
@@ -351,6 +330,24 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
+        public void SelectAllUncheckOneAndCancelSelected()
+        {
+            app.LogIn();
+            var first = PlaceBuyLimit("EURUSD", 0.1m);
+            var second = PlaceBuyLimit("EURUSD", 0.2m);
+            var kept = PlaceBuyLimit("EURUSD", 0.3m);
+            var view = ShowTrades(1);
+            var list = List(view, "orderList");
+            app.WaitFor(() => Ui.Rows(list).OfType<PendingOrder>().Count(o => o.Id == first.Id || o.Id == second.Id || o.Id == kept.Id) == 3, "the three rows");
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(list.Parent, b => b.Command != null && b.Command != VertexAppManager.Instance.TradeViewModel.CancelSelectedCommand)));
+            app.WaitFor(() => first.isChecked && second.isChecked && kept.isChecked, "all orders checked");
+            Check(list, row => (row as PendingOrder)?.Id == kept.Id);
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(view, b => b.Command == VertexAppManager.Instance.TradeViewModel.CancelSelectedCommand)));
+            app.WaitFor(() => !Ui.Rows(list).OfType<PendingOrder>().Any(o => o.Id == first.Id || o.Id == second.Id), "both checked orders cancelled");
+            Assert.Contains(kept, Phone.InvokeOnMainThread(() => Ui.Rows(list)));
+        }
+
+        [Fact]
         public void HedgingTheNetPositionEvensTheSymbol()
         {
             app.LogIn();
@@ -401,6 +398,26 @@ namespace GarmeNix.Tests
             app.WaitFor(() => Phone.VisiblePage is ModifyManagePage, "the modify page");
             Manage(null, (double)tp);
             app.WaitFor(() => Buffer.PendingOrdersBuffer.Any(o => o.Id == order.Id && o.Tp == tp), "the order's new TP");
+        }
+
+        [Fact]
+        public void ClosingTheNetPositionClosesThatSide()
+        {
+            app.LogIn();
+            var buys = new[] { Open("EURUSD", 1, 0.1m), Open("EURUSD", 1, 0.2m) };
+            var sell = Open("EURUSD", -1, 0.1m);
+            Phone.InvokeOnMainThread(() =>
+            {
+                var main = VertexAppManager.Instance.MainPage;
+                main.CurrentPage = main.Children.OfType<NetTradeLazyViewPage>().First();
+            });
+            app.WaitFor(() => Ui.Find<NetTradeView>(VertexAppManager.Instance.MainPage.CurrentPage) != null, "the NetTrade tab");
+            var list = Phone.InvokeOnMainThread(() => Ui.Find<SfListView>(Ui.Find<NetTradeView>(VertexAppManager.Instance.MainPage.CurrentPage)));
+            TapRowAction(list, row => (row as OpenPosition)?.SymbolName == "EURUSD" && ((OpenPosition)row).BuySell == 1, "CloseSelected", "Yes");
+            app.WaitFor(() => !Buffer.PositionsBuffer.Any(p => p.SymbolName == "EURUSD" && p.BuySell == 1), "the EURUSD buys closed");
+            Assert.Equal(new[] { false, false, true }, ServerHolds(buys[0], buys[1], sell));
+            app.WaitFor(() => Ui.Rows(list).OfType<OpenPosition>().Any(p => p.SymbolName == "EURUSD" && p.BuySell == -1)
+                && !Ui.Rows(list).OfType<OpenPosition>().Any(p => p.SymbolName == "EURUSD" && p.BuySell == 1), "only the sell side left on the NetTrade tab");
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
@@ -11,7 +13,8 @@ using Xunit;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J13: customizing the market watch (show or hide symbols, favourites, order).
+    /// J12: the live market watch; J13: customizing it (show or hide symbols, favourites, order);
+    /// J14: a symbol's details.
     /// </summary>
     [Collection("App")]
     public class QuotesTests
@@ -21,6 +24,76 @@ namespace GarmeNix.Tests
         public QuotesTests(AppFixture app)
         {
             this.app = app;
+        }
+
+        [Fact]
+        public void TheMarketWatchShowsLivePricesInEitherModeByGroupAndSearchAndATapOpensTheSymbolsOptions()
+        {
+            app.LogIn("demo", "demo");
+            Ungrouped();
+            app.WaitFor(() => WatchNames().Contains("EURUSD"), "EURUSD in the market watch");
+            var symbols = app.Server.State.Data.Symbols;
+            var eurusd = symbols.Single(s => s.Name == "EURUSD");
+
+            // The server moves EURUSD's price; its row shows the new bid and the ask a spread above it.
+            app.Server.State.SetBid(eurusd.Id, 1.25m);
+            app.WaitFor(() => Prices<View>("EURUSD") is var p && p.Count == 2 && Math.Abs(p[0] - 1.25m) < 0.01m && p[1] - p[0] == eurusd.Ask - eurusd.Bid, "EURUSD's row at the new price");
+
+            // With one-click trading on (as the app starts), the Simple segment shows the prices
+            // beside the SELL and BUY buttons and the Advanced segment on the buttons; the choice is kept.
+            Assert.True(Phone.InvokeOnMainThread(() => VertexAppManager.Instance.QuoteViewModel.IsOneClickTradingEnabled));
+            Phone.InvokeOnMainThread(() => VertexAppManager.Instance.QuotePage.ModeSegmentControl.SelectedIndex = 0);
+            app.WaitFor(() => Prices<Label>("EURUSD").Count == 2 && Prices<Button>("EURUSD").Count == 0 && App.ReadPreferences("IsAdvancedModeEnabled") == "false", "the simple rows");
+            Phone.InvokeOnMainThread(() => VertexAppManager.Instance.QuotePage.ModeSegmentControl.SelectedIndex = 1);
+            app.WaitFor(() => Prices<Button>("EURUSD").Count == 2 && Prices<Label>("EURUSD").Count == 0 && App.ReadPreferences("IsAdvancedModeEnabled") == "true", "the advanced rows");
+
+            // The grouping button brings the group tabs; a tab shows its group's symbols alone.
+            Phone.InvokeOnMainThread(() => ((IButtonController)Ui.Find<ImageButton>(VertexAppManager.Instance.QuotePage, b => Grid.GetColumn(b) == 3)).SendClicked());
+            app.WaitFor(() => VertexAppManager.Instance.QuoteViewModel.SymbolGroupCollection.Count(g => g.IsSelected) == 1, "the group tabs");
+            var tab = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.QuoteViewModel.SymbolGroupCollection.First(g => !g.IsSelected));
+            Phone.InvokeOnMainThread(() => Ui.TapRow(VertexAppManager.Instance.QuotePage.FindByName<SfListView>("headerCollectionView"), row => Equals(row, tab)));
+            var group = symbols.Where(s => s.Parent == tab.GroupID).Select(s => s.Name).OrderBy(n => n).ToList();
+            app.WaitFor(() => tab.IsSelected && WatchNames().OrderBy(n => n).SequenceEqual(group), tab.Name + "'s symbols alone");
+
+            // A search looks through every group and hides the tabs.
+            Phone.InvokeOnMainThread(() => Ui.Find<SearchBar>(VertexAppManager.Instance.QuotePage).Text = "usd");
+            app.WaitFor(() => WatchNames().OrderBy(n => n).SequenceEqual(new[] { "EURUSD", "GBPUSD", "XAUUSD" }) && !VertexAppManager.Instance.QuoteViewModel.IsHeaderListExist, "the USD symbols of every group");
+
+            // Cleared, it gives back the tab's symbols and the tabs.
+            Phone.InvokeOnMainThread(() => Ui.Find<SearchBar>(VertexAppManager.Instance.QuotePage).Text = "");
+            app.WaitFor(() => WatchNames().OrderBy(n => n).SequenceEqual(group) && VertexAppManager.Instance.QuoteViewModel.IsHeaderListExist, tab.Name + "'s symbols and the tabs again");
+
+            // A tap on a row opens the symbol's options.
+            TapQuote(group.First());
+            app.WaitFor(() => Phone.VisiblePage is PopupLib.Popup.Base.BasePopup, "the quote's options");
+            var info = Phone.InvokeOnMainThread(() => (PopupLib.Popup.Symbols.SymbolMoreInfo)((PopupLib.Popup.Base.BasePopup)Phone.VisiblePage).Content);
+            Assert.Equal(group.First(), ((MWSymbol)info.Symbol).Name);
+            Assert.Equal(new[] { "Chart", "Trade", "Details", "CreateAlert", "Hide", "Favorite" }.Select(Ui.Text), info.Options.Keys);
+        }
+
+        [Fact]
+        public void DetailsFromTheQuotePopupShowTheSymbolsTermsAndSessionsAsTheServerHoldsThem()
+        {
+            app.LogIn("demo", "demo");
+            app.WaitFor(() => WatchNames().Contains("OIL"), "OIL in the market watch");
+            var data = app.Server.State.Data;
+            var oil = data.Symbols.Single(s => s.Name == "OIL");
+            var unit = data.Units.Single(u => u.Id == oil.UnitId).Desc;
+            var lots = "F" + data.ValidLotsLocation;
+
+            TapQuote("OIL");
+            app.WaitFor(() => Phone.VisiblePage is PopupLib.Popup.Base.BasePopup, "the quote's options");
+            var details = Ui.Text("Details");
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == details)));
+            app.WaitFor(() => Phone.VisiblePage is SymbolsDetailsPage, "the symbol's details");
+
+            var expected = new[]
+            {
+                oil.Name, oil.Description, data.Symbols.Single(s => s.Id == oil.Parent).Name, Ui.Text("FullTrade"), (-oil.PipLocation).ToString(),
+                "Min: " + oil.MinAmount.ToString(lots, CultureInfo.InvariantCulture) + " " + unit, "Max: " + oil.MaxAmount.ToString(lots, CultureInfo.InvariantCulture) + " " + unit,
+                (DayOfWeek)int.Parse(oil.OpenDay) + " " + oil.WeeklyOpen, (DayOfWeek)int.Parse(oil.CloseDay) + " " + oil.WeeklyClose, oil.Breaks[0] + "-" + oil.Breaks[1],
+            };
+            Assert.Equal(expected, Phone.InvokeOnMainThread(() => Ui.All<Label>(Phone.VisiblePage).Where(l => l.IsVisible && !string.IsNullOrEmpty(l.Text)).Select(l => l.Text)));
         }
 
         [Fact]
@@ -241,9 +314,34 @@ namespace GarmeNix.Tests
         /// </summary>
         private static ImageButton Star(string name)
         {
-            var row = Syncfusion.ListView.XForms.Control.Helpers.SfListViewHelper.GetVisualContainer(VertexAppManager.Instance.QuoteViewModel.CurrentListView).Children.OfType<ListViewItem>()
-                .FirstOrDefault(item => item.BindingContext is KeyValuePair<long, MWSymbol> pair && pair.Value.Name == name);
+            var row = Row(name);
             return row == null ? null : Ui.Find<ImageButton>(row, button => button.CommandParameter is KeyValuePair<long, MWSymbol>);
+        }
+
+        /// <summary>
+        /// The market watch's row of this symbol, if shown.
+        /// </summary>
+        private static ListViewItem Row(string name)
+        {
+            return Syncfusion.ListView.XForms.Control.Helpers.SfListViewHelper.GetVisualContainer(VertexAppManager.Instance.QuoteViewModel.CurrentListView).Children.OfType<ListViewItem>()
+                .FirstOrDefault(item => item.BindingContext is KeyValuePair<long, MWSymbol> pair && pair.Value.Name == name);
+        }
+
+        /// <summary>
+        /// The prices that the views of type T in the row of this symbol show, in order (bid, then ask).
+        /// </summary>
+        private static List<decimal> Prices<T>(string name) where T : View
+        {
+            var row = Row(name);
+            var prices = new List<decimal>();
+            foreach (var view in row == null ? new List<T>() : Ui.All<T>(row))
+            {
+                if (decimal.TryParse((view as Label)?.Text ?? (view as Button)?.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out var price))
+                {
+                    prices.Add(price);
+                }
+            }
+            return prices;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using GarmeNix.Responses;
@@ -28,68 +27,7 @@ namespace GarmeNix.Tests
         public SessionTests(AppFixture app)
         {
             this.app = app;
-            if (!(Phone.Out is Printed))
-            {
-                Phone.Out = new Printed(Phone.Out);
-            }
         }
-
-        /// <summary>
-        /// What the phone printed (toasts, the mail app), kept while passing it on.
-        /// </summary>
-        private sealed class Printed : StringWriter
-        {
-            private readonly TextWriter inner;
-
-            public Printed(TextWriter inner)
-            {
-                this.inner = inner;
-            }
-
-            public override void Write(char value)
-            {
-                lock (this)
-                {
-                    base.Write(value);
-                }
-                inner.Write(value);
-            }
-
-            public override void Write(string value)
-            {
-                lock (this)
-                {
-                    base.Write(value);
-                }
-                inner.Write(value);
-            }
-
-            public override void Flush()
-            {
-                inner.Flush();
-            }
-
-            public int Mark
-            {
-                get
-                {
-                    lock (this)
-                    {
-                        return GetStringBuilder().Length;
-                    }
-                }
-            }
-
-            public bool Since(int mark, string text)
-            {
-                lock (this)
-                {
-                    return GetStringBuilder().ToString(mark, GetStringBuilder().Length - mark).Contains(text);
-                }
-            }
-        }
-
-        private static Printed Log => (Printed)Phone.Out;
 
         private static string Key(string key)
         {
@@ -234,44 +172,52 @@ namespace GarmeNix.Tests
             app.WaitFor(() => Phone.VisiblePage is SelectServerPage, "the broker list");
             var find = Key("FindUrBroker");
 
-            var mark = Log.Mark;
-            Phone.QueueAnswer("desk.example.com");
-            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == find)));
-            app.WaitFor(() => Log.Since(mark, "toast: " + Key("InvalidEmailError")), "the bad address refused");
-            Assert.False(Log.Since(mark, "mail app"));
+            using (var printed = new Printed())
+            {
+                Phone.QueueAnswer("desk.example.com");
+                Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == find)));
+                app.WaitFor(() => printed.Has("toast: " + Key("InvalidEmailError")), "the bad address refused");
+                Assert.False(printed.Has("mail app"));
+            }
 
-            mark = Log.Mark;
-            Phone.QueueAnswer("desk@broker.example.com");
-            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == find)));
-            app.WaitFor(() => Log.Since(mark, "mail app asked to write to desk@broker.example.com"), "the invitation mail");
+            using (var printed = new Printed())
+            {
+                Phone.QueueAnswer("desk@broker.example.com");
+                Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == find)));
+                app.WaitFor(() => printed.Has("mail app asked to write to desk@broker.example.com"), "the invitation mail");
+            }
             Phone.PressBack();
             app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page");
         }
 
         [Fact]
-        public void RememberMeKeepsTheLoginForTheNextStart()
+        public void RememberMeLogsInWithoutTypingAtTheNextStart()
         {
             ToLoginPage();
             Phone.InvokeOnMainThread(() => Ui.Find<CheckBox>(Phone.VisiblePage).IsChecked = true);
             app.TypeLogin("demo", "demo");
             app.WaitFor(() => LoggedInAs("demo", "GarmeNix Demo") && Phone.InvokeOnMainThread(() => AppFixture.InMenu), "the menu of DEMO");
+            app.WaitFor(() => Manager.DBConn.SelectUsernames().Any(u => u.IsCurrentLogin && u.AutoLogin), "the login saved with remember me");
+            Settle();
 
-            // The rule the start follows: the first saved login that is current and auto-login goes straight in.
-            UserInfo saved = null;
-            app.WaitFor(() => (saved = Manager.DBConn.SelectUsernames().FirstOrDefault(u => u.IsCurrentLogin && u.AutoLogin)) != null, "the login saved with remember me");
-            Assert.Equal("DEMO", saved.Username.ToUpperInvariant());
-            Assert.Equal("GarmeNix Demo", saved.ServerName);
-            Assert.Equal("demo", saved.Password);
-            Assert.Contains(Phone.InvokeOnMainThread(() => Manager.Servers.ServersList), server => server.CompanyName == saved.ServerName);
+            // The app ends with its session, and starts again as the program starts it.
+            Phone.InvokeOnMainThread(() => Manager.KillInstance());
+            app.WaitFor(() => app.Server.SessionsOf("demo") == 0, "the session ended");
+            Phone.LaunchApp(() => new App());
+            Assert.False(Phone.InvokeOnMainThread(() => Phone.VisiblePage is LoginPage));
+            app.WaitFor(() => LoggedInAs("demo", "GarmeNix Demo") && Phone.InvokeOnMainThread(() => AppFixture.InMenu && Manager.QuoteViewModel != null), "the menu of DEMO without typing");
+            QuotesMove();
         }
 
         [Fact]
         public void AWrongPasswordIsRefused()
         {
             ToLoginPage();
-            var mark = Log.Mark;
-            app.TypeLogin("demo", "wrong");
-            app.WaitFor(() => Log.Since(mark, "toast: " + Key("InvalidUsernamePassword")), "the wrong password refused");
+            using (var printed = new Printed())
+            {
+                app.TypeLogin("demo", "wrong");
+                app.WaitFor(() => printed.Has("toast: " + Key("InvalidUsernamePassword")), "the wrong password refused");
+            }
             app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page");
             Assert.False(Phone.InvokeOnMainThread(() => AppFixture.InMenu));
         }
@@ -280,9 +226,11 @@ namespace GarmeNix.Tests
         public void AnEmptyPasswordIsNotSent()
         {
             ToLoginPage();
-            var mark = Log.Mark;
-            app.TypeLogin("demo", "");
-            app.WaitFor(() => Log.Since(mark, "toast: " + Key("EmptyUsernamePassword")), "the empty password refused");
+            using (var printed = new Printed())
+            {
+                app.TypeLogin("demo", "");
+                app.WaitFor(() => printed.Has("toast: " + Key("EmptyUsernamePassword")), "the empty password refused");
+            }
             Assert.True(Phone.InvokeOnMainThread(() => Phone.VisiblePage is LoginPage));
             Assert.Equal(0, app.Server.SessionsOf("demo"));
         }
@@ -299,6 +247,34 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
+        public void AStalledHandshakeLogsTheSessionInAgain()
+        {
+            LogIn("demo");
+            var sid = Phone.InvokeOnMainThread(() => Manager.ClientService.SID);
+            app.Server.HandshakePaused = true;
+            try
+            {
+                // The watchdog waits 20 s without a handshake.
+                Assert.True(Phone.WaitUntil(() => Manager.ClientService?.SID != sid, TimeSpan.FromSeconds(40)), "no new session after the handshake stopped");
+            }
+            finally
+            {
+                app.Server.HandshakePaused = false;
+            }
+            app.WaitFor(() => LoggedInAs("demo", "GarmeNix Demo") && Phone.InvokeOnMainThread(() => AppFixture.InMenu), "the session logged in again");
+            QuotesMove();
+        }
+
+        /// <summary>
+        /// Waits until a quote of the menu moves, as the server's prices come in.
+        /// </summary>
+        private void QuotesMove()
+        {
+            var bids = Phone.InvokeOnMainThread(() => Manager.DataBuffer.SymbolsBuffer.ToDictionary(x => x.Key, x => x.Value.Bid));
+            app.WaitFor(() => Manager.DataBuffer.SymbolsBuffer.Any(x => bids.TryGetValue(x.Key, out var bid) && bid != x.Value.Bid), "the quotes moving");
+        }
+
+        [Fact]
         public void TheLoginCodeIsCheckedAndCanBeSentAgain()
         {
             ToLoginPage();
@@ -307,9 +283,11 @@ namespace GarmeNix.Tests
             var code = app.Server.State.CurrentOtp("SECURE");
             Assert.Equal(0, app.Server.SessionsOf("secure"));
 
-            var mark = Log.Mark;
-            Submit(((int.Parse(code) + 1) % 1000000).ToString("D6"));
-            app.WaitFor(() => Log.Since(mark, "toast: " + Key("InvalidOTP")), "the wrong code refused");
+            using (var printed = new Printed())
+            {
+                Submit(((int.Parse(code) + 1) % 1000000).ToString("D6"));
+                app.WaitFor(() => printed.Has("toast: " + Key("InvalidOTP")), "the wrong code refused");
+            }
             Assert.True(Phone.InvokeOnMainThread(() => Phone.VisiblePage is OTPPage));
 
             // Resend, as its button does once the countdown has run out.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Input;
 using GarmeNix.ViewModels;
 using GarmeNix.Views;
@@ -12,6 +10,7 @@ using Syncfusion.SfNumericUpDown.XForms;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
+using static GarmeNix.Tests.Ui;
 
 namespace GarmeNix.Tests
 {
@@ -31,7 +30,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void DarkThemeSwapsTheThemeDictionaryAndIsKept()
         {
-            LogIn();
+            app.LogIn();
             var before = Phone.InvokeOnMainThread(() => App.ReadPreferences("AppThemeMode"));
             var settings = OpenSettings();
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(settings, b => b.Command == ((SettingViewModel)settings.BindingContext).DarkModeCommand)));
@@ -55,7 +54,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void ArabicTextsComeFromTheirResourcesAndFlowRightToLeft()
         {
-            LogIn();
+            app.LogIn();
             var settings = OpenSettings();
             try
             {
@@ -78,7 +77,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void UrduFlowsRightToLeftWithTheEnglishTexts()
         {
-            LogIn();
+            app.LogIn();
             var settings = OpenSettings();
             try
             {
@@ -97,7 +96,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void NewPasswordIsKeptByTheBrokerAndNeededAtTheNextLogin()
         {
-            LogIn();
+            app.LogIn();
             var user = app.Server.State.Data.Users.Single(u => u.Username == "DEMO");
             try
             {
@@ -131,7 +130,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void WrongOldPasswordIsRefusedByTheBroker()
         {
-            LogIn();
+            app.LogIn();
             var user = app.Server.State.Data.Users.Single(u => u.Username == "DEMO");
             var page = OpenChangePassword();
             using (var printed = new Printed())
@@ -148,7 +147,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void MismatchedConfirmationKeepsTheConfirmButtonOff()
         {
-            LogIn();
+            app.LogIn();
             var page = OpenChangePassword();
             TypePasswords(page, "demo", "demo-4", "demo-5");
             Assert.False(Phone.InvokeOnMainThread(() => ConfirmButton(page).IsEnabled));
@@ -161,7 +160,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void PreferencesAreSavedAndReadBackByTheCodeThatUsesThem()
         {
-            LogIn();
+            app.LogIn();
             var keep = Phone.InvokeOnMainThread(() => DeviceKeepsScreenOn());
             var grouping = Phone.InvokeOnMainThread(() => App.IsGroupingListEnabled);
             var chart = Phone.InvokeOnMainThread(() => App.IsChartTradingEnabled);
@@ -192,7 +191,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void BiometricLoginIsRefusedWithoutAFingerprintSensor()
         {
-            LogIn();
+            app.LogIn();
             var settings = OpenSettings();
             Phone.InvokeOnMainThread(() => Switches(settings)[0].IsToggled = true);
             app.WaitFor(() => !Switches(settings)[0].IsToggled, "the biometric switch back off");
@@ -203,7 +202,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void AboutShowsTheBrokersContactsAndOpensEachLink()
         {
-            LogIn();
+            app.LogIn();
             OpenMenu("MenuAbout");
             app.WaitFor(() => Phone.VisiblePage is AboutPage, "the about page");
             var page = Phone.InvokeOnMainThread(() => (AboutPage)Phone.VisiblePage);
@@ -234,7 +233,7 @@ namespace GarmeNix.Tests
         [Fact]
         public void HelpPrivacyAndTermsOpenTheirPages()
         {
-            LogIn();
+            app.LogIn();
             var settings = OpenSettings();
             var model = (SettingViewModel)settings.BindingContext;
             var pages = new (ICommand Command, Type Page, string Url)[]
@@ -325,97 +324,6 @@ namespace GarmeNix.Tests
         private static void TapCommand(Page page, ICommand command)
         {
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<View>(page, v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == command))));
-        }
-
-        /// <summary>
-        /// Picks the menu entry labelled with this resource key (the command its tap runs).
-        /// </summary>
-        private static void OpenMenu(string key)
-        {
-            Phone.InvokeOnMainThread(() =>
-            {
-                var menu = VertexAppManager.Instance.FlyoutPage1FlyoutViewModel;
-                var item = menu.MenuItems.FirstOrDefault(x => x.Name == Text(key));
-                Assert.True(item != null, key + " not in the menu: " + string.Join(", ", menu.MenuItems.Select(x => x.Index + " " + x.Name)));
-                menu.NavigateCommand.Execute(item.Index);
-            });
-        }
-
-        /// <summary>
-        /// Logs in as DEMO and waits for the quotes tab's view, which loads a moment after the menu shows.
-        /// </summary>
-        private void LogIn()
-        {
-            app.LogIn();
-            app.WaitFor(() => VertexAppManager.Instance.QuoteViewModel != null, "the quotes view");
-        }
-
-        private static string Text(string key) => LocalizationResourceManager.Current.GetValue(key);
-
-        /// <summary>
-        /// Every view of type T under root, in order.
-        /// </summary>
-        private static List<T> All<T>(Element root) where T : Element
-        {
-            var found = new List<T>();
-            if (root is T t)
-            {
-                found.Add(t);
-            }
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                found.AddRange(All<T>(child));
-            }
-            return found;
-        }
-
-        /// <summary>
-        /// The texts of the labels under root, spans included.
-        /// </summary>
-        private static string Texts(Element root)
-        {
-            return string.Join("\n", All<Label>(root).Select(l => l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text));
-        }
-
-        /// <summary>
-        /// Records what the phone prints (toasts, opened links) while it lives.
-        /// </summary>
-        private sealed class Printed : TextWriter
-        {
-            private readonly TextWriter inner = Phone.Out;
-            private readonly StringBuilder text = new StringBuilder();
-
-            public Printed()
-            {
-                Phone.Out = this;
-            }
-
-            public override Encoding Encoding => inner.Encoding;
-
-            public override void Write(char value)
-            {
-                lock (text)
-                {
-                    text.Append(value);
-                }
-                inner.Write(value);
-            }
-
-            public override void Flush() => inner.Flush();
-
-            public bool Has(string part)
-            {
-                lock (text)
-                {
-                    return text.ToString().Contains(part);
-                }
-            }
-
-            protected override void Dispose(bool disposing)
-            {
-                Phone.Out = inner;
-                base.Dispose(disposing);
-            }
         }
     }
 }

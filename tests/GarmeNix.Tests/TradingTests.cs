@@ -1,18 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Text;
 using GarmeNix.Views;
 using GarmeNix.Views.AddTradesPage;
 using GarmeNix.CustomControls;
 using PhoneHost;
 using Syncfusion.ListView.XForms;
 using Syncfusion.ListView.XForms.Control.Helpers;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
+using static GarmeNix.Tests.Ui;
 
 namespace GarmeNix.Tests
 {
@@ -262,72 +260,9 @@ namespace GarmeNix.Tests
             return Ui.Find<Frame>(ticket, f => f.GestureRecognizers.OfType<TapGestureRecognizer>().Any(g => g.Command == command));
         }
 
-        /// <summary>
-        /// Every view of type T under root, in the order a reader meets them.
-        /// </summary>
-        private static List<T> All<T>(Element root) where T : Element
-        {
-            var found = new List<T>();
-            if (root is T view)
-            {
-                found.Add(view);
-            }
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                found.AddRange(All<T>(child));
-            }
-            return found;
-        }
-
-        private static string Text(string key)
-        {
-            return Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue(key));
-        }
-
         private static int Positions(string symbolName)
         {
             return Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Count(p => p.SymbolName == symbolName));
-        }
-
-        /// <summary>
-        /// Records what the phone prints (toasts) while it lives.
-        /// </summary>
-        private sealed class Printed : TextWriter
-        {
-            private readonly TextWriter inner = Phone.Out;
-            private readonly StringBuilder text = new StringBuilder();
-
-            public Printed()
-            {
-                Phone.Out = this;
-            }
-
-            public override Encoding Encoding => inner.Encoding;
-
-            public override void Write(char value)
-            {
-                lock (text)
-                {
-                    text.Append(value);
-                }
-                inner.Write(value);
-            }
-
-            public override void Flush() => inner.Flush();
-
-            public bool Has(string part)
-            {
-                lock (text)
-                {
-                    return text.ToString().Contains(part);
-                }
-            }
-
-            protected override void Dispose(bool disposing)
-            {
-                Phone.Out = inner;
-                base.Dispose(disposing);
-            }
         }
     }
 }

@@ -5,6 +5,7 @@ using GarmeNix.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
+using Xamarin.CommunityToolkit.Helpers;
 
 namespace GarmeNix.Views
 {
@@ -109,6 +110,20 @@ namespace GarmeNix.Views
         {
             await VertexAppManager.Instance.Navigation.
                 PushAsync(new SendMailPage(Mail.SenderName, "RE: " + Mail.Subject));
+        }
+
+        /// <summary>
+        /// Asks first, then asks the server to delete the mail and goes back to the list; the
+        /// server's answer takes the mail out of it.
+        /// </summary>
+        private async void deleteButton_Clicked(object sender, EventArgs e)
+        {
+            var text = LocalizationResourceManager.Current;
+            if (await UserDialogs.Instance.ConfirmAsync(Mail.Subject, text.GetValue("Delete"), text.GetValue("Yes"), text.GetValue("No")))
+            {
+                VertexAppManager.Instance.ClientService.DeleteMail(Mail.ID.ToString());
+                await VertexAppManager.Instance.Navigation.PopAsync(true);
+            }
         }
     }
 }
