@@ -58,11 +58,13 @@ namespace GarmeNix.ServerMessages
                 // On a silent login the saved user list is left as it is.
                 if (!VertexAppManager.Instance.ClientService.isSilentLogin)
                 {
-                    MainThread.BeginInvokeOnMainThread(async () =>
+                    // The failed user leaves the lists before the table is rewritten from them (and before
+                    // UserInfo is replaced below), so the wait is for the main thread to have done it.
+                    MainThread.InvokeOnMainThreadAsync(() =>
                     {
                         VertexAppManager.Instance.LoginViewModel.AllUsersInfoList.Remove(VertexAppManager.Instance.LoginViewModel.UserInfo);
                         VertexAppManager.Instance.LoginViewModel.ServerUsersInfoList.Remove(VertexAppManager.Instance.LoginViewModel.UserInfo);
-                    });
+                    }).Wait();
 
                     // The users table is rewritten in full from the in-memory list: all rows are
                     // deleted, then all are reinserted.
