@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using PhoneHost;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
 
@@ -57,19 +56,15 @@ namespace GarmeNix.Tests
                 {
                     var cells = Ui.Find<CustomControls.ChartTradingCells>(Phone.VisiblePage);
                     Ui.Find<Entry>(cells).Text = "0.1";
-                    Ui.Tap(Ui.Find<Button>(cells, b => b.Text == LocalizationResourceManager.Current.GetValue("BUY")));
+                    Ui.Tap(Ui.Find<Button>(cells, b => b.Text == Ui.Text("BUY")));
                 });
                 app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Any(p => p.PosSymbol.Name == "EURUSD" && p.Amount == 0.1m && !before.Contains(p.Id)), "the position bought from the chart");
                 var position = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)));
                 app.WaitFor(() => Sent(sent).Any(m => (string)m["ticketId"] == position.Id.ToString() && (int)m["type"] == 1), "the position's line on the chart");
 
                 // The stop-loss line dragged 50 pips under the bid; the confirmation is answered Yes.
-                var stopLoss = Phone.InvokeOnMainThread(() =>
-                {
-                    var step = position.PosSymbol.PipValue * position.PosSymbol.TickPip;
-                    return Math.Round((position.PosSymbol.BidWithSpread - 0.0050m) / step) * step;
-                });
-                Phone.QueueAnswer(Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue("Yes")));
+                var stopLoss = Phone.InvokeOnMainThread(() => Math.Round((position.PosSymbol.BidWithSpread - 0.0050m) / Tick(position.PosSymbol)) * Tick(position.PosSymbol));
+                Phone.QueueAnswer(Ui.Text("Yes"));
                 Phone.InvokeOnMainThread(() => web.WebChartPage.NewSLTPOrder(position.Id.ToString(), stopLoss.ToString(CultureInfo.InvariantCulture)));
                 app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.Sl == stopLoss && o.OpenPrice == 0), "the stop-loss order");
                 app.WaitFor(() => Sent(sent).Any(m => ((string)m["ticketId"]).StartsWith("SL-") && (decimal)m["price"] == stopLoss), "the stop-loss line on the chart");
@@ -102,7 +97,7 @@ namespace GarmeNix.Tests
 
                 // The order's line dragged 10 ticks lower; the confirmation is answered Yes.
                 var price = order.OpenPrice - 10 * Tick(order.OrderSymbol);
-                Phone.QueueAnswer(Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue("Yes")));
+                Phone.QueueAnswer(Ui.Text("Yes"));
                 Phone.InvokeOnMainThread(() => web.WebChartPage.UpdateOrder(order.Id.ToString(), price.ToString(CultureInfo.InvariantCulture)));
                 app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.Id == order.Id && o.OpenPrice == price), "the order at the line's price");
                 app.WaitFor(() => Sent(sent).Any(m => (string)m["ticketId"] == order.Id.ToString() && (int)m["action"] == 0 && (decimal)m["price"] == price), "the line redrawn there");
@@ -130,7 +125,7 @@ namespace GarmeNix.Tests
                 app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Any(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)), "the position bought from the chart");
                 var position = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)));
                 var tick = Tick(position.PosSymbol);
-                var yes = Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue("Yes"));
+                var yes = Ui.Text("Yes");
 
                 // The position line dragged 50 pips over the bid: a buy's take-profit order.
                 var takeProfit = Phone.InvokeOnMainThread(() => Math.Round((position.PosSymbol.BidWithSpread + 0.0050m) / tick) * tick);

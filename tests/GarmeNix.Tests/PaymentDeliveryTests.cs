@@ -5,7 +5,6 @@ using PhoneHost;
 using Syncfusion.ListView.XForms;
 using Syncfusion.ListView.XForms.Control.Helpers;
 using Syncfusion.SfNumericTextBox.XForms;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
 using static GarmeNix.Tests.Ui;
@@ -138,7 +137,7 @@ namespace GarmeNix.Tests
                 {
                     var page = (CartPage2)Phone.VisiblePage;
                     Ui.Find<Picker>(page).SelectedIndex = 0;
-                    Ui.Tap(Ui.Find<Button>(page, b => b.Text == LocalizationResourceManager.Current.GetValue("Delivery")));
+                    Ui.Tap(Ui.Find<Button>(page, b => b.Text == Text("Delivery")));
                 });
                 app.WaitFor(() => printed.Has("toast: " + Text("EmptyCartError")), "the empty cart toast");
             }
@@ -193,7 +192,7 @@ namespace GarmeNix.Tests
                     Ui.Find<Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown>(row).Value = (double)pieces;
                     var lots = page.CartViewModel.DeliveryTotal;
                     Ui.Find<Picker>(page).SelectedIndex = 0;
-                    Ui.Tap(Ui.Find<Button>(page, b => b.Text == LocalizationResourceManager.Current.GetValue("Delivery")));
+                    Ui.Tap(Ui.Find<Button>(page, b => b.Text == Text("Delivery")));
                     return lots;
                 });
                 app.WaitFor(() => printed.Has("toast: " + " " + Text("DeliveryOrder") + " #"), "the delivery order toast");

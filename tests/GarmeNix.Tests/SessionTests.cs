@@ -9,7 +9,6 @@ using PhoneHost;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.EffectsView;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xunit;
 
@@ -27,11 +26,6 @@ namespace GarmeNix.Tests
         public SessionTests(AppFixture app)
         {
             this.app = app;
-        }
-
-        private static string Key(string key)
-        {
-            return Phone.InvokeOnMainThread(() => LocalizationResourceManager.Current.GetValue(key));
         }
 
         private static VertexAppManager Manager => VertexAppManager.Instance;
@@ -105,7 +99,7 @@ namespace GarmeNix.Tests
         private void LogOut()
         {
             Settle();
-            Phone.QueueAnswer(Key("Yes"));
+            Phone.QueueAnswer(Ui.Text("Yes"));
             Phone.InvokeOnMainThread(() => Manager.FlyoutPage1FlyoutViewModel.LogoutCommand.Execute(null));
             app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page after the logout");
         }
@@ -170,13 +164,13 @@ namespace GarmeNix.Tests
             ToLoginPage();
             Phone.InvokeOnMainThread(() => ((LoginViewModel)Phone.VisiblePage.BindingContext).SelectServerCommand.Execute(null));
             app.WaitFor(() => Phone.VisiblePage is SelectServerPage, "the broker list");
-            var find = Key("FindUrBroker");
+            var find = Ui.Text("FindUrBroker");
 
             using (var printed = new Printed())
             {
                 Phone.QueueAnswer("desk.example.com");
                 Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == find)));
-                app.WaitFor(() => printed.Has("toast: " + Key("InvalidEmailError")), "the bad address refused");
+                app.WaitFor(() => printed.Has("toast: " + Ui.Text("InvalidEmailError")), "the bad address refused");
                 Assert.False(printed.Has("mail app"));
             }
 
@@ -216,7 +210,7 @@ namespace GarmeNix.Tests
             using (var printed = new Printed())
             {
                 app.TypeLogin("demo", "wrong");
-                app.WaitFor(() => printed.Has("toast: " + Key("InvalidUsernamePassword")), "the wrong password refused");
+                app.WaitFor(() => printed.Has("toast: " + Ui.Text("InvalidUsernamePassword")), "the wrong password refused");
             }
             app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page");
             Assert.False(Phone.InvokeOnMainThread(() => AppFixture.InMenu));
@@ -229,7 +223,7 @@ namespace GarmeNix.Tests
             using (var printed = new Printed())
             {
                 app.TypeLogin("demo", "");
-                app.WaitFor(() => printed.Has("toast: " + Key("EmptyUsernamePassword")), "the empty password refused");
+                app.WaitFor(() => printed.Has("toast: " + Ui.Text("EmptyUsernamePassword")), "the empty password refused");
             }
             Assert.True(Phone.InvokeOnMainThread(() => Phone.VisiblePage is LoginPage));
             Assert.Equal(0, app.Server.SessionsOf("demo"));
@@ -286,7 +280,7 @@ namespace GarmeNix.Tests
             using (var printed = new Printed())
             {
                 Submit(((int.Parse(code) + 1) % 1000000).ToString("D6"));
-                app.WaitFor(() => printed.Has("toast: " + Key("InvalidOTP")), "the wrong code refused");
+                app.WaitFor(() => printed.Has("toast: " + Ui.Text("InvalidOTP")), "the wrong code refused");
             }
             Assert.True(Phone.InvokeOnMainThread(() => Phone.VisiblePage is OTPPage));
 
@@ -313,7 +307,7 @@ namespace GarmeNix.Tests
             ToLoginPage();
             app.TypeLogin("newbie", "newbie");
             app.WaitFor(() => Phone.VisiblePage is DisclaimerPage, "the disclaimer");
-            var reject = Key("Reject");
+            var reject = Ui.Text("Reject");
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == reject)));
             app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page after the reject");
             Assert.False(app.Server.State.Data.Users.First(u => u.Username == "NEWBIE").TermsAccepted);
@@ -363,7 +357,7 @@ namespace GarmeNix.Tests
             Quiet();
             Phone.InvokeOnMainThread(() => Ui.TapRow(Ui.Find<SfListView>(Phone.VisiblePage), item => item is UserInfo u && u.Username.ToUpperInvariant() == "VIEWER" && u.ServerName == "GarmeNix Demo"));
             app.WaitFor(() => Phone.InvokeOnMainThread(() => Ui.Find<Entry>(Phone.VisiblePage, e => e.IsPassword && e.IsVisible) != null), "the password popup");
-            var login = Key("Login");
+            var login = Ui.Text("Login");
             Phone.InvokeOnMainThread(() =>
             {
                 Ui.Find<Entry>(Phone.VisiblePage, e => e.IsPassword).Text = "viewer";
@@ -375,7 +369,7 @@ namespace GarmeNix.Tests
             OpenUsersPage();
             app.WaitFor(() => SavedRows().Any(u => u.Username.ToUpperInvariant() == "DEMO"), "DEMO among the saved logins");
             Quiet();
-            Phone.QueueAnswer(Key("Yes"));
+            Phone.QueueAnswer(Ui.Text("Yes"));
             Phone.InvokeOnMainThread(() =>
             {
                 Ui.Tap(Ui.Find<SfEffectsView>(Ui.Find<SfListView>(Phone.VisiblePage), v => v.TouchDownCommand != null && v.TouchDownCommandParameter is UserInfo u && u.Username.ToUpperInvariant() == "DEMO"));

@@ -7,9 +7,8 @@ namespace GarmeNix.ServerMessages
 {
     /// <summary>
     /// A history row was deleted on the server: parameter 1 is the account, parameter 2 the
-    /// row's ticket, as in the row deletion that also restores a position
-    /// (HandleDeleteAccountHistoryRow). The row leaves the history and the analytics, and the
-    /// totals are recalculated.
+    /// row's ticket. The row leaves the history and the analytics, and the totals are
+    /// recalculated; HandleDeleteAccountHistoryRow does the same after restoring the position.
     /// </summary>
     internal class DeleteAccountHistoryResponse : ServerResult
     {
@@ -30,6 +29,8 @@ namespace GarmeNix.ServerMessages
                 VertexAppManager.Instance.DataBuffer.HistoryBuffer.Remove(hst);
                 VertexAppManager.Instance.HistoryPageViewModel.CalcTotalsAfterDelete();
             }
+            // The analytics buffer holds its own copy of the row, so it is searched and updated
+            // separately, and totals are recalculated again.
             hst = VertexAppManager.Instance.DataBuffer.HistoryAnalyticsBuffer.FirstOrDefault(x => x.Ticket == long.Parse(ProcessParameters[2]));
             if (hst != null)
             {

@@ -22,7 +22,7 @@ namespace GarmeNix.Views
         }
 
         /// <summary>
-        /// Checks the e-mail typed as the broker invite does, then writes the name, phone and e-mail to
+        /// Checks the e-mail typed as the demo-account form does, then writes the name, phone and e-mail to
         /// the broker's address in the mail app.
         /// </summary>
         private async void Send_Clicked(object sender, EventArgs e)
@@ -30,7 +30,7 @@ namespace GarmeNix.Views
             try
             {
                 var address = email.Text;
-                if (!IsValidateEmail(address))
+                if (!ViewModels.CreateDemoViewModel.IsValidEmail2(address))
                 {
                     App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidEmailError"), true, false);
                     return;
@@ -47,19 +47,6 @@ namespace GarmeNix.Views
             {
                 App.ToastMSG(LocalizationResourceManager.Current.GetValue("EmailNotSupported"), true, false);
                 VertexAppManager.Instance.TrackError(ex);
-            }
-        }
-
-        private bool IsValidateEmail(string email)
-        {
-            try
-            {
-                var addr = new System.Net.Mail.MailAddress(email);
-                return addr.Address == email;
-            }
-            catch
-            {
-                return false;
             }
         }
     }
