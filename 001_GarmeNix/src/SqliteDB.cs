@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using GarmeNix.Responses;
 
 namespace GarmeNix
@@ -15,7 +16,14 @@ namespace GarmeNix
         /// </summary>
         private readonly string dbPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "VertexTraderSettings21.db3");
 
-        public SQLiteConnection db;
+        /// <summary>
+        /// The calling thread's connection to the store. Server replies write it on the socket thread
+        /// while the pages write it on the main thread; on one shared connection their transactions
+        /// ended each other's (savePoint is not valid, cannot commit).
+        /// </summary>
+        public SQLiteConnection db { get => connections.Value; set => connections.Value = value; }
+
+        private readonly ThreadLocal<SQLiteConnection> connections;
 
         public List<SymbolDB> SymbolsList { get; private set; }
         public List<Account> AccountsList { get; private set; }
@@ -25,6 +33,7 @@ namespace GarmeNix
 
         public SqliteDB()
         {
+            connections = new ThreadLocal<SQLiteConnection>(() => new SQLiteConnection(dbPath, true));
             // CreateTable creates a table only when it is missing and adds missing columns to one
             // that exists, so running it on an existing file brings older stores up to the current
             // schema without losing rows. Both branches therefore open the same tables.

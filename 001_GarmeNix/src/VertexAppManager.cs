@@ -41,7 +41,7 @@ namespace GarmeNix
         /// Instance starts from nothing. The broker list, the language and the local store are app
         /// data, not session data: the new instance keeps them, so the login page can still offer
         /// the brokers, the next session's pages (the chart's among them) read the language applied
-        /// at start, and the store stays one connection to its file.
+        /// at start, and the store keeps its connections to its file.
         /// </summary>
         public void KillInstance()
         {

@@ -84,8 +84,7 @@ namespace GarmeNix.Tests
 
         /// <summary>
         /// Waits (a few seconds at most) until the session has no request waiting for its reply, and a moment
-        /// more: the app's replies write its database on the connection's thread, as a tap writes it on the
-        /// main thread, and the two must not meet (the app shares one connection between them).
+        /// more for the reply's handler, which runs on the connection's thread, to finish.
         /// </summary>
         private static void Quiet()
         {
