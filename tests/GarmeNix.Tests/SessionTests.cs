@@ -417,5 +417,45 @@ namespace GarmeNix.Tests
             app.WaitFor(() => Phone.InvokeOnMainThread(() => Manager.ClientService.SelectedAccountID == target && !Manager.DataBuffer.isLoadingAccount
                 && Manager.DataBuffer.AccountSummary.Balance != balance) && AppFixture.InMenu, "the summary of account " + target);
         }
+
+        /// <summary>
+        /// Replies write the store on the connection's thread (the journal among them) while the pages
+        /// rewrite the saved logins on the main thread; neither may end the other's transaction.
+        /// </summary>
+        [Fact]
+        public void RepliesAndPagesWriteTheStoreAtTheSameTime()
+        {
+            var users = new List<UserInfo> { new UserInfo { Username = "demo", ServerName = "GarmeNix Demo" } };
+            Exception failed = null;
+            var replies = new Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 150; i++)
+                    {
+                        App.SaveInJournal("reply " + i);
+                    }
+                }
+                catch (Exception e)
+                {
+                    failed = e;
+                }
+            });
+            replies.Start();
+            Phone.InvokeOnMainThread(() =>
+            {
+                for (int i = 0; i < 150; i++)
+                {
+                    Manager.DBConn.db.DeleteAll<UserInfo>();
+                    Manager.DBConn.db.InsertAll(users, typeof(UserInfo));
+                    Manager.DBConn.db.Commit();
+                }
+                return true;
+            });
+            replies.Join();
+            Assert.Null(failed);
+            Assert.Equal(150, Phone.InvokeOnMainThread(() => Manager.DBConn.GetJournals().Count(j => j.Information.StartsWith("reply "))));
+            Assert.Equal("demo", Phone.InvokeOnMainThread(() => Manager.DBConn.SelectUsernames().Single().Username));
+        }
     }
 }
