@@ -142,7 +142,8 @@ namespace TradingServer
         }
 
         /// <summary>
-        /// Reads until the app disconnects. Bytes are UTF-8; a row is complete at "+3!".
+        /// Reads until the app disconnects, or the session is closed from another thread (the read then
+        /// finds the stream closed). Bytes are UTF-8; a row is complete at "+3!".
         /// </summary>
         public void Run()
         {
@@ -169,7 +170,7 @@ namespace TradingServer
                     pending.RemoveRange(0, start);
                 }
             }
-            catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is SocketException)
+            catch (Exception e) when (e is System.IO.IOException || e is ObjectDisposedException || e is SocketException || e is InvalidOperationException)
             {
             }
             if (user != null)
