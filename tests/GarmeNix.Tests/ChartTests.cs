@@ -51,15 +51,7 @@ namespace GarmeNix.Tests
             try
             {
                 var web = OpenTradingChart(sent);
-                var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Select(p => p.Id).ToList());
-                Phone.InvokeOnMainThread(() =>
-                {
-                    var cells = Ui.Find<CustomControls.ChartTradingCells>(Phone.VisiblePage);
-                    Ui.Find<Entry>(cells).Text = "0.1";
-                    Ui.Tap(Ui.Find<Button>(cells, b => b.Text == Ui.Text("BUY")));
-                });
-                app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Any(p => p.PosSymbol.Name == "EURUSD" && p.Amount == 0.1m && !before.Contains(p.Id)), "the position bought from the chart");
-                var position = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)));
+                var position = BuyFromTheChart();
                 app.WaitFor(() => Sent(sent).Any(m => (string)m["ticketId"] == position.Id.ToString() && (int)m["type"] == 1), "the position's line on the chart");
 
                 // The stop-loss line dragged 50 pips under the bid; the confirmation is answered Yes.
@@ -116,14 +108,7 @@ namespace GarmeNix.Tests
             try
             {
                 var web = OpenTradingChart(sent);
-                var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Select(p => p.Id).ToList());
-                Phone.InvokeOnMainThread(() =>
-                {
-                    web.WebChartPage.ChartViewModel.Amount = "0.1";
-                    web.WebChartPage.ChartViewModel.BuyCommand.Execute(null);
-                });
-                app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Any(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)), "the position bought from the chart");
-                var position = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)));
+                var position = BuyFromTheChart();
                 var tick = Tick(position.PosSymbol);
                 var yes = Ui.Text("Yes");
 
@@ -179,6 +164,22 @@ namespace GarmeNix.Tests
         }
 
         private static decimal Tick(Responses.MWSymbol symbol) => symbol.PipValue * symbol.TickPip;
+
+        /// <summary>
+        /// Buys 0.1 EURUSD with the chart's amount box and BUY button; returns the position it opened.
+        /// </summary>
+        private Responses.OpenPosition BuyFromTheChart()
+        {
+            var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Select(p => p.Id).ToList());
+            Phone.InvokeOnMainThread(() =>
+            {
+                var cells = Ui.Find<CustomControls.ChartTradingCells>(Phone.VisiblePage);
+                Ui.Find<Entry>(cells).Text = "0.1";
+                Ui.Tap(Ui.Find<Button>(cells, b => b.Text == Ui.Text("BUY")));
+            });
+            app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Any(p => p.PosSymbol.Name == "EURUSD" && p.Amount == 0.1m && !before.Contains(p.Id)), "the position bought from the chart");
+            return Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.First(p => p.PosSymbol.Name == "EURUSD" && !before.Contains(p.Id)));
+        }
 
         /// <summary>
         /// Turns chart trading on, as the settings page's switch leaves it (the chart tab is built anew), shows
