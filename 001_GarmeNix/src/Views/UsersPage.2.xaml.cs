@@ -115,8 +115,9 @@ namespace GarmeNix.Views
             headerGrid.Children.Add(backBorder);
 
             // The view model's AddClientCommand opens the add-login page; nothing else reaches it.
-            var addClientButton = new Button { Text = "Add Client", HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.CenterAndExpand };
+            var addClientButton = new Button { HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.CenterAndExpand };
             addClientButton.SetBinding(Button.CommandProperty, "AddClientCommand");
+            addClientButton.SetBinding(Button.TextProperty, Translate("AddClient"));
             headerGrid.Children.Add(addClientButton);
             rootGrid.Children.Add(headerGrid);
 
