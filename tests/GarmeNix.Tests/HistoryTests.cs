@@ -65,6 +65,7 @@ namespace GarmeNix.Tests
             Xamarin.Essentials.Preferences.Set("CompaniesLogoUrl", $"http://127.0.0.1:{app.Server.HttpPort}/CompaniesLogo");
             Trade("XAUUSD");
             var page = OpenStatement();
+            Assert.Contains("Export data as", Phone.InvokeOnMainThread(() => Texts(page)));
             var pdf = System.IO.Path.Combine(Phone.DataDirectory, "Statement_Report.pdf");
             using (var printed = new Printed())
             {

@@ -147,6 +147,7 @@ namespace GarmeNix.Tests
             ToLoginPage();
             Phone.InvokeOnMainThread(() => ((LoginViewModel)Phone.VisiblePage.BindingContext).SelectServerCommand.Execute(null));
             app.WaitFor(() => Phone.VisiblePage is SelectServerPage, "the broker list");
+            Assert.Contains("Select a broker", Phone.InvokeOnMainThread(() => Ui.Texts(Phone.VisiblePage)));
 
             Phone.InvokeOnMainThread(() => Ui.Find<SearchBar>(Phone.VisiblePage).Text = "gold");
             app.WaitFor(() => Brokers().SequenceEqual(new[] { "GarmeNix Gold" }), "the search narrowing the list to GarmeNix Gold");

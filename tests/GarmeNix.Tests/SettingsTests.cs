@@ -103,6 +103,7 @@ namespace GarmeNix.Tests
                 using (var printed = new Printed())
                 {
                     var page = OpenChangePassword();
+                    Assert.Equal("Confirm", Phone.InvokeOnMainThread(() => ConfirmButton(page).Text));
                     TypePasswords(page, "demo", "demo-2", "demo-2");
                     Assert.True(Phone.InvokeOnMainThread(() => ConfirmButton(page).IsEnabled));
                     Phone.InvokeOnMainThread(() => Ui.Tap(ConfirmButton(page)));
