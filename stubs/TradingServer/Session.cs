@@ -415,8 +415,13 @@ namespace TradingServer
                     Reply(state.Close(Long(p[1]), p[2], p[6], pushes));
                     return;
                 case Tokens.CloseHedge:
-                    Reply(state.CloseHedge(Long(p[1]), Long(p[2]), Long(p[3]), State.Dec(p[4]), pushes));
+                {
+                    // p[2], p[3] and p[4] are comma lists, one entry per pair (buy ticket, sell ticket,
+                    // amount); the reply lists the results, the first and the second tickets pair by pair.
+                    var pairs = p[2].Split(',').Select((t, i) => state.CloseHedge(Long(p[1]), Long(t), Long(p[3].Split(',')[i]), State.Dec(p[4].Split(',')[i]), pushes)).ToList();
+                    Reply(Enumerable.Range(0, 3).Select(c => string.Join(",", pairs.Select(r => r[c]))).ToList());
                     return;
+                }
                 case Tokens.GetAccountHistory:
                     List(state.History(Long(p[1]), p[3], p.Count > 4 ? p[4] : "", p.Count > 5 ? p[5] : ""));
                     return;

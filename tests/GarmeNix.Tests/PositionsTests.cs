@@ -71,13 +71,13 @@ namespace GarmeNix.Tests
 
         /// <summary>
         /// Taps the details part of the row whose item matches (the first view whose tap gesture runs
-        /// a command), answering the action sheet that opens with the text of the key (and the confirmation
-        /// that follows, if any, with the text of confirmKey).
+        /// a command), answering the action sheet that opens with the text of the key followed by suffix (and
+        /// the confirmation that follows, if any, with the text of confirmKey).
         /// </summary>
-        private void TapRowAction(SfListView list, Func<object, bool> match, string key, string confirmKey = null)
+        private void TapRowAction(SfListView list, Func<object, bool> match, string key, string confirmKey = null, string suffix = "")
         {
             app.WaitFor(() => Ui.Rows(list).Any(match), "the row");
-            Phone.QueueAnswer(Text(key));
+            Phone.QueueAnswer(Text(key) + suffix);
             if (confirmKey != null)
             {
                 Phone.QueueAnswer(Text(confirmKey));
@@ -253,7 +253,7 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
-        public void CloseByHedgeClosesTheOppositePair()
+        public void CloseByHedgeClosesTheOppositePairAndCloseAllByHedgeEveryPair()
         {
             app.LogIn();
             var buy = Open("EURUSD", 1, 0.1m);
@@ -269,6 +269,10 @@ namespace GarmeNix.Tests
                 Ui.Tap((Button)typeof(CloseByHedgePage).GetField("CloseBtn", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
             });
             app.WaitFor(() => !Buffer.PositionsBuffer.Any(p => p.Id == buy.Id || p.Id == sell.Id), "both positions closed by hedge");
+            var gold = new[] { Open("XAUUSD", 1, 0.4m), Open("XAUUSD", -1, 0.1m), Open("XAUUSD", -1, 0.2m) };
+            TapRowAction(list, row => (row as OpenPosition)?.Id == gold[0].Id, "CloseAllByHedge", suffix: " (XAUUSD)");
+            app.WaitFor(() => gold[0].Amount == 0.1m && !Buffer.PositionsBuffer.Any(p => p.Id == gold[1].Id || p.Id == gold[2].Id)
+                && gold.Skip(1).All(p => printed.Has("toast: " + Text("Positions") + "#" + gold[0].Id + ",#" + p.Id + Text("HaveClosed"))), "each pair closed by hedge, with the app's message");
         }
 
         [Fact]
