@@ -27,7 +27,9 @@ namespace TradingServer
             public int SymbolId, Condition, Type;
             public decimal Value;
             public bool Enabled = true;
-            public string HitTime = "", HitPrice = "";
+            /// <summary>The hit time of an alert not yet hit, as the app reads it.</summary>
+            public const string NotHit = "1/1/1900";
+            public string HitTime = NotHit, HitPrice = "";
         }
 
         class MailRecord
@@ -319,7 +321,8 @@ namespace TradingServer
                 a.Value = value;
                 a.Enabled = enabled;
                 a.Type = type;
-                a.HitTime = a.HitPrice = "";
+                a.HitTime = AlertRecord.NotHit;
+                a.HitPrice = "";
                 return AlertParams(a);
             }
         }

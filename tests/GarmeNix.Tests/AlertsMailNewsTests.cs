@@ -59,10 +59,17 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
-        public void AlertHitWhenTheBidCrossesMarksTheAlert()
+        public void AlertNotHitAfterLoggingInAgainIsHitWhenTheBidCrosses()
         {
             app.LogIn("demo", "demo");
-            var alert = CreateAlert(0);
+            var created = CreateAlert(0);
+            Assert.False(created.AlertHit);
+            Phone.QueueAnswer(Text("Yes"));
+            Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.LogoutCommand.Execute(null));
+            app.WaitFor(() => Phone.VisiblePage is LoginPage, "the login page");
+            app.LogIn("demo", "demo");
+            Alert alert = null;
+            app.WaitFor(() => (alert = VertexAppManager.Instance.DataBuffer.AlertsBuffers.FirstOrDefault(a => a.AlertId == created.AlertId)) != null, "the alert listed after logging in again");
             Assert.False(alert.AlertHit);
             var symbol = app.Server.State.Data.Symbols.First(x => x.Id == int.Parse(alert.SymbolID));
             app.Server.State.SetBid(symbol.Id, alert.Value + 2 * symbol.Step);
