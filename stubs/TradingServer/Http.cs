@@ -135,7 +135,8 @@ namespace TradingServer
         }
 
         /// <summary>
-        /// The broker list: each broker of the data file with its attributes, ip, port and
+        /// The broker list: each broker of the data file with its attributes, every text attribute
+        /// the app reads empty where the broker has none, ip, port and
         /// domainHostedUrl set to this server, isNewDelivery false unless the file says so, a
         /// CreateRealAccountURL that starts with "/" on this server, and the gateway of this
         /// server as OnlinePaymentURL where OnlinePayment is on.
@@ -148,6 +149,10 @@ namespace TradingServer
                 var attributes = new Dictionary<string, string>();
                 foreach (var pair in broker)
                     attributes[pair.Key] = Text(pair.Value);
+                foreach (var name in new[] { "address1", "site", "email", "phoneNumber", "facebook", "twitter", "linkedin", "youtube", "OnlinePaymentURL",
+                    "OnlinePaymentAction", "OnlinePaymentCurrencyCode", "OnlinePaymentOutletReference", "OnlinePaymentAPIKey", "WhatsNew", "CreateRealAccountURL" })
+                    if (!attributes.ContainsKey(name))
+                        attributes[name] = "";
                 attributes["ip"] = "127.0.0.1";
                 attributes["port"] = host.TcpPort.ToString();
                 attributes["domainHostedUrl"] = "http://127.0.0.1:" + Port + "/";

@@ -228,6 +228,10 @@ namespace GarmeNix.Tests
                 app.WaitFor(() => printed.Has("https://www.example.com") && printed.Has("mailto:support@example.com") && printed.Has("+1 555 0100")
                     && printed.Has("https://facebook.example/garmenix"), "each link opened");
             }
+            app.LogIn(broker: "GarmeNix Bullion");
+            OpenMenu("MenuAbout");
+            app.WaitFor(() => Phone.VisiblePage is AboutPage, "the about page of a broker without social links");
+            Assert.DoesNotContain(true, Phone.InvokeOnMainThread(() => new[] { "FB", "YT", "TW", "LI" }.Select(n => ((AboutPage)Phone.VisiblePage).FindByName<ImageButton>(n).IsVisible).ToList()));
         }
 
         [Fact]
