@@ -1,7 +1,6 @@
 // Stand-in for Microsoft App Center (Microsoft.AppCenter, Microsoft.AppCenter.Analytics,
 // Microsoft.AppCenter.Crashes): the services start, and nothing is sent anywhere.
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.AppCenter
 {
@@ -23,12 +22,6 @@ namespace Microsoft.AppCenter.Analytics
     /// </summary>
     public class Analytics
     {
-        /// <summary>
-        /// Records an event; nothing is sent.
-        /// </summary>
-        public static void TrackEvent(string name, IDictionary<string, string> properties = null)
-        {
-        }
     }
 }
 

@@ -134,11 +134,6 @@ namespace PhoneHost
         }
 
         /// <summary>
-        /// Whether the app has been closed.
-        /// </summary>
-        public static bool HasQuit => Closed.IsSet;
-
-        /// <summary>
         /// Whether the caller runs on the main thread.
         /// </summary>
         public static bool IsMainThread => loop != null && loop.IsCurrent;

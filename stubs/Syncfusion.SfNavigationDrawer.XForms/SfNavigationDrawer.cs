@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion's SfNavigationDrawer (Syncfusion.SfNavigationDrawer.XForms): shows its
-// ContentView; opened (IsOpen, ToggleDrawer), it lays a panel of DrawerWidth holding the drawer's
+// ContentView; opened (IsOpen), it lays a panel of DrawerWidth holding the drawer's
 // header and content views over the chosen side, and closing it raises DrawerClosing, which may
 // cancel it.
 using System;
@@ -105,14 +105,6 @@ namespace Syncfusion.SfNavigationDrawer.XForms
         {
             get => (bool)GetValue(IsOpenProperty);
             set => SetValue(IsOpenProperty, value);
-        }
-
-        /// <summary>
-        /// Opens a closed drawer, closes an open one.
-        /// </summary>
-        public void ToggleDrawer()
-        {
-            IsOpen = !IsOpen;
         }
 
         /// <summary>

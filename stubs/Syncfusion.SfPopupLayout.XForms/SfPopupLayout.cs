@@ -265,16 +265,9 @@ namespace Syncfusion.XForms.PopupLayout
             set => SetValue(IsOpenProperty, value);
         }
 
-        public int AnimationDuration { get; set; }
-
         public AnimationMode AnimationMode { get; set; }
 
         public ContainMode ContainMode { get; set; }
-
-        /// <summary>
-        /// Whether a tap outside the popup leaves it open.
-        /// </summary>
-        public bool StaysOpen { get; set; } = true;
 
         public void Show()
         {
