@@ -121,6 +121,11 @@ namespace GarmeNix.Tests
             var price = Phone.InvokeOnMainThread(() => position.FormattedOpenAndCurrent);
             app.WaitFor(() => position.FormattedOpenAndCurrent != price, "the row's current price moving with the ticks");
             Assert.True(Phone.InvokeOnMainThread(() => Buffer.AccountSummary.ReqMargin) > 0);
+            // Expanded, the summary box follows the prices: a rise of 0.02 on the bought 0.1 lot shows a profit.
+            var box = Phone.InvokeOnMainThread(() => Ui.Find<CustomControls.InformationBox>(view));
+            Phone.InvokeOnMainThread(() => Ui.Tap(box.MainExpander.Header));
+            app.Server.State.SetBid((int)position.SymbolId, Phone.InvokeOnMainThread(() => position.PosSymbol.Bid) + 0.02m);
+            app.WaitFor(() => Buffer.AccountSummary.FloatingPL > 100 && Ui.Texts(box).Contains(Buffer.AccountSummary.FormattedEquity), "the summary box following the price");
         }
 
         [Fact]
