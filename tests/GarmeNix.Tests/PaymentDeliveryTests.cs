@@ -88,7 +88,8 @@ namespace GarmeNix.Tests
         [Fact]
         public void DeliveryFromANetPositionTakesItsPositionsLots()
         {
-            app.LogIn("demo", "demo", "GarmeNix Bullion");
+            // A broker with the old delivery cart (CartPage).
+            app.LogIn("demo", "demo");
             Buy("XAUUSD", 0.5m);
             Buy("XAUUSD", 0.5m);
             Phone.InvokeOnMainThread(() => VertexAppManager.Instance.MainPage.CurrentPage = VertexAppManager.Instance.MainPage.Children.OfType<NetTradeLazyViewPage>().First());
@@ -172,7 +173,7 @@ namespace GarmeNix.Tests
                 var row = SfListViewHelper.GetVisualContainer(list).Children.OfType<ListViewItem>().First(item => match(item.BindingContext));
                 Ui.Tap(Ui.Find<View>(row, v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command != null)));
             });
-            app.WaitFor(() => Phone.VisiblePage is CartPage2, "the delivery cart");
+            app.WaitFor(() => Phone.VisiblePage?.BindingContext is ViewsModels.CartViewModel, "the delivery cart");
         }
 
         /// <summary>
@@ -186,11 +187,11 @@ namespace GarmeNix.Tests
             {
                 var total = Phone.InvokeOnMainThread(() =>
                 {
-                    var page = (CartPage2)Phone.VisiblePage;
+                    var page = Phone.VisiblePage;
                     var row = Row(Ui.Find<CollectionView>(page), itemName);
                     Ui.Find<Syncfusion.XForms.Buttons.SfButton>(row).SendClicked();
                     Ui.Find<Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown>(row).Value = (double)pieces;
-                    var lots = page.CartViewModel.DeliveryTotal;
+                    var lots = ((ViewsModels.CartViewModel)page.BindingContext).DeliveryTotal;
                     Ui.Find<Picker>(page).SelectedIndex = 0;
                     Ui.Tap(Ui.Find<Button>(page, b => b.Text == Text("Delivery")));
                     return lots;

@@ -47,6 +47,22 @@ namespace GarmeNix.Views
             CartViewModel.DeliveryItems = CartViewModel.DeliveryItems.OrderBy(o => o.ItemWeight).ToList();
             CartViewModel.SearchResults = CartViewModel.DeliveryItems;
             DBsymbol = VertexAppManager.Instance.DBConn.SelectSymbol(position.SymbolName);
+            if (DBsymbol == null)
+            {
+                DBsymbol = new SqliteDB.SymbolDB
+                {
+                    IsVisible = position.PosSymbol.IsDisplay,
+                    SymbolName = position.SymbolName,
+                    Index = position.PosSymbol.AllIndex,
+                    GroupingIndex = position.PosSymbol.GroupingIndex,
+                    FavIndex = position.PosSymbol.FavoritIndex,
+                    IsFavorite = position.PosSymbol.IsFavorite
+                };
+                // A symbol never hidden, favourited or customized has no row yet; it is created
+                // as hiding a symbol creates it, so the cart can be saved with it.
+                VertexAppManager.Instance.DBConn.db.Insert(DBsymbol);
+                VertexAppManager.Instance.DBConn.db.Commit();
+            }
             CartViewModel.DBsymbol = DBsymbol;
             // A cart saved earlier for this symbol is restored; with an empty or null value the
             // bucket keeps whatever it already held.

@@ -51,16 +51,32 @@ namespace GarmeNix.Views
             CartViewModel.DeliveryItems = CartViewModel.DeliveryItems.OrderBy(o => o.ItemWeight).ToList();
             CartViewModel.SearchResults = CartViewModel.DeliveryItems;
             DBsymbol = VertexAppManager.Instance.DBConn.SelectSymbol(position.SymbolName);
+            if (DBsymbol == null)
+            {
+                DBsymbol = new SymbolDB
+                {
+                    IsVisible = position.PosSymbol.IsDisplay,
+                    SymbolName = position.SymbolName,
+                    Index = position.PosSymbol.AllIndex,
+                    GroupingIndex = position.PosSymbol.GroupingIndex,
+                    FavIndex = position.PosSymbol.FavoritIndex,
+                    IsFavorite = position.PosSymbol.IsFavorite
+                };
+                // A symbol never hidden, favourited or customized has no row yet; it is created
+                // as hiding a symbol creates it, so the cart can be saved with it.
+                VertexAppManager.Instance.DBConn.db.Insert(DBsymbol);
+                VertexAppManager.Instance.DBConn.db.Commit();
+            }
             CartViewModel.DBsymbol = DBsymbol;
             // The cart is kept per symbol row as JSON; when there is none, BucketList keeps
             // whatever the view model started with.
-            if (DBsymbol != null && !string.IsNullOrEmpty(DBsymbol.Cart))
+            if (!string.IsNullOrEmpty(DBsymbol.Cart))
             {
                 CartViewModel.BucketList = new List<DeliveryItem>(JsonConvert.DeserializeObject<List<DeliveryItem>>(DBsymbol.Cart));
             }
             // A saved cart belongs to the holding whose Id was stored with it, so a cart saved for
             // another holding of the same symbol is dropped.
-            if (DBsymbol != null && DBsymbol.Id != position.Id)
+            if (DBsymbol.Id != position.Id)
             {
                 CartViewModel.BucketList.Clear();
             }
