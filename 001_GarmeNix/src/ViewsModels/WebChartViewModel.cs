@@ -56,6 +56,8 @@ namespace GarmeNix.ViewsModels
             set
             {
                 SetProperty(ref symbol, value);
+                AmountHelperText = value != null ? LocalizationResourceManager.Current.GetValue("Min") + ":" + value.FormattedMinAmount + ", "
+                    + LocalizationResourceManager.Current.GetValue("Max") + ":" + value.FormattedMaxAmount + " " + value.AmountUnitDescription : "";
                 Amount = value != null ? value.MinAmountPerDeal.ToString() : "1";
             }
         }
