@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+
+using GarmeNix.Responses;
 
 namespace GarmeNix.ServerMessages
 {
@@ -29,7 +32,20 @@ namespace GarmeNix.ServerMessages
             // The position is restored before the history row is removed.
             openPos.DoAction(_);
 
-            new DeleteAccountHistoryResponse().DoAction(ProcessParameters);
+            AccountHistory hst = VertexAppManager.Instance.DataBuffer.GetHitoryRow(ProcessParameters[2]);
+            if (hst != null)
+            {
+                VertexAppManager.Instance.DataBuffer.HistoryBuffer.Remove(hst);
+                VertexAppManager.Instance.HistoryPageViewModel.CalcTotalsAfterDelete();
+            }
+            // The analytics buffer holds its own copy of the row, so it is searched and updated
+            // separately, and totals are recalculated again.
+            hst = VertexAppManager.Instance.DataBuffer.HistoryAnalyticsBuffer.FirstOrDefault(x => x.Ticket == long.Parse(ProcessParameters[2]));
+            if (hst != null)
+            {
+                VertexAppManager.Instance.DataBuffer.HistoryAnalyticsBuffer.Remove(hst);
+                VertexAppManager.Instance.HistoryPageViewModel.CalcTotalsAfterDelete();
+            }
         }
     }
 }
