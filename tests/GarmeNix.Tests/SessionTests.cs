@@ -384,8 +384,8 @@ namespace GarmeNix.Tests
             OpenUsersPage();
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == "Add Client")));
             app.WaitFor(() => Phone.VisiblePage is AddClientPage, "the add-login page");
-            PickBroker(() => Ui.Tap(Phone.VisiblePage.FindByName<View>("broker")), "GarmeNix Gold");
-            app.WaitFor(() => Phone.VisiblePage is AddClientPage page && ((AddUserViewModel)page.BindingContext).SelectedServer?.CompanyName == "GarmeNix Gold", "GarmeNix Gold on the add-login page");
+            PickBroker(() => Ui.Tap(Phone.VisiblePage.FindByName<View>("broker")), "GarmeNix Bullion");
+            app.WaitFor(() => Phone.VisiblePage is AddClientPage page && ((AddUserViewModel)page.BindingContext).SelectedServer?.CompanyName == "GarmeNix Bullion", "GarmeNix Bullion on the add-login page");
             Quiet();
             Phone.InvokeOnMainThread(() =>
             {
@@ -394,11 +394,15 @@ namespace GarmeNix.Tests
                 Ui.Find<Entry>(page, e => e.IsPassword).Text = "viewer";
                 Ui.Tap(Ui.Find<Button>(page, b => b.Text == "Sign In"));
             });
-            app.WaitFor(() => LoggedInAs("viewer", "GarmeNix Gold") && app.Server.SessionsOf("demo") == 0, "VIEWER logged in on GarmeNix Gold");
+            app.WaitFor(() => LoggedInAs("viewer", "GarmeNix Bullion") && app.Server.SessionsOf("demo") == 0, "VIEWER logged in on GarmeNix Bullion");
             Phone.PressBack();
             Phone.PressBack();
             app.WaitFor(() => Phone.InvokeOnMainThread(() => AppFixture.InMenu), "the menu of VIEWER");
-            Assert.Equal("GarmeNix Gold", Phone.InvokeOnMainThread(() => Manager.FlyoutPage1Flyout.CompanyName.Text));
+            Assert.Equal("GarmeNix Bullion", Phone.InvokeOnMainThread(() => Manager.FlyoutPage1Flyout.CompanyName.Text));
+            var deposit = app.Server.State.Data.Accounts.Single(a => a.Id == 5003).Deposit;
+            app.WaitFor(() => Phone.InvokeOnMainThread(() => Manager.FlyoutPage1Flyout.Username.Text == "Vic Reed : 5003" && Manager.DataBuffer.AccountSummary.Balance == deposit), "the header and balance of account 5003");
+            OpenUsersPage();
+            Assert.Equal(("viewer", "GarmeNix Bullion"), Phone.InvokeOnMainThread(() => (Manager.UsersViewModel.Username, Manager.UsersViewModel.ServerName)));
         }
 
         [Fact]

@@ -196,6 +196,9 @@ namespace GarmeNix.ViewModels
             var selectedServer = VertexAppManager.Instance.Servers.ServersList.FirstOrDefault(a => a.CompanyName == selectedUser.ServerName);
             VertexAppManager.Instance.ClientService.IsLogining = true;
             VertexAppManager.Instance.ClientService.Logout();
+            // The login's reply marks and fills the current user, so the new one is made current first.
+            VertexAppManager.Instance.CurrentUserData = selectedUser;
+            VertexAppManager.Instance.LoginViewModel.UserInfo = selectedUser;
             VertexAppManager.Instance.ClientService.ChangeLogin(selectedUser,selectedServer);
             // AccountSwitched is set only after ChangeLogin has returned.
             VertexAppManager.Instance.ClientService.AccountSwitched = true;
