@@ -496,9 +496,9 @@ namespace GarmeNix
                 VertexAppManager.Instance.LoginViewModel.UserInfo.FullName += string.Concat(" ", VertexAppManager.Instance.DataBuffer.CurrentAccount.LastName);
             }
 
-            // The buffers are bound to the UI, so they are cleared on the main thread. The
-            // requests below are sent immediately and can run before this block does.
-            Device.BeginInvokeOnMainThread(() =>
+            // The buffers are bound to the UI, so they are cleared on the main thread, and the
+            // requests below go out only once they are, lest the new account's replies be cleared.
+            Xamarin.Essentials.MainThread.InvokeOnMainThreadAsync(() =>
             {
                 
                 VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Clear();
@@ -517,7 +517,7 @@ namespace GarmeNix
                 if (VertexAppManager.Instance.UsersViewModel!=null && VertexAppManager.Instance.UsersPage!=null )                
                     VertexAppManager.Instance.UsersViewModel.SetUsername(VertexAppManager.Instance.DataBuffer.CurrentAccount);
 
-            });
+            }).Wait();
             Acr.UserDialogs.UserDialogs.Instance.ShowLoading("", null);
             // RefreshIsUsed is sent first, and the complement data and alerts are queued behind
             // it. Replies arrive in that order because only one request is outstanding at a time.

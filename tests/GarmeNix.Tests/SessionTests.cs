@@ -412,14 +412,14 @@ namespace GarmeNix.Tests
             LogIn("demo");
             var before = Phone.InvokeOnMainThread(() => Manager.ClientService.SelectedAccountID);
             var target = before == 5001 ? 5002 : 5001;
-            var balance = Phone.InvokeOnMainThread(() => Manager.DataBuffer.AccountSummary.Balance);
+            var balance = app.Server.State.Data.Accounts.Single(a => a.Id == target).Deposit;
             Phone.InvokeOnMainThread(() => Manager.FlyoutPage1FlyoutViewModel.NavigateCommand.Execute(2));
             app.WaitFor(() => Phone.VisiblePage is TreePage && Phone.InvokeOnMainThread(() => Ui.Find<ContentView>(Phone.VisiblePage, v => (v.BindingContext as TreeNode)?.AccountID == target) != null), "the accounts tree");
 
             Quiet();
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<ContentView>(Phone.VisiblePage, v => (v.BindingContext as TreeNode)?.AccountID == target && v.GestureRecognizers.Count > 0)));
             app.WaitFor(() => Phone.InvokeOnMainThread(() => Manager.ClientService.SelectedAccountID == target && !Manager.DataBuffer.isLoadingAccount
-                && Manager.DataBuffer.AccountSummary.Balance != balance) && AppFixture.InMenu, "the summary of account " + target);
+                && Manager.DataBuffer.AccountSummary.Balance == balance) && AppFixture.InMenu, "the summary of account " + target);
         }
 
         /// <summary>
