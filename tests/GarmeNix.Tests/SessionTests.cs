@@ -385,8 +385,8 @@ namespace GarmeNix.Tests
             OpenUsersPage();
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == "Add Client")));
             app.WaitFor(() => Phone.VisiblePage is AddClientPage, "the add-login page");
-            PickBroker(() => Ui.Tap(Phone.VisiblePage.FindByName<View>("broker")), "GarmeNix Gold");
-            app.WaitFor(() => Phone.VisiblePage is AddClientPage page && ((AddUserViewModel)page.BindingContext).SelectedServer?.CompanyName == "GarmeNix Gold", "GarmeNix Gold on the add-login page");
+            PickBroker(() => Ui.Tap(Phone.VisiblePage.FindByName<View>("broker")), "GarmeNix Bullion");
+            app.WaitFor(() => Phone.VisiblePage is AddClientPage page && ((AddUserViewModel)page.BindingContext).SelectedServer?.CompanyName == "GarmeNix Bullion", "GarmeNix Bullion on the add-login page");
             Quiet();
             Phone.InvokeOnMainThread(() =>
             {
@@ -395,11 +395,15 @@ namespace GarmeNix.Tests
                 Ui.Find<Entry>(page, e => e.IsPassword).Text = "viewer";
                 Ui.Tap(Ui.Find<Button>(page, b => b.Text == "Sign In"));
             });
-            app.WaitFor(() => LoggedInAs("viewer", "GarmeNix Gold") && app.Server.SessionsOf("demo") == 0, "VIEWER logged in on GarmeNix Gold");
+            app.WaitFor(() => LoggedInAs("viewer", "GarmeNix Bullion") && app.Server.SessionsOf("demo") == 0, "VIEWER logged in on GarmeNix Bullion");
             Phone.PressBack();
             Phone.PressBack();
             app.WaitFor(() => Phone.InvokeOnMainThread(() => AppFixture.InMenu), "the menu of VIEWER");
-            Assert.Equal("GarmeNix Gold", Phone.InvokeOnMainThread(() => Manager.FlyoutPage1Flyout.CompanyName.Text));
+            Assert.Equal("GarmeNix Bullion", Phone.InvokeOnMainThread(() => Manager.FlyoutPage1Flyout.CompanyName.Text));
+            var deposit = app.Server.State.Data.Accounts.Single(a => a.Id == 5003).Deposit;
+            app.WaitFor(() => Phone.InvokeOnMainThread(() => Manager.FlyoutPage1Flyout.Username.Text == "Vic Reed : 5003" && Manager.DataBuffer.AccountSummary.Balance == deposit), "the header and balance of account 5003");
+            OpenUsersPage();
+            Assert.Equal(("viewer", "GarmeNix Bullion"), Phone.InvokeOnMainThread(() => (Manager.UsersViewModel.Username, Manager.UsersViewModel.ServerName)));
         }
 
         [Fact]
@@ -409,14 +413,14 @@ namespace GarmeNix.Tests
             LogIn("demo");
             var before = Phone.InvokeOnMainThread(() => Manager.ClientService.SelectedAccountID);
             var target = before == 5001 ? 5002 : 5001;
-            var balance = Phone.InvokeOnMainThread(() => Manager.DataBuffer.AccountSummary.Balance);
+            var balance = app.Server.State.Data.Accounts.Single(a => a.Id == target).Deposit;
             Phone.InvokeOnMainThread(() => Manager.FlyoutPage1FlyoutViewModel.NavigateCommand.Execute(2));
             app.WaitFor(() => Phone.VisiblePage is TreePage && Phone.InvokeOnMainThread(() => Ui.Find<ContentView>(Phone.VisiblePage, v => (v.BindingContext as TreeNode)?.AccountID == target) != null), "the accounts tree");
 
             Quiet();
             Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<ContentView>(Phone.VisiblePage, v => (v.BindingContext as TreeNode)?.AccountID == target && v.GestureRecognizers.Count > 0)));
             app.WaitFor(() => Phone.InvokeOnMainThread(() => Manager.ClientService.SelectedAccountID == target && !Manager.DataBuffer.isLoadingAccount
-                && Manager.DataBuffer.AccountSummary.Balance != balance) && AppFixture.InMenu, "the summary of account " + target);
+                && Manager.DataBuffer.AccountSummary.Balance == balance) && AppFixture.InMenu, "the summary of account " + target);
         }
 
         /// <summary>
