@@ -25,6 +25,7 @@ namespace GarmeNix.Droid
                 Xamarin.Essentials.Preferences.Set("CompaniesLogoUrl", new Uri(new Uri(serversUrl), "/CompaniesLogo").ToString());
             }
             Phone.Start();
+            HybridWebViewRenderer.Install();
             Phone.LaunchApp(() => new App());
             Phone.RunUntilQuit();
             return 0;
