@@ -42,6 +42,7 @@ namespace GarmeNix.Tests
             Xamarin.Essentials.Preferences.Set("NewsFeedsUrl", $"http://127.0.0.1:{Server.HttpPort}/news");
             Xamarin.Essentials.Preferences.Set("CompaniesLogoUrl", $"http://127.0.0.1:{Server.HttpPort}/CompaniesLogo");
             Phone.Start();
+            Droid.HybridWebViewRenderer.Install();
             App = (App)Phone.LaunchApp(() => new App());
             FirstPage = Phone.VisiblePage;
             BrokersAtStart = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.Servers.ServersList.Select(s => s.CompanyName).ToList());

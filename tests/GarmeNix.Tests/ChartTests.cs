@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Threading.Tasks;
+using GarmeNix.Droid;
 using Newtonsoft.Json.Linq;
 using PhoneHost;
 using Xamarin.Forms;
@@ -11,9 +11,8 @@ using Xunit;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J37–J38: the price chart and trading from it. The chart script and the web view's renderer are the
-    /// phone's part; a test calls the page as the renderer hands on the script's calls
-    /// (HybridWebView.WebChartPage), and reads what the page sends back to the script.
+    /// J37–J38: the price chart and trading from it, through the stand-in of the web view's renderer and chart
+    /// script (GarmeNixDroid's HybridWebViewRenderer), which the fixture installs as the start does.
     /// </summary>
     [Collection("App")]
     public class ChartTests
@@ -26,44 +25,44 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
-        public void ChartTabGivesTheScriptTheSymbolsBarsAndLiveBar()
+        public void ChartOfAQuoteGetsItsBarsAndTheLiveBarFollowsTheTicks()
         {
             app.LogIn("demo", "demo");
-            var web = OpenChart();
-            var symbol = Phone.InvokeOnMainThread(() => web.WebChartPage.SymbolName);
-            Assert.Contains("index.html?symbol=" + symbol + "&", Phone.InvokeOnMainThread(() => web.Uri));
+            using (var printed = new Printed())
+            {
+                var chart = OpenChart("XAUUSD");
+                var bars = JArray.Parse(chart.History);
+                Assert.NotEmpty(bars);
+                Assert.All(bars, bar => Assert.True((decimal)bar["high"] >= (decimal)bar["low"]));
+                Assert.True(printed.Has("chart XAUUSD 60: " + bars.Count + " bars"));
 
-            var json = History(web, symbol, "60");
-            var bars = JArray.Parse(json);
-            Assert.NotEmpty(bars);
-            Assert.All(bars, bar => Assert.True((decimal)bar["high"] >= (decimal)bar["low"]));
-
-            var bid = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Values.First(s => s.Name == symbol).Bid);
-            app.WaitFor(() => VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Values.First(s => s.Name == symbol).Bid != bid, "a new price");
-            app.WaitFor(() => (decimal)JObject.Parse(web.WebChartPage.GetLiveBar())["close"] == VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Values.First(s => s.Name == symbol).Bid, "the live bar at the new price");
+                var gold = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.SymbolsBuffer.Values.First(s => s.Name == "XAUUSD"));
+                var bid = Phone.InvokeOnMainThread(() => gold.Bid);
+                app.WaitFor(() => gold.Bid != bid && chart.LiveBar != null && (decimal)JObject.Parse(chart.LiveBar)["close"] == gold.Bid, "the live bar at a new price");
+                Assert.True(printed.Has("chart XAUUSD live bar "));
+            }
         }
 
         [Fact]
         public void BuyFromTheChartThenDragAStopLossOntoIt()
         {
             app.LogIn("demo", "demo");
-            var sent = new List<JObject>();
             try
             {
-                var web = OpenTradingChart(sent);
+                var chart = OpenTradingChart();
                 var position = BuyFromTheChart();
-                app.WaitFor(() => Sent(sent).Any(m => (string)m["ticketId"] == position.Id.ToString() && (int)m["type"] == 1), "the position's line on the chart");
+                app.WaitFor(() => Lines(chart).Any(m => (string)m["ticketId"] == position.Id.ToString() && (int)m["type"] == 1), "the position's line on the chart");
 
-                // The stop-loss line dragged 50 pips under the bid; the confirmation is answered Yes.
+                // The position line dropped 50 pips under the bid; the confirmation is answered Yes.
                 var stopLoss = Phone.InvokeOnMainThread(() => Math.Round((position.PosSymbol.BidWithSpread - 0.0050m) / Tick(position.PosSymbol)) * Tick(position.PosSymbol));
                 Phone.QueueAnswer(Ui.Text("Yes"));
-                Phone.InvokeOnMainThread(() => web.WebChartPage.NewSLTPOrder(position.Id.ToString(), stopLoss.ToString(CultureInfo.InvariantCulture)));
+                chart.Drop(position.Id.ToString(), stopLoss);
                 app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.Sl == stopLoss && o.OpenPrice == 0), "the stop-loss order");
-                app.WaitFor(() => Sent(sent).Any(m => ((string)m["ticketId"]).StartsWith("SL-") && (decimal)m["price"] == stopLoss), "the stop-loss line on the chart");
+                app.WaitFor(() => Lines(chart).Any(m => ((string)m["ticketId"]).StartsWith("SL-") && (decimal)m["price"] == stopLoss), "the stop-loss line on the chart");
             }
             finally
             {
-                CloseTradingChart();
+                SetChartTrading(false);
             }
         }
 
@@ -71,10 +70,9 @@ namespace GarmeNix.Tests
         public void DragALimitOrderLineMovesItsPrice()
         {
             app.LogIn("demo", "demo");
-            var sent = new List<JObject>();
             try
             {
-                var web = OpenTradingChart(sent);
+                var chart = OpenTradingChart();
                 var last = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Select(o => o.Id).DefaultIfEmpty(0).Max());
                 Phone.InvokeOnMainThread(() =>
                 {
@@ -85,18 +83,18 @@ namespace GarmeNix.Tests
                 });
                 app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.Id > last && o.TransType == "LO"), "the buy limit");
                 var order = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.First(o => o.Id > last && o.TransType == "LO"));
-                app.WaitFor(() => Sent(sent).Any(m => (string)m["ticketId"] == order.Id.ToString() && (decimal)m["price"] == order.OpenPrice), "the order's line on the chart");
+                app.WaitFor(() => Lines(chart).Any(m => (string)m["ticketId"] == order.Id.ToString() && (decimal)m["price"] == order.OpenPrice), "the order's line on the chart");
 
-                // The order's line dragged 10 ticks lower; the confirmation is answered Yes.
+                // The order's line dropped 10 ticks lower; the confirmation is answered Yes.
                 var price = order.OpenPrice - 10 * Tick(order.OrderSymbol);
                 Phone.QueueAnswer(Ui.Text("Yes"));
-                Phone.InvokeOnMainThread(() => web.WebChartPage.UpdateOrder(order.Id.ToString(), price.ToString(CultureInfo.InvariantCulture)));
+                chart.Drop(order.Id.ToString(), price);
                 app.WaitFor(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Any(o => o.Id == order.Id && o.OpenPrice == price), "the order at the line's price");
-                app.WaitFor(() => Sent(sent).Any(m => (string)m["ticketId"] == order.Id.ToString() && (int)m["action"] == 0 && (decimal)m["price"] == price), "the line redrawn there");
+                app.WaitFor(() => Lines(chart).Any(m => (string)m["ticketId"] == order.Id.ToString() && (decimal)m["price"] == price), "the line there");
             }
             finally
             {
-                CloseTradingChart();
+                SetChartTrading(false);
             }
         }
 
@@ -104,36 +102,36 @@ namespace GarmeNix.Tests
         public void DragThePositionLineAndTheTakeProfitLine()
         {
             app.LogIn("demo", "demo");
-            var sent = new List<JObject>();
             try
             {
-                var web = OpenTradingChart(sent);
+                var chart = OpenTradingChart();
                 var position = BuyFromTheChart();
+                app.WaitFor(() => Lines(chart).Any(m => (string)m["ticketId"] == position.Id.ToString()), "the position's line on the chart");
                 var tick = Tick(position.PosSymbol);
                 var yes = Ui.Text("Yes");
 
-                // The position line dragged 50 pips over the bid: a buy's take-profit order.
+                // The position line dropped 50 pips over the bid: a buy's take-profit order.
                 var takeProfit = Phone.InvokeOnMainThread(() => Math.Round((position.PosSymbol.BidWithSpread + 0.0050m) / tick) * tick);
                 Phone.QueueAnswer(yes);
-                Phone.InvokeOnMainThread(() => web.WebChartPage.NewSLTPOrder(position.Id.ToString(), takeProfit.ToString(CultureInfo.InvariantCulture)));
-                app.WaitFor(() => Sent(sent).Any(m => ((string)m["ticketId"]).StartsWith("TP-") && (decimal)m["price"] == takeProfit), "the take-profit line");
+                chart.Drop(position.Id.ToString(), takeProfit);
+                app.WaitFor(() => Lines(chart).Any(m => ((string)m["ticketId"]).StartsWith("TP-") && (decimal)m["price"] == takeProfit), "the take-profit line");
                 var order = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.First(o => o.ManagedTktid == position.Id.ToString()));
 
-                // The take-profit line dragged 10 ticks higher: the order's take-profit moves, and the position's with it.
+                // The take-profit line dropped 10 ticks higher: the order's take-profit moves, and the position's with it.
                 takeProfit += 10 * tick;
                 Phone.QueueAnswer(yes);
-                Phone.InvokeOnMainThread(() => web.WebChartPage.UpdateOrder("TP-" + order.Id, takeProfit.ToString(CultureInfo.InvariantCulture)));
+                chart.Drop("TP-" + order.Id, takeProfit);
                 app.WaitFor(() => order.Tp == takeProfit && position.TPValues == VFXUtils.SetPrice(takeProfit, position.PosSymbol), "the position's new take-profit");
 
-                // The position line, now managed, dragged 50 pips under the bid: the code makes it the same order's stop-loss.
+                // The position line, now managed, dropped 50 pips under the bid: the code makes it the same order's stop-loss.
                 var stopLoss = Phone.InvokeOnMainThread(() => Math.Round((position.PosSymbol.BidWithSpread - 0.0050m) / tick) * tick);
                 Phone.QueueAnswer(yes);
-                Phone.InvokeOnMainThread(() => web.WebChartPage.NewSLTPOrder(position.Id.ToString(), stopLoss.ToString(CultureInfo.InvariantCulture)));
+                chart.Drop(position.Id.ToString(), stopLoss);
                 app.WaitFor(() => order.Sl == stopLoss && order.Tp == takeProfit && position.SLValues == VFXUtils.SetPrice(stopLoss, position.PosSymbol), "the stop-loss on the same order");
             }
             finally
             {
-                CloseTradingChart();
+                SetChartTrading(false);
             }
         }
 
@@ -141,12 +139,11 @@ namespace GarmeNix.Tests
         public void NonNumericChartAmountIsFlaggedAndNotSent()
         {
             app.LogIn("demo", "demo");
-            var web = OpenChart();
-            Assert.NotEmpty(JArray.Parse(History(web, "EURUSD", "60")));
+            Assert.NotEmpty(JArray.Parse(OpenChart("EURUSD").History));
             var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Count);
             Phone.InvokeOnMainThread(() =>
             {
-                var chart = web.WebChartPage.ChartViewModel;
+                var chart = VertexAppManager.Instance.WebChartPage.ChartViewModel;
                 chart.Amount = "1,5x";
                 Assert.True(chart.HasAmountError);
                 chart.BuyCommand.Execute(null);
@@ -155,12 +152,13 @@ namespace GarmeNix.Tests
             Assert.Equal(before, Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Count));
         }
 
-        private static List<JObject> Sent(List<JObject> sent)
+        /// <summary>
+        /// The order lines the chart script got after the last tick.
+        /// </summary>
+        private static List<JObject> Lines(HybridWebViewRenderer chart)
         {
-            lock (sent)
-            {
-                return sent.ToList();
-            }
+            var lines = chart.Lines;
+            return string.IsNullOrEmpty(lines) ? new List<JObject>() : JArray.Parse(lines).Cast<JObject>().ToList();
         }
 
         private static decimal Tick(Responses.MWSymbol symbol) => symbol.PipValue * symbol.TickPip;
@@ -182,28 +180,13 @@ namespace GarmeNix.Tests
         }
 
         /// <summary>
-        /// Turns chart trading on, as the settings page's switch leaves it (the chart tab is built anew), shows
-        /// the chart on EURUSD and records what the page sends to the chart script, as the renderer receives it.
+        /// Turns chart trading on, as the settings page's switch leaves it (the chart tab is built anew), and opens
+        /// the chart of EURUSD.
         /// </summary>
-        private HybridWebView OpenTradingChart(List<JObject> sent)
+        private HybridWebViewRenderer OpenTradingChart()
         {
             SetChartTrading(true);
-            var web = OpenChart();
-            MessagingCenter.Subscribe<WebChartPage, string>(this, "callback", (page, json) =>
-            {
-                lock (sent)
-                {
-                    sent.Add(JObject.Parse(json));
-                }
-            });
-            Assert.NotEmpty(JArray.Parse(History(web, "EURUSD", "60")));
-            return web;
-        }
-
-        private void CloseTradingChart()
-        {
-            MessagingCenter.Unsubscribe<WebChartPage, string>(this, "callback");
-            SetChartTrading(false);
+            return OpenChart("EURUSD");
         }
 
         private static void SetChartTrading(bool on)
@@ -217,23 +200,20 @@ namespace GarmeNix.Tests
         }
 
         /// <summary>
-        /// Shows the chart tab, as its tab or the menu does; returns its web view once the page has set it up.
+        /// Opens the symbol's chart from its quote row's options; returns the chart's renderer once the chart script
+        /// has the symbol's bars.
         /// </summary>
-        private HybridWebView OpenChart()
+        private HybridWebViewRenderer OpenChart(string name)
         {
-            Phone.InvokeOnMainThread(() => VertexAppManager.Instance.MainPage.CurrentPage = VertexAppManager.Instance.MainPage.Children[1]);
+            Phone.InvokeOnMainThread(() => Ui.TapRow(VertexAppManager.Instance.QuoteViewModel.CurrentListView,
+                row => row is KeyValuePair<long, Responses.MWSymbol> pair && pair.Value.Name == name));
+            app.WaitFor(() => Phone.VisiblePage is PopupLib.Popup.Base.BasePopup, "the quote's options");
+            var label = Ui.Text("Chart");
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == label)));
             app.WaitFor(() => Phone.VisiblePage is WebChartPage page && page.initialized, "the chart page");
-            return Phone.InvokeOnMainThread(() => Ui.Find<HybridWebView>(Phone.VisiblePage));
-        }
-
-        /// <summary>
-        /// The chart script's request for the last day's bars of a symbol, made off the main thread as the
-        /// renderer makes it.
-        /// </summary>
-        private static string History(HybridWebView web, string symbol, string resolution)
-        {
-            var to = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            return Task.Run(() => web.WebChartPage.SetChartHistory(symbol + "#*#" + (to - 86400) + "#*#" + to + "#*#1", resolution)).Result;
+            var chart = Phone.InvokeOnMainThread(() => HybridWebViewRenderer.Of(Ui.Find<HybridWebView>(Phone.VisiblePage)));
+            app.WaitFor(() => chart.History != null, "the chart's bars");
+            return chart;
         }
     }
 }
