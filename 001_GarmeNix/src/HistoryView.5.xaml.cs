@@ -1,4 +1,3 @@
-using GarmeNix.API;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NetTradeView : ContentView
     {
         /// <summary>

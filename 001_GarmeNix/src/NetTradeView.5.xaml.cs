@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NetTradeView : ContentView
     {
         // Content of the details template shown for an OpenPosition.

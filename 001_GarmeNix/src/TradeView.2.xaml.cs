@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TradeView : ContentView
     {
         #region Method

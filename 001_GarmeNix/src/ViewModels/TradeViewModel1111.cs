@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GarmeNix.Responses;
-using GarmeNix.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using GarmeNix.Views;

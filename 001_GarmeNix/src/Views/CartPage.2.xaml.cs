@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Syncfusion.DataSource;
 using GarmeNix.Models;
-using GarmeNix.Resources.Langauges;
 using GarmeNix.ViewsModels;
 using MvvmHelpers;
 using Plugin.XamarinFormsSaveOpenPDFPackage;
@@ -11,7 +10,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.SfDataGrid.XForms;
-using GarmeNix.Helpers;
 
 namespace GarmeNix.Views
 {

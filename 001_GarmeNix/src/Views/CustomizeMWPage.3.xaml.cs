@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Syncfusion.ListView.XForms;
 using Microsoft.AppCenter.Analytics;
 using GarmeNix.Helper;
-using GarmeNix.Model;
 using GarmeNix.ViewModels;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
@@ -12,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CustomizeMWPage : ContentPage
     {
         #region Constructors

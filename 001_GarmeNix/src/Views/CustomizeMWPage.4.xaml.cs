@@ -1,5 +1,3 @@
-using GarmeNix.Common;
-using GarmeNix.DTOs.Common;
 using GarmeNix.Helper;
 using GarmeNix.Models;
 using GarmeNix.ViewModels;
@@ -8,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GarmeNix.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CustomizeMWPage : ContentPage
     {
         private DataTemplate CreateItemTemplate()

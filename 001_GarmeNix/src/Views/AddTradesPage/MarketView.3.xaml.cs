@@ -1,8 +1,6 @@
-using Syncfusion.XForms.DataGrid;
 using GarmeNix.CustomControls;
 using GarmeNix.Responses;
 using GarmeNix.ViewModels;
-using GarmeNix.ViewModels.TradePageViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
