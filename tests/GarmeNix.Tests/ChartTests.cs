@@ -144,14 +144,18 @@ namespace GarmeNix.Tests
             var web = OpenChart();
             Assert.NotEmpty(JArray.Parse(History(web, "EURUSD", "60")));
             var before = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Count);
-            Phone.InvokeOnMainThread(() =>
+            var message = "toast: " + Ui.Text("InvalidAmount");
+            using (var printed = new Printed())
             {
-                var chart = web.WebChartPage.ChartViewModel;
-                chart.Amount = "1,5x";
-                Assert.True(chart.HasAmountError);
-                chart.BuyCommand.Execute(null);
-            });
-            System.Threading.Thread.Sleep(1500);
+                Phone.InvokeOnMainThread(() =>
+                {
+                    var chart = web.WebChartPage.ChartViewModel;
+                    chart.Amount = "1,5x";
+                    Assert.True(chart.HasAmountError);
+                    chart.BuyCommand.Execute(null);
+                });
+                app.WaitFor(() => printed.Has(message), "the invalid amount toast");
+            }
             Assert.Equal(before, Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.PositionsBuffer.Count));
         }
 

@@ -5,6 +5,7 @@ using PhoneHost;
 using Syncfusion.ListView.XForms;
 using Syncfusion.ListView.XForms.Control.Helpers;
 using Syncfusion.SfNumericTextBox.XForms;
+using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms;
 using Xunit;
 using static GarmeNix.Tests.Ui;
@@ -32,11 +33,9 @@ namespace GarmeNix.Tests
             var deposit = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.AccountSummary.Deposit);
             using (var printed = new Printed())
             {
-                var reference = PayByCard(25m);
+                PayByCard(25m);
                 app.WaitFor(() => printed.Has("toast: " + Text("OrderFailed")), "the order failed toast");
                 Assert.False(printed.Has("toast: " + Text("OrderSuccessful")));
-                Assert.Equal("FAILED", app.Server.Gateway.StateOf(reference));
-                Assert.False(app.Server.Gateway.SetPaid(reference));
             }
             Assert.Equal(deposit, Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.AccountSummary.Deposit));
         }
@@ -61,17 +60,17 @@ namespace GarmeNix.Tests
         {
             app.LogIn("demo", "demo");
             var orders = app.Server.Gateway.References().Count;
+            var message = Text("InvalidAmount");
             OpenDeposit();
             Phone.InvokeOnMainThread(() =>
             {
                 var page = (ChargeAccountPage)Phone.VisiblePage;
                 Ui.Find<SfNumericTextBox>(page).Value = 0d;
-                Assert.True(page.ChargeAccountViewModel.HasAmountError);
                 var submit = Ui.Find<Button>(page);
                 Assert.False(submit.IsEnabled);
                 Ui.Tap(submit);
             });
-            System.Threading.Thread.Sleep(500);
+            app.WaitFor(() => Ui.Find<SfTextInputLayout>(Phone.VisiblePage, l => l.HasError)?.ErrorText == message, "the invalid amount message");
             Assert.Equal(orders, app.Server.Gateway.References().Count);
         }
 

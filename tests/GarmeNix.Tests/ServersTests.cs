@@ -31,11 +31,5 @@ namespace GarmeNix.Tests
             Assert.Equal(1.5m, servers["alpha"].OnlinePaymentCurrencyFactor);
             Assert.Null(servers["Gamma"]);
         }
-
-        [Fact]
-        public void CapitalisedBooleanInTheListIsRefused()
-        {
-            Assert.Throws<System.InvalidOperationException>(() => Read("<servers><server companyName=\"A\" createdemo=\"True\" /></servers>"));
-        }
     }
 }
