@@ -1,6 +1,7 @@
 // Stand-in for Microsoft App Center (Microsoft.AppCenter, Microsoft.AppCenter.Analytics,
 // Microsoft.AppCenter.Crashes): the services start, and nothing is sent anywhere.
 using System;
+using System.Collections.Generic;
 
 namespace Microsoft.AppCenter
 {
@@ -22,6 +23,12 @@ namespace Microsoft.AppCenter.Analytics
     /// </summary>
     public class Analytics
     {
+        /// <summary>
+        /// Records an event; nothing is sent.
+        /// </summary>
+        public static void TrackEvent(string name, IDictionary<string, string> properties = null)
+        {
+        }
     }
 }
 
