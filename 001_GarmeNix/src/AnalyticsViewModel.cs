@@ -142,7 +142,8 @@ namespace GarmeNix
             }
             catch (Exception ex)
             {
-
+                VertexAppManager.Instance.TrackError(ex);
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
             }
         }
 
