@@ -109,12 +109,10 @@ namespace GarmeNix
                             if (VertexAppManager.Instance.SelectedServer == null)
                             {
                                 ToastMSG("Unable to find server", true);
-                                MainPage = new NavigationPage(new LoginPage());
-                                // Returning here leaves the constructor early. On this path the
-                                // background startup task, the default preferences, the
-                                // keep-screen-on setting and the watchdog loop below are never
-                                // started.
-                                return;
+                                // Leaving the search here shows the login page. The background
+                                // startup task, the default preferences, the keep-screen-on
+                                // setting and the watchdog loop below still start.
+                                break;
                             }
                             MainPage = new NavigationPage(new FlyoutPage1());
                             var navigationPage = Xamarin.Forms.Application.Current.MainPage as NavigationPage;
