@@ -521,6 +521,10 @@ namespace GarmeNix
                                 NetTradeInvPos.NetHedge = "-" + VFXUtils.SetAmmount(NetTradeInvPos.Amount, NetTradeInvPos.PosSymbol);
                             }
                         }
+                        if (VertexAppManager.Instance.TradeViewModel != null)
+                        {
+                            VertexAppManager.Instance.TradeViewModel.IsTradeListEmpty = PositionsBuffer.Count == 0;
+                        }
                         return;
                     }
                     //set inverse net hedge
