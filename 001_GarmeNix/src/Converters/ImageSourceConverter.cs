@@ -28,8 +28,15 @@ namespace GarmeNix.Converters
             {
                 // Any error with the given address, including a malformed one, falls back to this
                 // default image.
-                byte[] byteArray = Client.DownloadData("https://media.example/images/deliverydefault.png");
-                return ImageSource.FromStream(() => new MemoryStream(byteArray));
+                try
+                {
+                    byte[] byteArray = Client.DownloadData("https://media.example/images/deliverydefault.png");
+                    return ImageSource.FromStream(() => new MemoryStream(byteArray));
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
             }
         }
 
