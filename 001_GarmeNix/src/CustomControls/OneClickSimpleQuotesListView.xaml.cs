@@ -16,6 +16,7 @@ namespace GarmeNix.CustomControls
     public partial class OneClickSimpleQuotesListView : ContentView
     {
         QuoteViewModel QuoteViewModel = null;
+        private int swipeVersion = 0;
 
         public OneClickSimpleQuotesListView(QuoteViewModel quoteViewModel)
         {
@@ -148,6 +149,7 @@ namespace GarmeNix.CustomControls
          
                  // The cast assumes every data source item is a KeyValuePair<long, MWSymbol>, as
                  // in DisplayItems.
+                 System.Threading.Interlocked.Increment(ref swipeVersion);
                  QuoteViewModel.SwipedSymbol = (KeyValuePair<long, MWSymbol>)oneClickTradingQuoteList.DataSource.GetItemAt(e.ItemIndex);
 
         }
@@ -155,13 +157,15 @@ namespace GarmeNix.CustomControls
         private void oneClickTradingQuoteList_SwipeReset(object sender, Syncfusion.ListView.XForms.ResetSwipeEventArgs e)
         {
 
+            int versionAtReset = System.Threading.Volatile.Read(ref swipeVersion);
             Task.Run(async () =>
            {
                // The swiped symbol is kept for 200 ms after the reset, so anything that reads it
                // right after the swipe closes still sees it.
                await Task.Delay(200);
                // A key of -1 with a null symbol marks that no row is swiped.
-               QuoteViewModel.SwipedSymbol = new KeyValuePair<long, MWSymbol>(-1, null);
+               if (System.Threading.Volatile.Read(ref swipeVersion) == versionAtReset)
+                   QuoteViewModel.SwipedSymbol = new KeyValuePair<long, MWSymbol>(-1, null);
            });
         }
 
