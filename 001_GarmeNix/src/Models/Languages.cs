@@ -262,7 +262,12 @@ namespace GarmeNix.Models
                     if (langChanged || themeChanged)
                         UserDialogs.Instance.HideLoading();
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    VertexAppManager.Instance.TrackError(ex);
+                    if (langChanged || themeChanged)
+                        UserDialogs.Instance.HideLoading();
+                }
             });
         }
     }
