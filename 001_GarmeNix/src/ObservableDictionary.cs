@@ -27,8 +27,8 @@ namespace GarmeNix
                 TValue v;
                 if (!TryGetValue(key, out v)) return;
 
-                // Index is the count after insertion, so the first entry is reported at 1.
-                var index = Keys.Count;
+                // Index is the key's position in enumeration order after insertion.
+                var index = IndexOf(Keys, key);
                 OnPropertyChanged("Count");
                 OnPropertyChanged("Values");
                 OnCollectionChanged(NotifyCollectionChangedAction.Add, value, index);
@@ -44,22 +44,22 @@ namespace GarmeNix
             TValue v;
             if (!TryGetValue(key, out v)) return;
 
-            // The position is found while the key is still present. Events fire before
-            // base.Remove, so handlers still see the entry.
+            // The position is found while the key is still present. Events fire after
+            // base.Remove, so handlers see the entry gone.
             var index = IndexOf(Keys, key);
+            base.Remove(key);
+
             OnPropertyChanged("Count");
             OnPropertyChanged("Values");
             OnCollectionChanged(NotifyCollectionChangedAction.Remove, v, index);
-
-            base.Remove(key);
         }
 
         public new void Clear()
         {
-            // Reset fires before the contents are cleared. No Count or Values change is raised
+            // Reset fires after the contents are cleared. No Count or Values change is raised
             // here.
-            OnCollectionChanged(NotifyCollectionChangedAction.Reset, null);
             base.Clear();
+            OnCollectionChanged(NotifyCollectionChangedAction.Reset, null);
         }
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
         {
