@@ -21,7 +21,7 @@ namespace GarmeNix.Responses
         private string type;
         private double _OADate;
         private DateTime transactiondate;
-        [JsonProperty("DateTime")]
+        [JsonIgnore]
         private string dateTime;
         private string dateTime1;
 
