@@ -51,7 +51,7 @@ namespace GarmeNix.Responses
                 {
                     mWSymbol.PropertyChanged += MWSymbol_PropertyChanged;
                 }
-                SymbolName = mWSymbol.Name;
+                SymbolName = mWSymbol?.Name;
                 #endregion
             }
         }
@@ -113,6 +113,8 @@ namespace GarmeNix.Responses
             set
             {
                 SetProperty(ref condition, value);
+                if (mWSymbol == null)
+                    return;
                 // Conditions 1 to 4 are bid above, bid below, ask above and ask below Value; other
                 // values set nothing here.
                 switch (condition)
