@@ -1183,18 +1183,17 @@ namespace GarmeNix.Responses
                 if (vBuySell == 1 || vBuySell == 2)
                 {
                     // Direction 1 or 2 counts as a buy, and close minus open is taken as it is.
-                    // Any other value flips the sign. Both legs use the reference symbol's bid
-                    // with spread, so a null ReferenceSymbol throws here, is caught below, and the
-                    // profit comes out as 0. Example with PriceCase and RefPriceCase both 1 and a
+                    // Any other value flips the sign. Both legs use the reference price passed in
+                    // as divide_cur_price. Example with PriceCase and RefPriceCase both 1 and a
                     // reference bid of 1: open 1.1000, close 1.1050, lots 2 and SymbolFactor
                     // 100000 give (1.1050 - 1.1000) * 2 * 100000 = 1000.
-                    return ((PriceCaseVal(_close_price) * RefPriceCaseVal(this.ReferenceSymbol.bidWithSpread)) - (PriceCaseVal(_open_price) * RefPriceCaseVal(this.ReferenceSymbol.bidWithSpread))) * _lots * SymbolFactor;
+                    return ((PriceCaseVal(_close_price) * RefPriceCaseVal(divide_cur_price)) - (PriceCaseVal(_open_price) * RefPriceCaseVal(divide_cur_price))) * _lots * SymbolFactor;
                 }
                 else
                 {
-                    // The sell side uses the reference ask instead of the bid and multiplies by
+                    // The sell side uses the same reference price and multiplies by
                     // -1, so the same prices as the buy example give -1000.
-                    return ((PriceCaseVal(_close_price) * RefPriceCaseVal(this.ReferenceSymbol.askWithSpread)) - (PriceCaseVal(_open_price) * RefPriceCaseVal(this.ReferenceSymbol.askWithSpread))) * _lots * (-1) * SymbolFactor;
+                    return ((PriceCaseVal(_close_price) * RefPriceCaseVal(divide_cur_price)) - (PriceCaseVal(_open_price) * RefPriceCaseVal(divide_cur_price))) * _lots * (-1) * SymbolFactor;
                 }
             }
 
@@ -1243,8 +1242,8 @@ namespace GarmeNix.Responses
             decimal Left, PriceCaseLeft, RightRefMinusLeft, TotalRight, ClosePrice;
             if (BuySell == 1 || BuySell == 2)
             {
-                Left = PriceCaseVal(Price) * RefPriceCaseVal(this.ReferenceSymbol.bidWithSpread);
-                RightRefMinusLeft = RefPriceCaseVal(this.ReferenceSymbol.bidWithSpread);
+                Left = PriceCaseVal(Price) * RefPriceCaseVal(this.ReferenceSymbol == null ? 1 : this.ReferenceSymbol.bidWithSpread);
+                RightRefMinusLeft = RefPriceCaseVal(this.ReferenceSymbol == null ? 1 : this.ReferenceSymbol.bidWithSpread);
                 // Solves the buy equation for the close term as profit / (lots * SymbolFactor). If
                 // lots or SymbolFactor is zero, this is a decimal division by zero, which throws
                 // DivideByZeroException, and nothing in this method catches it.
@@ -1252,8 +1251,8 @@ namespace GarmeNix.Responses
             }
             else
             {
-                Left = PriceCaseVal(Price) * RefPriceCaseVal(this.ReferenceSymbol.askWithSpread);
-                RightRefMinusLeft = RefPriceCaseVal(this.ReferenceSymbol.askWithSpread);
+                Left = PriceCaseVal(Price) * RefPriceCaseVal(this.ReferenceSymbol == null ? 1 : this.ReferenceSymbol.askWithSpread);
+                RightRefMinusLeft = RefPriceCaseVal(this.ReferenceSymbol == null ? 1 : this.ReferenceSymbol.askWithSpread);
                 PriceCaseLeft = (ProfitLoss / (lots * -1 * SymbolFactor));
             }
 
@@ -1263,7 +1262,7 @@ namespace GarmeNix.Responses
             // example.
             TotalRight = Left + PriceCaseLeft;
             // If the reference price term is zero (RefPriceCaseVal returns 0 for a zero price),
-            // this division throws. A null ReferenceSymbol has already thrown above.
+            // this division throws. A null ReferenceSymbol is taken as a reference price of 1.
             ClosePrice = TotalRight / RightRefMinusLeft;
             // When prices are inverted, the equation was solved for 1 / price, so the result is
             // inverted back. A zero stays 0 to avoid dividing by zero.
