@@ -422,6 +422,7 @@ namespace GarmeNix
                 else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
                 {
                     pos = (OpenPosition)e.OldItems[0];
+                    pos.Detach();
                     Operator = -1;
                 }
                 if (Operator == 0) return;
@@ -478,6 +479,7 @@ namespace GarmeNix
                         }
                         NetTradePos.ProfitLoss = decimal.Zero;
                         NetTradeBuffer.Remove(NetTradePos);
+                        NetTradePos.Detach();
                         if (VertexAppManager.Instance.NetTradePage != null)
                         {
                             VertexAppManager.Instance.NetTradePage.TradeListDataSource.Refresh();

@@ -473,6 +473,15 @@ namespace GarmeNix.Responses
         MWSymbol _PosSymbol;
         public MWSymbol PosSymbol { get { return _PosSymbol; } set { _PosSymbol = value; } }
 
+        /// <summary>
+        /// Stops the symbol's price changes from reaching this position once it leaves the buffers.
+        /// </summary>
+        public void Detach()
+        {
+            if (_PosSymbol != null)
+                _PosSymbol.PropertyChanged -= Symbol_PropertyChanged;
+        }
+
         bool _isChecked;
         public bool isChecked
         {
