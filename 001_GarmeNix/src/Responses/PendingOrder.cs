@@ -140,10 +140,12 @@ namespace GarmeNix.Responses
             public long Symbol
             {
                 get { return _SymbolID; }
-                // Each assignment that finds the symbol attaches the handler again, and nothing
-                // here detaches it.
+                // Each assignment detaches the handler from the previous symbol before attaching
+                // it to the symbol that is found.
                 set
                 {
+                    if (_OrderSymbol != null)
+                        _OrderSymbol.PropertyChanged -= OrderSymbol_PropertyChanged1;
                     _SymbolID = value;
                     VertexAppManager.Instance.DataBuffer.SymbolsBuffer.TryGetValue(Symbol, out _OrderSymbol);
                     if (_OrderSymbol != null)
@@ -413,7 +415,7 @@ namespace GarmeNix.Responses
                 get
                 {
                     if (TransType == "ST")
-                        return string.Format("{0} {1} {2} {3} {4} #{5}", BuySellDesc, FormattedAmount, SymbolName, LocalizationResourceManager.Current.GetValue("At"), ManagedPosition.FormattedOpenPrice, Id);
+                        return string.Format("{0} {1} {2} {3} {4} #{5}", BuySellDesc, FormattedAmount, SymbolName, LocalizationResourceManager.Current.GetValue("At"), ManagedPosition?.FormattedOpenPrice, Id);
                     else if (TransType == "LO")
                         return string.Format("{0} {1} {2} {3} {4} #{5}", BuySellDesc, FormattedAmount, SymbolName, LocalizationResourceManager.Current.GetValue("At"), FormattedOpenPrice, Id);
 
@@ -429,7 +431,7 @@ namespace GarmeNix.Responses
                 get
                 {
                     if (TransType == "ST")
-                        return $"{LocalizationResourceManager.Current.GetValue("STOPLOSS")} {FormattedAmount} {LocalizationResourceManager.Current.GetValue("At")} {ManagedPosition.FormattedOpenPrice}";
+                        return $"{LocalizationResourceManager.Current.GetValue("STOPLOSS")} {FormattedAmount} {LocalizationResourceManager.Current.GetValue("At")} {ManagedPosition?.FormattedOpenPrice}";
                     else if (TransType == "LO")
                     {
                         return $"{BuySellDesc} {FormattedAmount} {LocalizationResourceManager.Current.GetValue("At")} {FormattedOpenPrice}"; 
@@ -482,9 +484,9 @@ namespace GarmeNix.Responses
                         // Returning here still keeps the new transType, but nothing is formatted.
                         if (VertexAppManager.Instance.DataBuffer == null) return;
 
-                        // The symbol must be in SymbolsBuffer, because OrderSymbol.Name is read
-                        // without a check.
+                        // Without the symbol in SymbolsBuffer nothing is formatted.
                         VertexAppManager.Instance.DataBuffer.SymbolsBuffer.TryGetValue(Symbol, out _OrderSymbol);
+                        if (_OrderSymbol == null) return;
                         FormattedOpenPrice = VFXUtils.SetPrice(OpenPrice, OrderSymbol);
                         SymbolName = OrderSymbol.Name;
 
