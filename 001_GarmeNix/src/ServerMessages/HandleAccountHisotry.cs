@@ -27,6 +27,8 @@ namespace GarmeNix.ServerMessages
                 List<AccountHistory> TemporaryHistoryCollection = new List<AccountHistory>();
                 foreach (string item in ProcessParameters)
                 {
+                    try
+                    {
                     Color PLColor;
                     // The theme is read on the main thread, and this is only queued; the loop
                     // never waits for it to run.
@@ -44,8 +46,7 @@ namespace GarmeNix.ServerMessages
                     string[] data = item.Split(new string[] { "R,@" }, StringSplitOptions.None);
                     AccountHistory history = new AccountHistory();
                     history.HasPL = true;
-                    // long.Parse throws on a bad ticket. The catch then skips updating the page
-                    // and hiding the loading dialog.
+                    // long.Parse throws on a bad ticket. That row is then logged and skipped.
                     history.Ticket = long.Parse(data[0]);
                     history.DateTime = data[1];
                     decimal SL = 0;
@@ -154,6 +155,11 @@ namespace GarmeNix.ServerMessages
                     }
 
                     continue;
+                    }
+                    catch (Exception rowEx)
+                    {
+                        VertexAppManager.Instance.TrackError(rowEx);
+                    }
                 }
                 ObservableCollection<AccountHistory> CompanyCollection = new ObservableCollection<AccountHistory>(TemporaryHistoryCollection);
                 if (VertexAppManager.Instance.HistoryPageViewModel != null)
@@ -169,8 +175,8 @@ namespace GarmeNix.ServerMessages
                     }
 
                 }
-                // Reached only when parsing succeeds. On an exception the loading dialog is left
-                // open.
+                // Bad rows are skipped above. Only if updating the page throws is the loading
+                // dialog left open.
                 UserDialogs.Instance.HideLoading();
             }
             catch (Exception ex)
