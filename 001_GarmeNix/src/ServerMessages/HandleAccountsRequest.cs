@@ -64,9 +64,9 @@ namespace GarmeNix.ServerMessages
                 }
                 catch (Exception exc)
                 {
-                    // This message reads info[3] and info[9] again, so an entry with too few
-                    // fields throws a second time here, outside the try.
-                    var exception = new Exception(exc.Message + "--Name:" + info[3] + "--AccountID:" + info[1] + "--AccountType:" + info[9]);
+                    // This message reads info[3], info[1] and info[9] again, each only when the
+                    // entry has that field.
+                    var exception = new Exception(exc.Message + "--Name:" + (info.Length > 3 ? info[3] : "") + "--AccountID:" + (info.Length > 1 ? info[1] : "") + "--AccountType:" + (info.Length > 9 ? info[9] : ""));
                     VertexAppManager.Instance.TrackError(exception);
                 }
             }
