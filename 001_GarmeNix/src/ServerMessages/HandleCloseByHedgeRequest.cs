@@ -25,8 +25,8 @@ namespace GarmeNix.ServerMessages
             string[] OrderIDs = ProcessParameters[2].Split(new string[] { "," }, System.StringSplitOptions.None);
             foreach (string resultacc in resultArray)
             {
-                // Listed negative codes and 0 are errors. Any other value, including unlisted
-                // negatives, is reported as a successful close.
+                // Negative codes and 0 are errors. Any positive value is reported as a
+                // successful close.
                 resultString = long.Parse(resultacc);
                 switch (resultString)
                 {
@@ -58,6 +58,12 @@ namespace GarmeNix.ServerMessages
                     default:
                         // TicketIDs and OrderIDs must be at least as long as the results list, or
                         // this indexing throws.
+                        if (resultString < 0)
+                        {
+                            App.ToastMSG(LocalizationResourceManager.Current.GetValue("ClosingTicketsError"), true);
+                            App.SaveInJournal($"Positions #{TicketIDs[i]},#{OrderIDs[i]} could not be closed (error {resultString}) for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
+                            break;
+                        }
                         App.ToastMSG(LocalizationResourceManager.Current.GetValue("Positions") + "#" + TicketIDs[i] + ",#" + OrderIDs[i] + LocalizationResourceManager.Current.GetValue("HaveClosed"), false);
                         App.SaveInJournal($"Positions #{TicketIDs[i]},#{OrderIDs[i]} have been closed for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                         break;
