@@ -47,7 +47,7 @@ namespace GarmeNix.ServerMessages
                 string accHistoryKey;
                 // A close amount equal to the whole position amount counts as a full close; any
                 // other amount takes the partial close path below.
-                if (decimal.Parse(closeRow[4], NumberStyles.Float) == pos.Amount)
+                if (decimal.Parse(closeRow[4], NumberStyles.Float, CultureInfo.InvariantCulture) == pos.Amount)
                 {
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
@@ -88,10 +88,9 @@ namespace GarmeNix.ServerMessages
 
                     });
 
-                    // Totals are computed on a background task, which may run before the queued
-                    // removal above has happened, so the closed position can still be counted
-                    // once.
-                    Task.Run(() =>
+                    // Totals are computed on the main thread, queued after the removal above, so
+                    // the closed position is no longer counted.
+                    MainThread.BeginInvokeOnMainThread(() =>
                     {
                         decimal RefPrice;
                         decimal FPL = 0;
@@ -138,8 +137,8 @@ namespace GarmeNix.ServerMessages
                     decimal PrevAmount = pos.Amount;
                     decimal PrevComm = pos.Commission;
                     decimal PrevInterst = pos.Interest;
-                    pos.Amount -= decimal.Parse(closeRow[4], NumberStyles.Float);
-                    pos.Interest -= decimal.Parse(closeRow[11], NumberStyles.Float);
+                    pos.Amount -= decimal.Parse(closeRow[4], NumberStyles.Float, CultureInfo.InvariantCulture);
+                    pos.Interest -= decimal.Parse(closeRow[11], NumberStyles.Float, CultureInfo.InvariantCulture);
                     if (BuyPosition != null)
                     {
 
@@ -175,9 +174,13 @@ namespace GarmeNix.ServerMessages
                     }
                     // With no opposite net entry, NetHedge is the net amount itself, given a minus
                     // sign for the sell side.
-                    if (SellPosition == null)
+                    if (BuyPosition == null)
                     {
-                        // This branch reads BuyPosition even when its lookup returned null.
+                        // No net entry exists for the position's own side, so no hedge text is set.
+                    }
+                    else if (SellPosition == null)
+                    {
+                        // BuyPosition is known to be non-null in this branch.
                         if (BuyPosition.BuySell == 1)
                         {
                             BuyPosition.NetHedge = BuyPosition.FormattedAmount;
@@ -252,14 +255,14 @@ namespace GarmeNix.ServerMessages
                     // with a sell at the bid.
                     if (closeRow[5] == "-1")
                     {
-                        VertexAppManager.Instance.ClientService.NewBuyOrder(symbol.Id, 1, decimal.Parse(closeRow[4]), symbol.AskWithSpread, FreeMargin, VertexAppManager.Instance.DataBuffer.LastTickTime, symbol.LastQuoteTime, "",
+                        VertexAppManager.Instance.ClientService.NewBuyOrder(symbol.Id, 1, decimal.Parse(closeRow[4], CultureInfo.InvariantCulture), symbol.AskWithSpread, FreeMargin, VertexAppManager.Instance.DataBuffer.LastTickTime, symbol.LastQuoteTime, "",
                             $"Inverse of position #{inversePosition}", "", 0, -1, "", "");
                         VertexAppManager.Instance.DataBuffer.InversePositions.Remove(inversePosition);
 
                     }
                     if (closeRow[5] == "1")
                     {
-                        VertexAppManager.Instance.ClientService.newSellOrder(symbol.Id, -1, decimal.Parse(closeRow[4]), symbol.BidWithSpread, FreeMargin, VertexAppManager.Instance.DataBuffer.LastTickTime, symbol.LastQuoteTime, "",
+                        VertexAppManager.Instance.ClientService.newSellOrder(symbol.Id, -1, decimal.Parse(closeRow[4], CultureInfo.InvariantCulture), symbol.BidWithSpread, FreeMargin, VertexAppManager.Instance.DataBuffer.LastTickTime, symbol.LastQuoteTime, "",
                             $"Inverse of position #{inversePosition}", "", 0, -1, "", "");
                         VertexAppManager.Instance.DataBuffer.InversePositions.Remove(inversePosition);
 
