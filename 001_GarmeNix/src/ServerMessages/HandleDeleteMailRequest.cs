@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using GarmeNix.Responses;
 using Xamarin.CommunityToolkit.Helpers;
+using Xamarin.Forms;
 
 namespace GarmeNix.ServerMessages
 {
@@ -19,12 +20,16 @@ namespace GarmeNix.ServerMessages
         public void DoAction(List<string> ProcessParameters)
         {
             // An unknown id gives null, and Remove then changes nothing.
-            var mail = VertexAppManager.Instance.DataBuffer.GetMail(ProcessParameters[2]);
-            VertexAppManager.Instance.DataBuffer.MailsBuffers.Remove(mail);
-            if (VertexAppManager.Instance.MailPage != null)
+            var mailId = ProcessParameters[2];
+            Device.BeginInvokeOnMainThread(() =>
             {
-                VertexAppManager.Instance.MailPage.DataSource.Refresh();
-            }
+                var mail = VertexAppManager.Instance.DataBuffer.GetMail(mailId);
+                VertexAppManager.Instance.DataBuffer.MailsBuffers.Remove(mail);
+                if (VertexAppManager.Instance.MailPage != null)
+                {
+                    VertexAppManager.Instance.MailPage.DataSource.Refresh();
+                }
+            });
         }
 
     }
