@@ -21,9 +21,12 @@ namespace GarmeNix.ServerMessages
         {
             try
             {
-                // Cleared on the calling thread while the adds are queued to the main thread, so
-                // the list is empty until those run.
-                VertexAppManager.Instance.DataBuffer.FixedOrdersBuffer.Clear();
+                // Cleared on the main thread, queued ahead of the adds, so the list is empty
+                // until those run.
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    VertexAppManager.Instance.DataBuffer.FixedOrdersBuffer.Clear();
+                });
                 foreach (var result in ProcessParameters)
                 {
                     var resultArr = result.Split(new string[] { "R,@" }, StringSplitOptions.None); // convert results to array
