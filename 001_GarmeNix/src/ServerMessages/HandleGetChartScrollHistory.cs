@@ -38,7 +38,7 @@ namespace GarmeNix.ServerMessages
                         {
                             var tmp = ProcessParameters[i].Split(new string[] { "," }, StringSplitOptions.None);
 
-                            Model chartData = new Model(i, double.Parse(tmp[4], System.Globalization.NumberStyles.Float));
+                            Model chartData = new Model(i, double.Parse(tmp[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture));
                             // The collection is bound to the UI, so adds and the minimum
                             // recalculation run on the main thread.
                             MainThread.BeginInvokeOnMainThread(() =>
