@@ -24,7 +24,7 @@ namespace GarmeNix.ServerMessages
             // Each symbol takes 15 comma-separated fields unless a 12th parameter overrides the
             // stride.
             VertexAppManager.Instance.DataBuffer.ComplementStep = 15;
-            VertexAppManager.Instance.DataBuffer.CurrentAccount.Margin = decimal.Parse(ProcessParameters[3], System.Globalization.NumberStyles.Float);
+            VertexAppManager.Instance.DataBuffer.CurrentAccount.Margin = decimal.Parse(ProcessParameters[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
 
             VertexAppManager.Instance.DataBuffer.CurrentAccount.Liquidated = ProcessParameters[6] == "1";
             VertexAppManager.Instance.DataBuffer.CurrentAccount.EnableHedging = ProcessParameters[8] == "1";
@@ -63,20 +63,20 @@ namespace GarmeNix.ServerMessages
                         else
                             sym.OffsetType = "2";
 
-                        sym.SourcePlus = decimal.Parse(Params[i + 2]);
+                        sym.SourcePlus = decimal.Parse(Params[i + 2], System.Globalization.CultureInfo.InvariantCulture);
 
-                        sym.LimitOffset = decimal.Parse(Params[i + 3]);
+                        sym.LimitOffset = decimal.Parse(Params[i + 3], System.Globalization.CultureInfo.InvariantCulture);
 
-                        sym.StopOffset = decimal.Parse(Params[i + 4]);
+                        sym.StopOffset = decimal.Parse(Params[i + 4], System.Globalization.CultureInfo.InvariantCulture);
 
                         // Offsets are scaled by 10^PipLocation; with PipLocation -4 a limit offset
                         // of 20 gives 0.002.
                         sym.LimitOffsetValue = sym.LimitOffset * (decimal)Math.Pow(10, sym.PipLocation);
                         sym.StopOffsetValue = sym.StopOffset * (decimal)Math.Pow(10, sym.PipLocation);
 
-                        sym.Commission = decimal.Parse(Params[i + 5]);
-                        sym.MaxAmountPerDeal = decimal.Parse(Params[i + 6], System.Globalization.NumberStyles.Float);
-                        sym.MinAmountPerDeal = decimal.Parse(Params[i + 7], System.Globalization.NumberStyles.Float);
+                        sym.Commission = decimal.Parse(Params[i + 5], System.Globalization.CultureInfo.InvariantCulture);
+                        sym.MaxAmountPerDeal = decimal.Parse(Params[i + 6], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+                        sym.MinAmountPerDeal = decimal.Parse(Params[i + 7], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                         // A zero minimum is replaced by 0.1 so order amounts always have a lower
                         // bound.
                         if (sym.MinAmountPerDeal == 0)
@@ -84,8 +84,8 @@ namespace GarmeNix.ServerMessages
                             sym.MinAmountPerDeal = 0.1m;
                         }
                         // Both price offset and spread difference come from the same field.
-                        sym.PriceOffset = decimal.Parse(Params[i + 8]);
-                        sym.SpreadDifference = decimal.Parse(Params[i + 8]);
+                        sym.PriceOffset = decimal.Parse(Params[i + 8], System.Globalization.CultureInfo.InvariantCulture);
+                        sym.SpreadDifference = decimal.Parse(Params[i + 8], System.Globalization.CultureInfo.InvariantCulture);
                         sym.BinaryPayout = Params[i + 9];
                         sym.BinaryPeriod = Params[i + 10];
                         sym.InitialMargin = Params[i + 11];
@@ -230,7 +230,7 @@ namespace GarmeNix.ServerMessages
                     return Math.Round(symbol.Bid, PipeLocationFlag, MidpointRounding.AwayFromZero) + symbol.SpreadDifference * Pips(1, symbol);
                 }
                 else//regular
-                    return Math.Round(symbol.Bid - Math.Round((symbol.SourcePlus / 2.0m + 0.1m), symbol.PipLocation * -1, MidpointRounding.AwayFromZero) * Pips(1, symbol) + symbol.SpreadDifference * Pips(1, symbol) + 1 * Pips(.1m, symbol), Math.Abs(symbol.PipLocation), MidpointRounding.AwayFromZero);
+                    return Math.Round(symbol.Bid - Math.Round((symbol.SourcePlus / 2.0m + 0.1m), 0, MidpointRounding.AwayFromZero) * Pips(1, symbol) + symbol.SpreadDifference * Pips(1, symbol) + 1 * Pips(.1m, symbol), Math.Abs(symbol.PipLocation), MidpointRounding.AwayFromZero);
             }
             else // Float Spread
             {
