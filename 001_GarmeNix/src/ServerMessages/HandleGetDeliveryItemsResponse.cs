@@ -24,9 +24,9 @@ namespace GarmeNix.ServerMessages
                 itemData = result.Split(new string[] { "R,@" }, StringSplitOptions.None); // convert results to array
 
                 Responses.MWSymbol symbol = new Responses.MWSymbol();
-                // If the symbol id is not in the buffer, TryGetValue leaves symbol null and adding
-                // the item throws out of the whole loop.
-                VertexAppManager.Instance.DataBuffer.SymbolsBuffer.TryGetValue(long.Parse(itemData[0]), out symbol);
+                // If the symbol id is not in the buffer, the row is skipped.
+                if (!VertexAppManager.Instance.DataBuffer.SymbolsBuffer.TryGetValue(long.Parse(itemData[0]), out symbol) || symbol == null)
+                    continue;
                 Responses.DeliveryItem deliveryItem = new Responses.DeliveryItem();
 
                 deliveryItem.ItemID = itemData[1];
