@@ -106,6 +106,7 @@ namespace GarmeNix.ServerMessages
                             else
                             {
                                 App.ToastMSG(LocalizationResourceManager.Current.GetValue("NoDeliver"));
+                                UserDialogs.Instance.HideLoading();
                             }
                         }
                         else
