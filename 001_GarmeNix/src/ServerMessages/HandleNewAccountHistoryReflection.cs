@@ -2,6 +2,7 @@ namespace GarmeNix.ServerMessages
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Threading.Tasks;
     using GarmeNix.Responses;
     using Xamarin.CommunityToolkit.Helpers;
@@ -61,30 +62,30 @@ namespace GarmeNix.ServerMessages
                 HistoryRow.DateTime = rowSplit[1];
                 decimal OpenSL;
                 // An empty or unparsable numeric field leaves the value at zero.
-                decimal.TryParse(rowSplit[7], out OpenSL);
+                decimal.TryParse(rowSplit[7], NumberStyles.Number, CultureInfo.InvariantCulture, out OpenSL);
                 HistoryRow.OpenSl = OpenSL;
                 HistoryRow.Type = rowSplit[2];
                 long SymbolID;
                 long.TryParse(rowSplit[3], out SymbolID);
                 HistoryRow.SymbolId = SymbolID;
                 decimal Amount;
-                decimal.TryParse(rowSplit[4], out Amount);
+                decimal.TryParse(rowSplit[4], NumberStyles.Number, CultureInfo.InvariantCulture, out Amount);
                 HistoryRow.Amount = Amount;
                 HistoryRow.BuySell = rowSplit[5];
                 HistoryRow.OpenTime = rowSplit[6];
                 decimal closetp;
-                decimal.TryParse(rowSplit[8], out closetp);
+                decimal.TryParse(rowSplit[8], NumberStyles.Number, CultureInfo.InvariantCulture, out closetp);
                 HistoryRow.CloseTp = closetp;
                 decimal DpWrawAj;
-                decimal.TryParse(rowSplit[9], out DpWrawAj);
+                decimal.TryParse(rowSplit[9], NumberStyles.Number, CultureInfo.InvariantCulture, out DpWrawAj);
                 HistoryRow.DpWdAj = DpWrawAj;
                 decimal Commission;
-                decimal.TryParse(rowSplit[10], out Commission);
+                decimal.TryParse(rowSplit[10], NumberStyles.Number, CultureInfo.InvariantCulture, out Commission);
                 // Commission is always stored as non-positive: both 5 and -5 become -5.
                 Commission = Math.Abs(Commission) * -1;
                 HistoryRow.Commission = Commission.ToString();
                 decimal Interest;
-                decimal.TryParse(rowSplit[11], out Interest);
+                decimal.TryParse(rowSplit[11], NumberStyles.Number, CultureInfo.InvariantCulture, out Interest);
                 HistoryRow.Interest = Interest.ToString();
                 MWSymbol tempSymbol;
                 // For these order types, field 14 is a status code. 5 and 15 mean done, with the
@@ -114,7 +115,7 @@ namespace GarmeNix.ServerMessages
                     if (rowSplit[14] != "")
                     {
                         decimal ProfitLoss;
-                        decimal.TryParse(rowSplit[14], out ProfitLoss);
+                        decimal.TryParse(rowSplit[14], NumberStyles.Number, CultureInfo.InvariantCulture, out ProfitLoss);
                         if (VertexAppManager.Instance.DataBuffer.CurrentAccount.ComCalcType == Account.CommCalTypeEnum.ON_CLOSE_TYPE)
                         {
                             HistoryRow.ProfitLoss = ProfitLoss;
