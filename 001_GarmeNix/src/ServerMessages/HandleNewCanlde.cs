@@ -44,11 +44,11 @@ namespace GarmeNix.ServerMessages
                         {
                             datetime = CanldeTime,
                             time = CandleTimestamp,
-                            open = decimal.Parse(ProcessParameters[3], System.Globalization.NumberStyles.Float),
-                            high = decimal.Parse(ProcessParameters[4], System.Globalization.NumberStyles.Float),
-                            low = decimal.Parse(ProcessParameters[5], System.Globalization.NumberStyles.Float),
-                            close = decimal.Parse(ProcessParameters[6], System.Globalization.NumberStyles.Float),
-                            volume = decimal.Parse(ProcessParameters[7], System.Globalization.NumberStyles.Float),
+                            open = decimal.Parse(ProcessParameters[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            high = decimal.Parse(ProcessParameters[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            low = decimal.Parse(ProcessParameters[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            close = decimal.Parse(ProcessParameters[6], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            volume = decimal.Parse(ProcessParameters[7], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
 
                         };
                         long newVolumeTimestamp = new DateTimeOffset(newVolumeTime).ToUnixTimeMilliseconds();
@@ -59,11 +59,11 @@ namespace GarmeNix.ServerMessages
                         {
                             datetime = newVolumeTime,
                             time = newVolumeTimestamp,
-                            open = decimal.Parse(ProcessParameters[9], System.Globalization.NumberStyles.Float),
-                            high = decimal.Parse(ProcessParameters[9], System.Globalization.NumberStyles.Float),
-                            low = decimal.Parse(ProcessParameters[9], System.Globalization.NumberStyles.Float),
-                            close = decimal.Parse(ProcessParameters[9], System.Globalization.NumberStyles.Float),
-                            volume = decimal.Parse(ProcessParameters[10], System.Globalization.NumberStyles.Float),
+                            open = decimal.Parse(ProcessParameters[9], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            high = decimal.Parse(ProcessParameters[9], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            low = decimal.Parse(ProcessParameters[9], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            close = decimal.Parse(ProcessParameters[9], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            volume = decimal.Parse(ProcessParameters[10], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
 
                         };
                         Symbol.RefreshChartData(Chart, VolumeData, Period);
@@ -74,7 +74,7 @@ namespace GarmeNix.ServerMessages
                     {
                         MainThread.BeginInvokeOnMainThread(() =>
                         {
-                            Model Point = new Model(Symbol.SimpleChartData.Count + 1, double.Parse(ProcessParameters[6], System.Globalization.NumberStyles.Float));
+                            Model Point = new Model(Symbol.SimpleChartData.Count + 1, double.Parse(ProcessParameters[6], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture));
                             Symbol.SimpleChartData.Add(Point);
                         });
                     }
