@@ -7,8 +7,8 @@ using Xamarin.CommunityToolkit.Helpers;
 namespace GarmeNix.ServerMessages
 {
     /// <summary>
-    /// Handles the reply to a limit-order request: known negative codes are errors, every other
-    /// value is treated as the new order id.
+    /// Handles the reply to a limit-order request: zero and negative codes are errors, every
+    /// positive value is treated as the new order id.
     /// </summary>
     class HandleNewLimitRequest : ServerResult
     {
@@ -38,8 +38,11 @@ namespace GarmeNix.ServerMessages
                     App.ToastMSG(LocalizationResourceManager.Current.GetValue("BadConnection"), true);
                     App.SaveInJournal($"Bad Connection for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                     break;
-                // Any unlisted status, including 0 and other negatives, is reported as a placed
-                // order with that number.
+                case long unlistedStatus when unlistedStatus <= 0:
+                    App.ToastMSG(LocalizationResourceManager.Current.GetValue("CannotMakeLimitOrder"), true);
+                    App.SaveInJournal($"Limit Order rejected with code {RequestStatus} for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
+                    break;
+                // Any positive status is reported as a placed order with that number.
                 default:
                     App.ToastMSG(LocalizationResourceManager.Current.GetValue("NewEntryOrder") + $" #{RequestStatus} " + LocalizationResourceManager.Current.GetValue("WasPlaced"));
                     App.SaveInJournal($"New Entry Order #{RequestStatus} was placed for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
