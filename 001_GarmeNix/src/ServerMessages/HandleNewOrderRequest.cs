@@ -38,16 +38,16 @@ namespace GarmeNix.ServerMessages
                     existingOrder.Id = Int64.Parse(order[0]);
                     existingOrder.Time = order[1];
                     existingOrder.BuySell = Int64.Parse(order[2]);
-                    existingOrder.Amount = decimal.Parse(order[3], System.Globalization.NumberStyles.Float);
+                    existingOrder.Amount = decimal.Parse(order[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                     existingOrder.Symbol = Int64.Parse(order[4]);
                     // An empty open price keeps the previous value. An empty SL or TP is reset to
                     // zero instead, so a cleared level is removed.
-                    if (order[5] != "") { existingOrder.OpenPrice = decimal.Parse(order[5], System.Globalization.NumberStyles.Float); }
+                    if (order[5] != "") { existingOrder.OpenPrice = decimal.Parse(order[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture); }
                     existingOrder.TypeDesc = order[6];
-                    if (order[8] != "") { existingOrder.Sl = decimal.Parse(order[8], System.Globalization.NumberStyles.Float); }
+                    if (order[8] != "") { existingOrder.Sl = decimal.Parse(order[8], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture); }
                     else
                     { existingOrder.Sl = Decimal.Zero; }
-                    if (order[9] != "") { existingOrder.Tp = decimal.Parse(order[9], System.Globalization.NumberStyles.Float); }
+                    if (order[9] != "") { existingOrder.Tp = decimal.Parse(order[9], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture); }
                     else
                     { existingOrder.Tp = Decimal.Zero; }
                     existingOrder.Note = order[11];
@@ -68,25 +68,28 @@ namespace GarmeNix.ServerMessages
                 }
 
 
-                // Unlike the update path, this runs on the calling thread, and FormatValues is not
-                // called on it. Empty SL and TP fields keep the object's defaults.
+                // Like the update path, the collection is changed on the main thread. Empty SL and
+                // TP fields keep the object's defaults.
                 var newOrder = new PendingOrder();
                 newOrder.Id = Int64.Parse(order[0]);
                 newOrder.Time = order[1];
                 newOrder.BuySell = Int64.Parse(order[2]);
-                newOrder.Amount = decimal.Parse(order[3], System.Globalization.NumberStyles.Float);
+                newOrder.Amount = decimal.Parse(order[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 newOrder.Symbol = Int64.Parse(order[4]);
                 if(order[5]!="")
-                { newOrder.OpenPrice = decimal.Parse(order[5], System.Globalization.NumberStyles.Float); }
+                { newOrder.OpenPrice = decimal.Parse(order[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture); }
                 newOrder.TypeDesc = order[6];
-                if (order[8] != "") { newOrder.Sl = decimal.Parse(order[8], System.Globalization.NumberStyles.Float); }
-                if (order[9] != "") { newOrder.Tp = decimal.Parse(order[9], System.Globalization.NumberStyles.Float); }
+                if (order[8] != "") { newOrder.Sl = decimal.Parse(order[8], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture); }
+                if (order[9] != "") { newOrder.Tp = decimal.Parse(order[9], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture); }
                 newOrder.Note = order[11];
                 newOrder.ManagedTktid = order[7];
                 newOrder.TransType = order[6];
 
-                VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Add(newOrder);
-                if (VertexAppManager.Instance.TradePage != null) { VertexAppManager.Instance.TradePage.OrderListDataSource.Refresh(); }
+                Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Add(newOrder);
+                    if (VertexAppManager.Instance.TradePage != null) { VertexAppManager.Instance.TradePage.OrderListDataSource.Refresh(); }
+                });
             }
 
         }
