@@ -67,10 +67,9 @@ class HandleOrderHitResponse : ServerResult
                         
                         if (Order != null)
                         {
-                            // Parsed with NumberStyles.Float and the current culture, so a decimal
-                            // separator that differs from the device culture changes or breaks the
-                            // amount.
-                            decimal rorderAmumt = decimal.Parse(Amount, System.Globalization.NumberStyles.Float);
+                            // Parsed with NumberStyles.Float and the invariant culture, so the
+                            // server's dot decimal separator is read the same on every device.
+                            decimal rorderAmumt = decimal.Parse(Amount, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                             // A non-zero reported amount below the requested amount means only
                             // part was filled, for example 100 requested and 40 reported; a
                             // reported 0 is treated as a full acceptance.
