@@ -43,17 +43,17 @@ class HandleOrdersRequest : ServerResult
                 order.Id = (long)long.Parse(ParamtersOrderField[0]);
                 order.Time = ParamtersOrderField[1];
                 order.BuySell = (long)long.Parse(ParamtersOrderField[2]);
-                order.Amount = decimal.Parse(ParamtersOrderField[3], System.Globalization.NumberStyles.Float);
+                order.Amount = decimal.Parse(ParamtersOrderField[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 order.Symbol = (long)long.Parse(ParamtersOrderField[4]);
                 // Empty price, stop-loss and take-profit fields leave the property at its default
                 // instead of failing the parse.
                 if (ParamtersOrderField[5] != "")
-                    order.OpenPrice = decimal.Parse(ParamtersOrderField[5], System.Globalization.NumberStyles.Float);
+                    order.OpenPrice = decimal.Parse(ParamtersOrderField[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 order.TypeDesc = ParamtersOrderField[6];
                 if (ParamtersOrderField[8] != "")
-                    order.Sl = decimal.Parse(ParamtersOrderField[8], System.Globalization.NumberStyles.Float);
+                    order.Sl = decimal.Parse(ParamtersOrderField[8], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 if (ParamtersOrderField[9] != "")
-                    order.Tp = decimal.Parse(ParamtersOrderField[9], System.Globalization.NumberStyles.Float);
+                    order.Tp = decimal.Parse(ParamtersOrderField[9], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 order.Note = ParamtersOrderField[11];
                 order.ManagedTktid = ParamtersOrderField[7];
                 order.TransType = ParamtersOrderField[6];
