@@ -41,10 +41,10 @@ class HandlePositionFromHistory : ServerResult
             {
                 pos.BuySell = -1;
             }
-            pos.OpenPrice = decimal.Parse(ParamtersPositionField[7], System.Globalization.NumberStyles.Float);
+            pos.OpenPrice = decimal.Parse(ParamtersPositionField[7], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
             pos.Time = ParamtersPositionField[3];
-            pos.Interest = decimal.Parse(ParamtersPositionField[13], System.Globalization.NumberStyles.Float);
-            pos.Amount = decimal.Parse(ParamtersPositionField[5], System.Globalization.NumberStyles.Float);
+            pos.Interest = decimal.Parse(ParamtersPositionField[13], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
+            pos.Amount = decimal.Parse(ParamtersPositionField[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
 
             // A zero amount likewise stops processing of all remaining lines.
             if (pos.Amount == 0)
