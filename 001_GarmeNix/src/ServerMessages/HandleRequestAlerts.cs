@@ -31,9 +31,9 @@ namespace GarmeNix.ServerMessages
                 GarmeNix.Responses.Alert alert = new GarmeNix.Responses.Alert();
                 alert.AlertId = long.Parse(rec[0]);
                 alert.SymbolID = rec[1];
-                // The value is parsed with the current culture, unlike the NumberStyles.Float
+                // The value is parsed with the invariant culture, like the NumberStyles.Float
                 // parsing used elsewhere.
-                alert.Value = decimal.Parse(rec[3]);
+                alert.Value = decimal.Parse(rec[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                 alert.HitPrice = rec[7];
                 alert.Condition = int.Parse(rec[2]);
                 alert.Type = int.Parse(rec[4]);
