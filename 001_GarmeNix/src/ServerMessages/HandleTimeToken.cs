@@ -75,9 +75,9 @@ namespace GarmeNix.ServerMessages
             //if the same day
             if (Time.DayOfWeek == GetDayByInt(symbol.OpenDayNumber) && Time.DayOfWeek == GetDayByInt(symbol.CloseDayNumber))
             {
-                // Open and close fall on the same weekday here, so this comparison is always true
-                // and the wrapping branch below is never reached.
-                if (GetDayByInt(symbol.OpenDayNumber) <= GetDayByInt(symbol.CloseDayNumber))
+                // Open and close fall on the same weekday here, so the open and close times decide
+                // whether the window wraps around the week.
+                if (symbol.WeeklyOpenTime <= symbol.WeeklyCloseTime)
                 {
                     // close today later than open
                     if (Time.TimeOfDay >= symbol.WeeklyOpenTime && Time.TimeOfDay <= symbol.WeeklyCloseTime)
