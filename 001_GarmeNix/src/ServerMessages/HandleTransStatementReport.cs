@@ -27,36 +27,36 @@ namespace GarmeNix.ServerMessages
                 // The other numeric fields fall back to 0 when they fail to parse.
                 HistoryRow.Ticket = long.Parse(data[0]);
                 HistoryRow.DateTime1 = data[1];
-                decimal.TryParse(data[7], out decimal openSl);
+                decimal.TryParse(data[7], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal openSl);
                 HistoryRow.Type = data[2];
                 long.TryParse(data[3], out long symbolId);
                 HistoryRow.SymbolId = symbolId;
                 HistoryRow.OpenSl = openSl;
-                decimal.TryParse(data[4], out decimal amount);
+                decimal.TryParse(data[4], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal amount);
                 HistoryRow.Amount = amount;
                 HistoryRow.BuySell = data[5];
                 if (data[5] == "1")
                     HistoryRow.BS = "B";
                 else
                     HistoryRow.BS = "S";
-                decimal.TryParse(data[8], out decimal closeTp);
+                decimal.TryParse(data[8], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal closeTp);
                 HistoryRow.CloseTp = closeTp;
-                decimal.TryParse(data[9], out decimal dpWdAj);
+                decimal.TryParse(data[9], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal dpWdAj);
                 HistoryRow.DpWdAj = dpWdAj;
-                decimal.TryParse(data[10], out decimal Comission);
+                decimal.TryParse(data[10], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal Comission);
                 // The commission is always stored as a non-positive value, whatever sign it
                 // arrives with. For example, both 2.5 and -2.5 become -2.5.
                 Comission = Math.Abs(Comission) * (-1);
                 HistoryRow.Commission = Comission.ToString();
                 HistoryRow.Interest = data[11];
-                decimal.TryParse(data[11], out decimal interest);
+                decimal.TryParse(data[11], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal interest);
 
                 if (HistoryRow.Type == "L")
                 {
                     HistoryRow.OpenTicket = data[13];
                     // For L rows, the displayed profit is the net profit plus commission plus
                     // interest. For example, 100 + (-2.5) + 1.2 gives 98.7.
-                    HistoryRow.FormattedProfitLoss = (decimal.Parse(data[12]) + Comission + interest).ToString();
+                    HistoryRow.FormattedProfitLoss = (decimal.Parse(data[12], System.Globalization.CultureInfo.InvariantCulture) + Comission + interest).ToString();
                     HistoryRow.NetPL = data[12];
                 }
                 if (HistoryRow.Type == "SL/TP" || HistoryRow.Type == "SS" || HistoryRow.Type == "BS" || HistoryRow.Type == "BL" || HistoryRow.Type == "SL")
@@ -82,7 +82,7 @@ namespace GarmeNix.ServerMessages
                     // commission and interest are folded into that profit.
                     if (data[14] != "")
                     {
-                        decimal.TryParse(data[14], out decimal ProfitLoss);
+                        decimal.TryParse(data[14], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal ProfitLoss);
                         if (VertexAppManager.Instance.DataBuffer.CurrentAccount.ComCalcType == Account.CommCalTypeEnum.ON_CLOSE_TYPE)
                         {
                             HistoryRow.ProfitLoss = ProfitLoss;
@@ -113,7 +113,7 @@ namespace GarmeNix.ServerMessages
                     // status branch above matched.
                     if (!VertexAppManager.Instance.DataBuffer.ReportWithCancelledOrders)
                     {
-                        if (!((HistoryRow.Type == "BS" || HistoryRow.Type == "SS" || HistoryRow.Type == "BL" || HistoryRow.Type == "SL") && HistoryRow.OpenTicket == null))
+                        if (!((HistoryRow.Type == "BS" || HistoryRow.Type == "SS" || HistoryRow.Type == "BL" || HistoryRow.Type == "SL") && string.IsNullOrEmpty(HistoryRow.OpenTicket)))
                         {
                             // The buffer is added to on the main thread, so rows appear
                             // asynchronously after this method returns.
