@@ -19,8 +19,10 @@ namespace GarmeNix.ServerMessages
         public void DoAction(List<string> ProcessParameters)
         {
             // The item must already exist in the buffer. An unknown id leaves this null, and the
-            // next line throws.
+            // update is ignored.
             DeliveryItem deliveryItem = VertexAppManager.Instance.DataBuffer.DeliveryItems.Where(a => a.ItemID == ProcessParameters[0]).FirstOrDefault();
+            if (deliveryItem == null)
+                return;
             deliveryItem.ItemID = ProcessParameters[0];
             deliveryItem.ItemName = ProcessParameters[1];
             deliveryItem.ItemDesc = ProcessParameters[2];
