@@ -109,6 +109,7 @@ namespace GarmeNix.ServerMessages
                                         * NewPosition.BuySell + NewPosition.Commission;
                     var HoldingV = VertexAppManager.Instance.DataBuffer.AccountSummary.HoldingValue;
 					var HoldingVal = HoldingV + PositionVal;
+					VertexAppManager.Instance.DataBuffer.AccountSummary.HoldingValue = HoldingVal;
 					VertexAppManager.Instance.DataBuffer.AccountSummary.FloatingPL = FPL;
 					// Margin accounts track equity, free margin and margin level; other accounts
 					// track cash and assets value instead.
