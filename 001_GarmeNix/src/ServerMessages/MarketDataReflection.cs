@@ -189,7 +189,7 @@ namespace GarmeNix.ServerMessages
 				else
 				{
 					return Math.Round(symbol.Bid
-						- Math.Round(symbol.SourcePlus / 2 + 0.1m, symbol.PipLocation * -1, MidpointRounding.AwayFromZero) * Pips(1, symbol)
+						- Math.Round(symbol.SourcePlus / 2 + 0.1m, 0, MidpointRounding.AwayFromZero) * Pips(1, symbol)
 						+ symbol.SpreadDifference * Pips(1, symbol) + Pips(.1m, symbol),
 						Math.Abs(symbol.PipLocation), MidpointRounding.AwayFromZero);
 				}
