@@ -19,6 +19,10 @@ namespace GarmeNix.ServerMessages
 		{
 
 			Account account = VertexAppManager.Instance.DataBuffer.AccountsBuffer.FirstOrDefault(x => x.AccountId == long.Parse(ProcessParameters[1]));
+			if (account == null)
+			{
+				return;
+			}
 			account.AccountType = long.Parse(ProcessParameters[2]);
 			account.IsDemo = ProcessParameters[3] == "1";
 			// The displayed name is refreshed before the lock, liquidation and margin fields are
