@@ -315,6 +315,7 @@ namespace GarmeNix.ViewModels
                 // Hides the loading dialog on every path, including validation exits and
                 // exceptions.
                 IsLoading = false;
+                this.isEnabled = true;
             }
             
         }
