@@ -189,8 +189,8 @@ namespace GarmeNix.ViewModels
                             if (ServerUsersInfoList != null)
                             {
                                 // A collection that is already bound is refilled on the main
-                                // thread because the UI observes it. The FirstOrDefault below can
-                                // run before this refill and so read the old contents.
+                                // thread because the UI observes it. The FirstOrDefault below reads
+                                // AllUsersInfoList, so it does not depend on this refill.
                                 MainThread.BeginInvokeOnMainThread(() =>
                                 {
                                     // clear list
@@ -207,7 +207,7 @@ namespace GarmeNix.ViewModels
                                 ServerUsersInfoList = new ObservableCollection<UserInfo>(AllUsersInfoList.FindAll(ui => ui.ServerName == value.CompanyName));
                             }
 
-                            UserInfo = ServerUsersInfoList.FirstOrDefault(x => x.IsCurrentLogin == true);
+                            UserInfo = AllUsersInfoList.FirstOrDefault(x => x.ServerName == value.CompanyName && x.IsCurrentLogin == true);
                         }
                         else
                         {
@@ -644,6 +644,8 @@ namespace GarmeNix.ViewModels
             }
             catch (Exception e)
             {
+                Loading = false;
+                IsLoading = false;
                 VertexAppManager.Instance.TrackError(e);
                 App.AlertMSG("Unable to login, " + e.Message);
             }
