@@ -609,9 +609,10 @@ namespace GarmeNix.ViewModels
 
                 // The amount must lie within the per-deal limits and be a whole multiple of
                 // MinAmountPerDeal. With a minimum of 0.01, a value of 0.015 leaves 0.005 and is
-                // flagged. A null or unparsable Amount throws. The second and third parses use the
+                // flagged. A null or unparsable Amount is flagged. The second and third parses use the
                 // current culture's default number style.
-                if (decimal.Parse(Amount, System.Globalization.NumberStyles.AllowDecimalPoint) < Position.PosSymbol.MinAmountPerDeal
+                if (!decimal.TryParse(Amount, System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.CurrentCulture, out decimal parsedAmount)
+                    || parsedAmount < Position.PosSymbol.MinAmountPerDeal
                     || decimal.Parse(Amount) > Position.PosSymbol.MaxAmountPerDeal || decimal.Remainder(decimal.Parse(Amount), Position.PosSymbol.MinAmountPerDeal) != decimal.Zero)
                 {
                     HasAmountError = true;
