@@ -125,7 +125,7 @@ namespace GarmeNix.ViewModels
         {
             TP = TPvalue.ToString();
             SL = SLvalue.ToString();
-            if (decimal.Parse(Amount, System.Globalization.NumberStyles.Float) < order.OrderSymbol.MinAmountPerDeal || decimal.Parse(Amount) > order.OrderSymbol.MaxAmountPerDeal)
+            if (!decimal.TryParse(Amount, System.Globalization.NumberStyles.Float, null, out decimal parsedAmount) || parsedAmount < order.OrderSymbol.MinAmountPerDeal || parsedAmount > order.OrderSymbol.MaxAmountPerDeal)
                 return;
             if (String.IsNullOrEmpty(TP) & String.IsNullOrEmpty(SL))
                 return;
