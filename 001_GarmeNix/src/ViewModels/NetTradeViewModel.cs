@@ -1,6 +1,7 @@
 using MvvmHelpers;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -117,9 +118,9 @@ namespace GarmeNix.ViewModels
                         if (ssIDs == "")
                         {
                             ssIDs = Position.Id.ToString();
-                            volStr = Position.Amount.ToString();
+                            volStr = Position.Amount.ToString(CultureInfo.InvariantCulture);
                             ssIDs_1 = Position.SymbolId.ToString();
-                            ssPriceCurrent = Position.CurrentPrice.ToString();
+                            ssPriceCurrent = Position.CurrentPrice.ToString(CultureInfo.InvariantCulture);
                             if (Position.PosSymbol.ReferenceSymbol == null)
                             {
                                 // Without a reference symbol the conversion price is sent as "1",
@@ -129,17 +130,17 @@ namespace GarmeNix.ViewModels
                             }
                             else
                             {
-                                ssPriceAsk = Position.PosSymbol.ReferenceSymbol.AskWithSpread.ToString();
-                                ssPriceBid = Position.PosSymbol.ReferenceSymbol.BidWithSpread.ToString();
+                                ssPriceAsk = Position.PosSymbol.ReferenceSymbol.AskWithSpread.ToString(CultureInfo.InvariantCulture);
+                                ssPriceBid = Position.PosSymbol.ReferenceSymbol.BidWithSpread.ToString(CultureInfo.InvariantCulture);
                             }
                             ssCheckQuoteTime = Position.PosSymbol.LastQuoteTime;
                         }
                         else
                         {
                             ssIDs = ssIDs + "," + Position.Id.ToString();
-                            volStr = volStr + "," + Position.Amount.ToString();
+                            volStr = volStr + "," + Position.Amount.ToString(CultureInfo.InvariantCulture);
                             ssIDs_1 = ssIDs_1 + "," + Position.SymbolId.ToString();
-                            ssPriceCurrent = ssPriceCurrent + "," + Position.CurrentPrice.ToString();
+                            ssPriceCurrent = ssPriceCurrent + "," + Position.CurrentPrice.ToString(CultureInfo.InvariantCulture);
                             if (Position.PosSymbol.ReferenceSymbol == null)
                             {
                                 ssCheckPrice = "1";
@@ -147,8 +148,8 @@ namespace GarmeNix.ViewModels
                             }
                             else
                             {
-                                ssCheckPrice = Position.PosSymbol.ReferenceSymbol.AskWithSpread.ToString();
-                                ssCheckBid = Position.PosSymbol.ReferenceSymbol.BidWithSpread.ToString();
+                                ssCheckPrice = Position.PosSymbol.ReferenceSymbol.AskWithSpread.ToString(CultureInfo.InvariantCulture);
+                                ssCheckBid = Position.PosSymbol.ReferenceSymbol.BidWithSpread.ToString(CultureInfo.InvariantCulture);
                             }
                             // The ask and bid lists are extended here, not in the branch above, so
                             // that each trade adds exactly one entry to them.
