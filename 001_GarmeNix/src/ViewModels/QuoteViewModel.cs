@@ -819,11 +819,12 @@ namespace GarmeNix.ViewModels
 
         private async void ExecuteOpenSymbolChart(object obj)
         {
-            // The loading dialog is shown first. If the client service is missing, the method
-            // returns and the dialog stays up.
+            // The loading dialog is shown first. If the client service is missing, the dialog is
+            // hidden and the method returns.
             UserDialogs.Instance.ShowLoading();
             if (VertexAppManager.Instance.ClientService == null)
             {
+                UserDialogs.Instance.HideLoading();
                 return;
             }
             if (VertexAppManager.Instance.WebChartPage == null)
@@ -860,6 +861,7 @@ namespace GarmeNix.ViewModels
             MWSymbol symbol = symbolValuePair.Value;
             if (VertexAppManager.Instance.ClientService == null)
             {
+                UserDialogs.Instance.HideLoading();
                 return;
             }
             if (VertexAppManager.Instance.WebChartPage == null)
@@ -1016,13 +1018,10 @@ namespace GarmeNix.ViewModels
                 IsGroupingListExist = true;
             }
 
-            // The swipe reset is posted from the main thread onto a worker task.
+            // The swipe reset is posted to the main thread.
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                Task.Run(() =>
-                {
-                    CurrentListView.ResetSwipe(false);
-                });
+                CurrentListView.ResetSwipe(false);
             });
         }
         /// <summary>
