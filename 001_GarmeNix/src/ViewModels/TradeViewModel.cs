@@ -583,11 +583,16 @@ namespace GarmeNix.ViewModels
                 if (VertexAppManager.Instance.ClientService == null)
                     return;
                 // Go to market cancels the limit order first and then sends a market order built
-                // from the limit's symbol, amount and side. The cancel request is sent before the
-                // amount checks in GoToMarketCall run, so if those checks fail, the limit is
-                // cancelled and no market order is placed.
+                // from the limit's symbol, amount and side. The amount is checked before the
+                // cancel request is sent, so an invalid amount leaves the limit in place.
                 if (order.TransType == "LO")
                 {
+                    if (order.Amount > order.OrderSymbol.MaxAmountPerDeal || order.Amount < order.OrderSymbol.MinAmountPerDeal
+                        || Decimal.Remainder(order.Amount, order.OrderSymbol.MinAmountPerDeal) != 0)
+                    {
+                        App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidAmount"));
+                        return;
+                    }
                     VertexAppManager.Instance.ClientService.CancelSelectedLimits((order.Id).ToString());
                     OpenPosition pos = new OpenPosition
                     {
@@ -678,21 +683,20 @@ namespace GarmeNix.ViewModels
             {
                 if (pos.PosSymbol.IsDelivery && pos.BuySell == 1)
                 {
-                    // In the DisableCloseAll menus for delivery buys, the labels are fixed English
-                    // text rather than localized strings. Only the labels that happen to match
-                    // their localized values are acted on below.
+                    // In the DisableCloseAll menus for delivery buys, the labels are localized
+                    // strings, matched below like those of the other menus.
                     if (VertexAppManager.Instance.SelectedServer.DisableCloseAll)
                     {
                         if (pos.PosSymbol.IsVisible)
                         {
                             Result = await UserDialogs.Instance.ActionSheetAsync(pos.PosDesc, LocalizationResourceManager.Current.GetValue("Cancel"), null,
-                                null, "Close Position", "Close By Hedge", "Close All By Hedge (" + pos.PosSymbol.Name + ")", "Inverse Position", "Double Position",
-                                "Manage Position", "Delivery");
+                                null, LocalizationResourceManager.Current.GetValue("ClosePosition"), LocalizationResourceManager.Current.GetValue("CloseByHedge"), LocalizationResourceManager.Current.GetValue("CloseAllByHedge") + " (" + pos.PosSymbol.Name + ")", LocalizationResourceManager.Current.GetValue("InversePosition"), LocalizationResourceManager.Current.GetValue("DoublePosition"),
+                                LocalizationResourceManager.Current.GetValue("ManagePosition"), LocalizationResourceManager.Current.GetValue("Delivery"));
                         }
                         else
                         {
                             Result = await UserDialogs.Instance.ActionSheetAsync(pos.PosDesc, LocalizationResourceManager.Current.GetValue("Cancel"), null,
-                                null, "Close Position", "Close By Hedge", "Close All By Hedge (" + pos.PosSymbol.Name + ")", "Manage Position", "Delivery");
+                                null, LocalizationResourceManager.Current.GetValue("ClosePosition"), LocalizationResourceManager.Current.GetValue("CloseByHedge"), LocalizationResourceManager.Current.GetValue("CloseAllByHedge") + " (" + pos.PosSymbol.Name + ")", LocalizationResourceManager.Current.GetValue("ManagePosition"), LocalizationResourceManager.Current.GetValue("Delivery"));
                         }
 
                     }
@@ -1042,11 +1046,11 @@ namespace GarmeNix.ViewModels
                             BuyLots[i].Amount -= SellLots[l].Amount;
                             if (Lots == "")
                             {
-                                Lots = SellLots[l].Amount.ToString();
+                                Lots = SellLots[l].Amount.ToString(CultureInfo.InvariantCulture);
                             }
                             else
                             {
-                                Lots = Lots + "," + SellLots[l].Amount.ToString();
+                                Lots = Lots + "," + SellLots[l].Amount.ToString(CultureInfo.InvariantCulture);
                             }
                             SellLots[l].Amount = 0;
                         }
@@ -1056,11 +1060,11 @@ namespace GarmeNix.ViewModels
 
                             if (Lots == "")
                             {
-                                Lots = BuyLots[i].Amount.ToString();
+                                Lots = BuyLots[i].Amount.ToString(CultureInfo.InvariantCulture);
                             }
                             else
                             {
-                                Lots = Lots + "," + BuyLots[i].Amount.ToString();
+                                Lots = Lots + "," + BuyLots[i].Amount.ToString(CultureInfo.InvariantCulture);
                             }
 
                             BuyLots[i].Amount = 0;
@@ -1283,11 +1287,11 @@ namespace GarmeNix.ViewModels
                 }
 
                 // This pass reads isChecked again. Frozen positions were left out of the grouping
-                // but not unchecked, so this pass does not skip them.
+                // but not unchecked, so this pass skips them as well.
                 foreach (var pos in VertexAppManager.Instance.DataBuffer.PositionsBuffer)
                 {
 
-                    if (pos.isChecked)
+                    if (pos.isChecked && !pos.IsFreezed)
                     {
 
                         if (pos.Amount > pos.PosSymbol.MaxAmountPerDeal || pos.Amount < pos.PosSymbol.MinAmountPerDeal)
@@ -1307,9 +1311,9 @@ namespace GarmeNix.ViewModels
                         else if (TicketIDsStr == "")
                         {
                             TicketIDsStr = pos.Id.ToString();
-                            lots = pos.Amount.ToString();
+                            lots = pos.Amount.ToString(CultureInfo.InvariantCulture);
                             ids = pos.SymbolId.ToString();
-                            prices = pos.CurrentPrice.ToString();
+                            prices = pos.CurrentPrice.ToString(CultureInfo.InvariantCulture);
 
                             // A missing reference symbol sends "1" for both of its prices, so
                             // every list keeps one entry per ticket.
@@ -1320,8 +1324,8 @@ namespace GarmeNix.ViewModels
                             }
                             else
                             {
-                                refAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString();
-                                refBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString();
+                                refAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString(CultureInfo.InvariantCulture);
+                                refBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString(CultureInfo.InvariantCulture);
                             }
 
                             timestamp = pos.PosSymbol.LastQuoteTime;
@@ -1329,9 +1333,9 @@ namespace GarmeNix.ViewModels
                         else
                         {
                             TicketIDsStr = TicketIDsStr + "," + pos.Id.ToString();
-                            lots = lots + "," + pos.Amount.ToString();
+                            lots = lots + "," + pos.Amount.ToString(CultureInfo.InvariantCulture);
                             ids = ids + "," + pos.SymbolId.ToString();
-                            prices = prices + "," + pos.CurrentPrice.ToString();
+                            prices = prices + "," + pos.CurrentPrice.ToString(CultureInfo.InvariantCulture);
 
                             if (pos.PosSymbol.ReferenceSymbol == null)
                             {
@@ -1340,8 +1344,8 @@ namespace GarmeNix.ViewModels
                             }
                             else
                             {
-                                TemprefAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString();
-                                TemprefBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString();
+                                TemprefAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString(CultureInfo.InvariantCulture);
+                                TemprefBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString(CultureInfo.InvariantCulture);
                             }
                             // The ticket, lot, symbol id, price, reference price and timestamp
                             // lists are parallel, comma-joined and in buffer order. The service
@@ -1414,11 +1418,11 @@ namespace GarmeNix.ViewModels
                 foreach (var pos in VertexAppManager.Instance.DataBuffer.PositionsBuffer)
                 {
 
-                    if (pos.ProfitLoss > 0)
+                    if (pos.ProfitLoss > 0 && !pos.IsFreezed)
                     {
 
-                        // Groups are matched by symbol name. A position with no group (for
-                        // example, a frozen one) is skipped.
+                        // Groups are matched by symbol name. A position with no group is
+                        // skipped.
                         var orderVarified = selectedPositions.FirstOrDefault(a => a.Symbol.Name == pos.PosSymbol.Name);
 
                         if (orderVarified == null || orderVarified.Amount > pos.PosSymbol.MaxAmountPerDeal)
@@ -1441,9 +1445,9 @@ namespace GarmeNix.ViewModels
                         else if (TicketIDsStr == "")
                         {
                             TicketIDsStr = pos.Id.ToString();
-                            lots = pos.Amount.ToString();
+                            lots = pos.Amount.ToString(CultureInfo.InvariantCulture);
                             ids = pos.SymbolId.ToString();
-                            prices = pos.CurrentPrice.ToString();
+                            prices = pos.CurrentPrice.ToString(CultureInfo.InvariantCulture);
 
                             if (pos.PosSymbol.ReferenceSymbol == null)
                             {
@@ -1452,8 +1456,8 @@ namespace GarmeNix.ViewModels
                             }
                             else
                             {
-                                refAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString();
-                                refBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString();
+                                refAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString(CultureInfo.InvariantCulture);
+                                refBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString(CultureInfo.InvariantCulture);
                             }           
 
                             timestamp = pos.PosSymbol.LastQuoteTime;
@@ -1461,9 +1465,9 @@ namespace GarmeNix.ViewModels
                         else
                         {
                             TicketIDsStr = TicketIDsStr + "," + pos.Id.ToString();
-                            lots = lots + "," + pos.Amount.ToString();
+                            lots = lots + "," + pos.Amount.ToString(CultureInfo.InvariantCulture);
                             ids = ids + "," + pos.SymbolId.ToString();
-                            prices = prices + "," + pos.CurrentPrice.ToString();
+                            prices = prices + "," + pos.CurrentPrice.ToString(CultureInfo.InvariantCulture);
 
                             if (pos.PosSymbol.ReferenceSymbol == null)
                             {
@@ -1472,8 +1476,8 @@ namespace GarmeNix.ViewModels
                             }
                             else
                             {
-                                TemprefAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString();
-                                TemprefBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString();
+                                TemprefAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString(CultureInfo.InvariantCulture);
+                                TemprefBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString(CultureInfo.InvariantCulture);
                             }
                             refAskPrices = refAskPrices + "," + TemprefAskPrices;
                             refBidPrices = refBidPrices + "," + TemprefBidPrices;
@@ -1536,7 +1540,7 @@ namespace GarmeNix.ViewModels
                 foreach (var pos in VertexAppManager.Instance.DataBuffer.PositionsBuffer)
                 {
 
-                    if (pos.ProfitLoss < 0)
+                    if (pos.ProfitLoss < 0 && !pos.IsFreezed)
                     {
 
                         var orderVarified = selectedPositions.FirstOrDefault(a => a.Symbol.Name == pos.PosSymbol.Name);
@@ -1561,9 +1565,9 @@ namespace GarmeNix.ViewModels
                         else if (TicketIDsStr == "")
                         {
                             TicketIDsStr = pos.Id.ToString();
-                            lots = pos.Amount.ToString();
+                            lots = pos.Amount.ToString(CultureInfo.InvariantCulture);
                             ids = pos.SymbolId.ToString();
-                            prices = pos.CurrentPrice.ToString();
+                            prices = pos.CurrentPrice.ToString(CultureInfo.InvariantCulture);
 
                             if (pos.PosSymbol.ReferenceSymbol == null)
                             {
@@ -1572,8 +1576,8 @@ namespace GarmeNix.ViewModels
                             }
                             else
                             {
-                                refAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString();
-                                refBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString();
+                                refAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString(CultureInfo.InvariantCulture);
+                                refBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString(CultureInfo.InvariantCulture);
                             }
 
                             timestamp = pos.PosSymbol.LastQuoteTime;
@@ -1581,9 +1585,9 @@ namespace GarmeNix.ViewModels
                         else
                         {
                             TicketIDsStr = TicketIDsStr + "," + pos.Id.ToString();
-                            lots = lots + "," + pos.Amount.ToString();
+                            lots = lots + "," + pos.Amount.ToString(CultureInfo.InvariantCulture);
                             ids = ids + "," + pos.SymbolId.ToString();
-                            prices = prices + "," + pos.CurrentPrice.ToString();
+                            prices = prices + "," + pos.CurrentPrice.ToString(CultureInfo.InvariantCulture);
 
                             if (pos.PosSymbol.ReferenceSymbol == null)
                             {
@@ -1592,8 +1596,8 @@ namespace GarmeNix.ViewModels
                             }
                             else
                             {
-                                TemprefAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString();
-                                TemprefBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString();
+                                TemprefAskPrices = pos.PosSymbol.ReferenceSymbol.AskWithSpread.ToString(CultureInfo.InvariantCulture);
+                                TemprefBidPrices = pos.PosSymbol.ReferenceSymbol.BidWithSpread.ToString(CultureInfo.InvariantCulture);
                             }
                             refAskPrices = refAskPrices + "," + TemprefAskPrices;
                             refBidPrices = refBidPrices + "," + TemprefBidPrices;
