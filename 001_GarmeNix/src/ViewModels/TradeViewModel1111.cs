@@ -462,11 +462,11 @@ namespace GarmeNix.ViewModels
                 {
                     if (pos.PosSymbol.IsVisible)
                     {
-                        arr = new string[] { "Close Position", "Close By Hedge", "Close All By Hedge" + " (" + pos.PosSymbol.Name + ")", "Inverse Position", "Double Position", "Manage Position", "Delivery" };
+                        arr = new string[] { LocalizationResourceManager.Current.GetValue("ClosePosition"), LocalizationResourceManager.Current.GetValue("CloseByHedge"), LocalizationResourceManager.Current.GetValue("CloseAllByHedge") + " (" + pos.PosSymbol.Name + ")", LocalizationResourceManager.Current.GetValue("InversePosition"), LocalizationResourceManager.Current.GetValue("DoublePosition"), LocalizationResourceManager.Current.GetValue("ManagePosition"), LocalizationResourceManager.Current.GetValue("Delivery") };
                     } 
                     else
                     {
-                        arr = new string[] { "Close Position", "Close By Hedge", "Close All By Hedge" + " (" + pos.PosSymbol.Name + ")", "Manage Position", "Delivery" };
+                        arr = new string[] { LocalizationResourceManager.Current.GetValue("ClosePosition"), LocalizationResourceManager.Current.GetValue("CloseByHedge"), LocalizationResourceManager.Current.GetValue("CloseAllByHedge") + " (" + pos.PosSymbol.Name + ")", LocalizationResourceManager.Current.GetValue("ManagePosition"), LocalizationResourceManager.Current.GetValue("Delivery") };
                     }
                 }
                 else
@@ -1000,11 +1000,10 @@ namespace GarmeNix.ViewModels
                     
 
 
-                // This loop includes checked positions that are frozen, because it tests only
-                // isChecked. Only the grouping above excludes frozen ones.
+                // Like the grouping above, this loop leaves out frozen positions.
                 foreach (OpenPosition pos in VertexAppManager.Instance.DataBuffer.PositionsBuffer)
                 {
-                    if (pos.isChecked)
+                    if (pos.isChecked && !pos.IsFreezed)
                     {
                         if (pos.Amount > pos.PosSymbol.MaxAmountPerDeal || pos.Amount < pos.PosSymbol.MinAmountPerDeal)
                         {
@@ -1136,11 +1135,8 @@ namespace GarmeNix.ViewModels
 
                 foreach (OpenPosition pos in VertexAppManager.Instance.DataBuffer.PositionsBuffer)
                 {
-                    // This test does not exclude frozen positions. A frozen profitable position
-                    // has no group only when its symbol has no unfrozen profitable position, and
-                    // then result is null and it is skipped. Otherwise it is judged like any other
-                    // position.
-                    if (pos.ProfitLoss > 0)
+                    // Frozen positions are left out here, as in the grouping above.
+                    if (pos.ProfitLoss > 0 && !pos.IsFreezed)
                     {
                         var result = closesBySymbol.FirstOrDefault(a => a.Symbol.Name == pos.PosSymbol.Name);
                         // A null result means the symbol has no unfrozen profitable position. A
@@ -1267,7 +1263,7 @@ namespace GarmeNix.ViewModels
 
                 foreach (OpenPosition pos in VertexAppManager.Instance.DataBuffer.PositionsBuffer)
                 {
-                    if (pos.ProfitLoss < 0)
+                    if (pos.ProfitLoss < 0 && !pos.IsFreezed)
                     {
                         // Groups are found by symbol name, while the grouping used the symbol
                         // object as its key.
@@ -1375,9 +1371,8 @@ namespace GarmeNix.ViewModels
 
         }
         /// <summary>
-        /// Unlike the profitable variant, this one also checks frozen positions. CloseSelected's
-        /// grouping ignores frozen positions, but its per-position loop still includes checked
-        /// ones.
+        /// Unlike the profitable variant, this one also checks frozen positions. CloseSelected
+        /// leaves frozen positions out of the request.
         /// </summary>
         void CloseUnProfitablePositions() 
         {
