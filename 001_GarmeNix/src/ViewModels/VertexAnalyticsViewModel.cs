@@ -120,7 +120,7 @@ namespace GarmeNix.ViewModels
 
                 }
             }
-            catch { }
+            catch { UserDialogs.Instance.HideLoading(); }
         }
 
         #region INotify
