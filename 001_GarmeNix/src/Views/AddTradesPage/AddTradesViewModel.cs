@@ -719,16 +719,19 @@ namespace GarmeNix.Views.AddTradesPage
             get => _slHasError;
             set
             {
-                // An empty SL also resets the TP display to neutral here.
+                // An empty SL also resets the TP display to neutral here, unless TP has an error.
                 if (string.IsNullOrEmpty(SL.ToString()))
                 {
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        TPHelper = TPCondition;
-                        TPLabelColor = Color.Gray;
-                        TPColor = AppInfo.RequestedTheme == AppTheme.Dark
-                 ? (Color)Application.Current.Resources["DarkOnBackgroundColor"]
-                 : (Color)Application.Current.Resources["LightOnBackgroundColor"];
+                        if (!TPHasError)
+                        {
+                            TPHelper = TPCondition;
+                            TPLabelColor = Color.Gray;
+                            TPColor = AppInfo.RequestedTheme == AppTheme.Dark
+                     ? (Color)Application.Current.Resources["DarkOnBackgroundColor"]
+                     : (Color)Application.Current.Resources["LightOnBackgroundColor"];
+                        }
                         SLHelper = SLCondition;
                         SLColor = AppInfo.RequestedTheme == AppTheme.Dark
                  ? (Color)Application.Current.Resources["DarkOnBackgroundColor"]
@@ -1237,8 +1240,7 @@ namespace GarmeNix.Views.AddTradesPage
                 try
                 {
                     // The AtPrice seed is wrapped so that a failure is reported to TrackError and
-                    // the SL seeding still runs. If AtPrice stays null, the arithmetic below
-                    // leaves SL null.
+                    // the SL seeding still runs. If AtPrice stays null, SL is left null.
                     if (AtPrice == null)
                         IncreaseAtPrice();
                 }
@@ -1246,6 +1248,8 @@ namespace GarmeNix.Views.AddTradesPage
                 {
                     VertexAppManager.Instance.TrackError(e);
                 }
+                if (AtPrice == null)
+                    return;
                 if (AutomationType == "Buy Limit")
                 {
                     SL = AtPrice - TradeSymbol.StopOffsetValue;
@@ -1311,6 +1315,8 @@ namespace GarmeNix.Views.AddTradesPage
                 {
                     VertexAppManager.Instance.TrackError(e);
                 }
+                if (AtPrice == null)
+                    return;
                 if (AutomationType == "Buy Limit")
                 {
                     TP = AtPrice + TradeSymbol.LimitOffsetValue;
