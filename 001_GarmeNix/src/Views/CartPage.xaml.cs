@@ -227,7 +227,7 @@ namespace GarmeNix.Views
                 {
 
                     // Every listed quantity is cleared and the totals go back to the full position
-                    // amount; the bucket list itself is left as it is here.
+                    // amount; the bucket list is emptied and saved as well.
                     foreach (var item in CartViewModel.DeliveryItems)
                     {
                         item.Quantity = 0;
@@ -235,6 +235,8 @@ namespace GarmeNix.Views
                         CartViewModel.DeliveryTotal = decimal.Zero;
                         CartViewModel.RemaningBalance = CartViewModel.Position.Amount;
                     }
+                    CartViewModel.BucketList.Clear();
+                    SaveBucketList();
                 }
             }
             else
