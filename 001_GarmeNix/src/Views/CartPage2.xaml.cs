@@ -128,7 +128,7 @@ namespace GarmeNix.Views
                             }
 
                         }
-                        if (!match)
+                        if (!CartViewModel.DeliveryItems.Any(d => d.ItemID == item2.ItemID))
                         {
                             item2.Quantity = 0;
                         }
@@ -246,7 +246,7 @@ namespace GarmeNix.Views
                                 item2.Quantity = 0;
                             }
                         }
-                        if (!match)
+                        if (!CartViewModel.DeliveryItems.Any(d => d.ItemID == item2.ItemID))
                         {
                             item2.Quantity = 0;
                         }
@@ -368,8 +368,8 @@ namespace GarmeNix.Views
                     }
                 }
             }
-            // An empty cart is not written, so after the last item is removed the stored JSON
-            // still holds the earlier cart.
+            // An empty cart is written as well, so after the last item is removed the stored JSON
+            // holds an empty cart.
             SaveBucketList();
             if (CartViewModel.Position != null)
             {
@@ -565,7 +565,7 @@ namespace GarmeNix.Views
             {
                 if (CartViewModel.Position != null)
                 {
-                    if (CartViewModel.BucketList.Count > 0 && DBsymbol != null)
+                    if (DBsymbol != null)
                     {
                         DBsymbol.Cart = JsonConvert.SerializeObject(CartViewModel.BucketList);
                         DBsymbol.Id = CartViewModel.Position.Id;
@@ -577,7 +577,7 @@ namespace GarmeNix.Views
                 }
                 else if (CartViewModel.Order != null)
                 {
-                    if (CartViewModel.BucketList.Count > 0 && DBsymbol != null)
+                    if (DBsymbol != null)
                     {
                         DBsymbol.Cart = JsonConvert.SerializeObject(CartViewModel.BucketList);
                         DBsymbol.Id = CartViewModel.Order.Id;
