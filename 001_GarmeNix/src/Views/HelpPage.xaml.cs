@@ -25,10 +25,15 @@ namespace GarmeNix.Views
             UserDialogs.Instance.HideLoading();
         }
 
+        private bool isClosing;
+
         void TapGestureRecognizer_Tapped(System.Object sender, System.EventArgs e)
         {
             // The tap handler is attached to both nested effect views, so one tap may raise it
             // twice.
+            if (isClosing)
+                return;
+            isClosing = true;
             Application.Current.MainPage.Navigation.PopAsync();
         }
     }
