@@ -40,9 +40,9 @@ namespace GarmeNix.Views
                     editorUsername.Text = "";
                     editorPassword.Text = "";
                 }
-                // A null devicecode fails the first part of the test, so the OTP layout shows only
+                // A null or empty devicecode fails the test, so the OTP layout shows only
                 // when a device code is set and IsMastercard is false.
-                if ((Users.devicecode != null || Users.devicecode == "") && Connections.Connection.IsMastercard == false)
+                if ((Users.devicecode != null && Users.devicecode != "") && Connections.Connection.IsMastercard == false)
                 {
 
                     // In OTP mode the saved-usernames tree is hidden and the OTP grid shown.
