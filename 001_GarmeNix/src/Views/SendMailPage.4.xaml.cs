@@ -85,16 +85,16 @@ namespace GarmeNix.Views
         }
         private void add_Clicked(object sender, EventArgs e)
         {
-            // When validating is selected, toEntry must be non-empty and pass EmailValid.
+            // When validating is selected, recipientEntry must be non-empty and pass EmailValid.
             // Otherwise only recipientEntry has to be non-empty.
             if (validate.IsSelected)
             {
-                if (string.IsNullOrEmpty(toEntry.Text?.Trim()))
+                if (string.IsNullOrEmpty(recipientEntry.Text?.Trim()))
                 {
                     DisplayAlert(GrammarChecking.FixGrammars("Wrong Entry".i8()), GrammarChecking.FixGrammars("Please enter a value in email address field.".i8()), GrammarChecking.FixGrammars("Ok".i8()));
                     return;
                 }
-                if (!new EmailValid().IsValid(toEntry.Text))
+                if (!new EmailValid().IsValid(recipientEntry.Text))
                 {
                     DisplayAlert(GrammarChecking.FixGrammars("Error".i8()), GrammarChecking.FixGrammars("Not a valid email address. Enter a valid email address to proceed".i8()), GrammarChecking.FixGrammars("Ok".i8()));
                     return;
