@@ -79,7 +79,8 @@ namespace GarmeNix.Views
         {
             Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() =>
             {
-                Task.Run(() => VertexAppManager.Instance.QuoteViewModel.IsOneClickTradingEnabled = App.IsOneClickTradingEnabled);
+                if (VertexAppManager.Instance.QuoteViewModel != null)
+                    VertexAppManager.Instance.QuoteViewModel.IsOneClickTradingEnabled = App.IsOneClickTradingEnabled;
             });
         }
 
