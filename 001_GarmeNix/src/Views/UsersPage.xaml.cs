@@ -50,10 +50,10 @@ namespace GarmeNix.Views
 
         protected override void OnAppearing()
         {
-            // The stored user is replaced only when both the full name and the account ID differ
+            // The stored user is replaced when either the full name or the account ID differs
             // from the app manager's current user.
             if (ViewModel.CurrentUser.FullName != VertexAppManager.Instance.CurrentUserData.FullName
-                &&ViewModel.CurrentUser.AccountID != VertexAppManager.Instance.CurrentUserData.AccountID)
+                || ViewModel.CurrentUser.AccountID != VertexAppManager.Instance.CurrentUserData.AccountID)
             {
                 ViewModel.CurrentUser = VertexAppManager.Instance.CurrentUserData;
             }
