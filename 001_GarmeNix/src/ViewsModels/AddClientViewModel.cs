@@ -64,7 +64,7 @@ namespace GarmeNix.ViewsModels
         public void Login()
         {
             UserInfo info = VertexAppManager.Instance.LoginViewModel.AllUsersInfoList
-                 .Where(a => a.Username == UsernameString && a.ServerName == SelectedServer.CompanyName)
+                 .Where(a => a.Username == UsernameString && a.ServerName == ServerName)
                  .FirstOrDefault();
 
 
@@ -197,7 +197,7 @@ namespace GarmeNix.ViewsModels
         }
 
         /// <summary>
-        /// This hides the inherited event, and OnPropertyChanged below raises only this one.
+        /// This hides the inherited event, and OnPropertyChanged below raises both this one and the inherited one.
         /// </summary>
         public new event PropertyChangedEventHandler PropertyChanged;
 
@@ -211,6 +211,7 @@ namespace GarmeNix.ViewsModels
         protected new void OnPropertyChanged([CallerMemberName] string propertyName = "")
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            base.OnPropertyChanged(propertyName);
         }
     }
 }
