@@ -122,6 +122,8 @@ namespace GarmeNix.ViewsModels
             {
                 try
                 {
+                if (symbol != null)
+                    symbol.PropertyChanged -= Symbol_PropertyChanged;
                 SetProperty(ref symbol, value);
 
                 symbol.PropertyChanged -= Symbol_PropertyChanged;
