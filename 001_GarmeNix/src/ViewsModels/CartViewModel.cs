@@ -227,6 +227,7 @@ namespace GarmeNix.ViewsModels
                     if (strQty != "")
                     {
                         strQty = strQty + ",";
+                        strLiveItem = strLiveItem + ",";
                     }
                     strQty = strQty + itemList.ItemID + "," + itemList.Quantity.ToString();
                     strLiveItem = strLiveItem + itemList.ItemID + "," + itemList.Quantity.ToString() + "," + itemList.ItemWeight.ToString();
