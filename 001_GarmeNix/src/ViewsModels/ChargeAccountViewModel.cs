@@ -29,6 +29,7 @@ namespace GarmeNix.ViewsModels
         /// only when the order is built.
         /// </summary>
         private decimal _amountvalue = 1000;
+        private decimal _orderamount;
         private bool _hasemailerror;
         private bool _hasamounterror;
         private RestClient client;
@@ -194,13 +195,14 @@ namespace GarmeNix.ViewsModels
                     // Value is an integer in minor units, truncated by the cast: with a factor of
                     // 100, 1000 becomes 100000 and 12.345 becomes 1234. account must be non-null
                     // here, otherwise the exception goes to the catch below.
+                    _orderamount = _amountvalue;
                     OrderRequest order = new OrderRequest
                     {
                         Action = VertexAppManager.Instance.ClientService.LoginViewModel.SelectedServer.OnlinePaymentAction,
                         Amount = new Amount
                         {
                             CurrencyCode = VertexAppManager.Instance.ClientService.LoginViewModel.SelectedServer.OnlinePaymentCurrencyCode,
-                            Value = (int)(_amountvalue * VertexAppManager.Instance.ClientService.LoginViewModel.SelectedServer.OnlinePaymentCurrencyFactor)
+                            Value = (int)(_orderamount * VertexAppManager.Instance.ClientService.LoginViewModel.SelectedServer.OnlinePaymentCurrencyFactor)
                         },
                         EmailAddress = _mail,
                         OrderReference = string.Format("{0}-{1}-{2}", account.FirstName.Trim(), account.LastName.Trim(), account.AccountId)
@@ -370,7 +372,7 @@ namespace GarmeNix.ViewsModels
                                         // currency factor. This instance is passed as the callback
                                         // target, and the page is removed in OnCallBack rather
                                         // than here.
-                                        VertexAppManager.Instance.ClientService.OnlinePaymentRequest(account.ClientId, account.AccountId, _amountvalue, "Online Payment-" + order.Reference, this);
+                                        VertexAppManager.Instance.ClientService.OnlinePaymentRequest(account.ClientId, account.AccountId, _orderamount, "Online Payment-" + order.Reference, this);
                                         return;
 
                                 }
