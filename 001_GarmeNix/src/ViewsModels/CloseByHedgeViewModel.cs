@@ -81,8 +81,8 @@ namespace GarmeNix.ViewsModels
 
         }
         /// <summary>
-        /// Any result outside the range, including one below the minimum, jumps to MaxAmount rather
-        /// than to the minimum. With a minimum of 0.1 and a maximum of 2, "0.15" becomes 2.
+        /// A result below the minimum is clamped to MinAmount; any other result outside the range
+        /// becomes MaxAmount. With a minimum of 0.1 and a maximum of 2, "0.15" becomes 0.1.
         /// </summary>
         private void DecreaseAmount()
         {
@@ -98,7 +98,7 @@ namespace GarmeNix.ViewsModels
                 }
                 else
                 {
-                    this.Amount = VFXUtils.SetAmmount((decimal)this.MaxAmount, Position.PosSymbol);
+                    this.Amount = VFXUtils.SetAmmount(amount < Position.PosSymbol.MinAmountPerDeal ? (decimal)this.MinAmount : (decimal)this.MaxAmount, Position.PosSymbol);
 
                 }
             }
