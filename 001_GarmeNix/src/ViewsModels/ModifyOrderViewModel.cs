@@ -78,30 +78,32 @@ namespace GarmeNix.ViewsModels
                 if (Order.BuySellDesc == "Buy Limit")
                 {
 
-                    var remainder = decimal.Remainder((decimal)AtPrice, (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip));
                     AtPrice = (Order.OrderSymbol.AskWithSpread - Order.OrderSymbol.LimitOffsetValue);
                     AtPrice -= Order.OrderSymbol.PipValue;
+                    var remainder = decimal.Remainder((decimal)AtPrice, (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip));
                     AtPrice -= remainder;
                 }
                 else if (Order.BuySellDesc == "Sell Limit")
                 {
-                    var remainder = decimal.Remainder((decimal)AtPrice, (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip));
                     AtPrice = (Order.OrderSymbol.BidWithSpread + Order.OrderSymbol.LimitOffsetValue);
                     AtPrice += Order.OrderSymbol.PipValue;
-                    AtPrice += remainder;
+                    var remainder = decimal.Remainder((decimal)AtPrice, (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip));
+                    if (remainder != 0)
+                        AtPrice += (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip) - remainder;
                 }
                 else if (Order.BuySellDesc == "Buy Stop")
                 {
-                    var remainder = decimal.Remainder((decimal)AtPrice, (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip));
                     AtPrice = (Order.OrderSymbol.AskWithSpread + Order.OrderSymbol.StopOffsetValue);
                     AtPrice += Order.OrderSymbol.PipValue;
-                    AtPrice += remainder;
+                    var remainder = decimal.Remainder((decimal)AtPrice, (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip));
+                    if (remainder != 0)
+                        AtPrice += (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip) - remainder;
                 }
                 else if (Order.BuySellDesc == "Sell Stop")
                 {
-                    var remainder = decimal.Remainder((decimal)AtPrice, (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip));
                     AtPrice = (Order.OrderSymbol.BidWithSpread - Order.OrderSymbol.StopOffsetValue);
                     AtPrice -= Order.OrderSymbol.PipValue;
+                    var remainder = decimal.Remainder((decimal)AtPrice, (Order.OrderSymbol.PipValue * Order.OrderSymbol.TickPip));
                     AtPrice -= remainder;
                 }
             }
@@ -651,7 +653,7 @@ namespace GarmeNix.ViewsModels
                 if (TPvalue == null && TPFocused)
                 {
                     TPFocused = false;
-                    decimal i = decimal.Parse(AtPrice.ToString(), System.Globalization.NumberStyles.Float);
+                    decimal i = AtPrice == null ? default(decimal) : ((decimal)AtPrice);
                     // The order type is matched against the localized BUYLIMIT, SELLLIMIT, BUYSTOP
                     // and SELLSTOP texts; a description matching none keeps the incoming value.
                     if (Order.BuySellDesc == LocalizationResourceManager.Current.GetValue("BUYLIMIT"))
