@@ -54,9 +54,9 @@ namespace GarmeNix.ViewsModels
             App.SavePreferences("IsOneClickTradingEnabled", "true");
             // Only acceptance clears the first-time flag.
             App.SavePreferences("FirstTimeOneClickTradingDisclaimer", "false");
-            // QuoteViewModel has to exist here, since this line has no null check like the ones
-            // above.
-            VertexAppManager.Instance.QuoteViewModel.OneClickTradingAmount = App.ReadPreferences("OneClickTradingAmount");
+            // The amount is only copied when QuoteViewModel exists, like the flags above.
+            if (VertexAppManager.Instance.QuoteViewModel != null)
+                VertexAppManager.Instance.QuoteViewModel.OneClickTradingAmount = App.ReadPreferences("OneClickTradingAmount");
         }
 
         #region CallBack handling
