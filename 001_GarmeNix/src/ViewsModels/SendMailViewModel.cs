@@ -67,7 +67,7 @@ namespace GarmeNix.ViewsModels
 						this.SenderUsernames = Departments[i].Name ?? "";
 						this.DeptIds = Departments[i].ID.ToString() ?? "";
 					}
-					else if (!("," + this.SenderUsernames.Trim() + ",").Contains("," + Departments[i].Name + ","))
+					else if (!("," + this.SenderUsernames.Trim().Replace(", ", ",") + ",").Contains("," + Departments[i].Name + ","))
 					{
 						this.SenderUsernames += ", " + Departments[i].Name;
 						this.DeptIds += ", " + Departments[i].ID.ToString();
