@@ -276,7 +276,8 @@ namespace GarmeNix.ViewsModels
                 if (!currentUser.Connected)
                 {
                     Device.BeginInvokeOnMainThread(async () => {
-                        VertexAppManager.Instance.QuoteViewModel.IsPopupVisible = false;
+                        if (VertexAppManager.Instance.QuoteViewModel != null)
+                            VertexAppManager.Instance.QuoteViewModel.IsPopupVisible = false;
                         if (!currentUser.AutoLogin)
                         {
                             var config = new PromptConfig
