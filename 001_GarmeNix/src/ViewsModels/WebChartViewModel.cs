@@ -129,7 +129,7 @@ namespace GarmeNix.ViewsModels
                 FreeMargin = VertexAppManager.Instance.DataBuffer.AccountSummary.Balance + VertexAppManager.Instance.DataBuffer.AccountSummary.Credit -
                  VertexAppManager.Instance.DataBuffer.AccountSummary.NetProfit;
 
-            VertexAppManager.Instance.ClientService.newSellOrder(Symbol.Id, -1, decimal.Parse(Amount, NumberStyles.Float),
+            VertexAppManager.Instance.ClientService.newSellOrder(Symbol.Id, -1, amt,
                 Symbol.BidWithSpread, FreeMargin, VertexAppManager.Instance.DataBuffer.LastTickTime, Symbol.LastQuoteTime, "",
                 "", "", 0L, -1L, "", "");
 
@@ -166,7 +166,7 @@ namespace GarmeNix.ViewsModels
                 FreeMargin = VertexAppManager.Instance.DataBuffer.AccountSummary.Balance + VertexAppManager.Instance.DataBuffer.AccountSummary.Credit -
                  VertexAppManager.Instance.DataBuffer.AccountSummary.NetProfit;
 
-            VertexAppManager.Instance.ClientService.NewBuyOrder(Symbol.Id, 1, decimal.Parse(Amount, NumberStyles.Float),
+            VertexAppManager.Instance.ClientService.NewBuyOrder(Symbol.Id, 1, amt,
                 Symbol.AskWithSpread, FreeMargin, VertexAppManager.Instance.DataBuffer.LastTickTime, Symbol.LastQuoteTime, "",
                 "", "", 0L, -1L, "", "");
         }
@@ -197,7 +197,7 @@ namespace GarmeNix.ViewsModels
                         HasAmountError = true;
                         return;
                     }
-                    if (decimal.Parse(Amount, NumberStyles.Float) < Symbol.MinAmountPerDeal || decimal.Parse(Amount, NumberStyles.Float) > Symbol.MaxAmountPerDeal)
+                    if (amt < Symbol.MinAmountPerDeal || amt > Symbol.MaxAmountPerDeal)
                     {
                         AmountError = "Invalid Amount (" + AmountHelperText + ")";
                         HasAmountError = true;
