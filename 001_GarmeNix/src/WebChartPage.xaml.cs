@@ -213,11 +213,14 @@ namespace GarmeNix
             SymbolName = App.ReadPreferences("ChartSymbolName");
             string id = App.ReadPreferences("ChartSymbol");
             // This assumes ChartSymbol was saved as a long ID. If the lookup fails, ChartSymbol is
-            // null and the next line throws.
-            VertexAppManager.Instance.DataBuffer.SymbolsBuffer.TryGetValue(long.Parse(id), out ChartSymbol);
+            // null and the saved symbol name is used instead.
+            if (!long.TryParse(id, out long symbolId) || !VertexAppManager.Instance.DataBuffer.SymbolsBuffer.TryGetValue(symbolId, out ChartSymbol))
+            {
+                ChartSymbol = null;
+            }
             hybridWebView.WebChartPage = this;
             hybridWebView.Uri = "index.html?symbol=" +
-                ChartSymbol.Name + "&timezone=" + GetGMTString() + "&theme=" + theme + "&lang=" + Lang + "&interval=" + interval;
+                (ChartSymbol?.Name ?? SymbolName ?? "N/A") + "&timezone=" + GetGMTString() + "&theme=" + theme + "&lang=" + Lang + "&interval=" + interval;
             hybridWebView.RegisterAction(CallbackFromJS);
             hybridWebView.VerticalOptions = LayoutOptions.FillAndExpand;
             hybridWebView.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -280,6 +283,7 @@ namespace GarmeNix
                         color = GetHexString(order.ChartColor)
                     };
                     LinesCount++;
+                    DrawnLines.Add(order.Id.ToString());
                     MessagingCenter.Send(this, "callback", JsonConvert.SerializeObject(data));
                 }
                 else
@@ -405,6 +409,10 @@ namespace GarmeNix
                 }
                 var pos = new OpenPosition();
                 pos = (OpenPosition)e.NewItems[0];
+                if (ChartViewModel.Symbol == null || pos.SymbolId != ChartViewModel.Symbol.Id)
+                {
+                    return;
+                }
                 var data = new ChartOrderData
                 {
                     ticketId = pos.Id.ToString(),
@@ -415,6 +423,7 @@ namespace GarmeNix
                     color = GetHexString(pos.ChartColor)
                 };
                 LinesCount++;
+                DrawnLines.Add(pos.Id.ToString());
                 MessagingCenter.Send(this, "callback", JsonConvert.SerializeObject(data));
             }
             else if (e.Action == NotifyCollectionChangedAction.Remove)
@@ -723,12 +732,12 @@ namespace GarmeNix
             // false.
             if (Position.BuySell == 1)
             {
-                if (decimal.Parse(newPrice) > Position.OpenPrice)
+                if (decimal.Parse(newPrice, CultureInfo.InvariantCulture) > Position.OpenPrice)
                 {
                     TP = newPrice;
                     IsSL = false;
                 }
-                else if (decimal.Parse(newPrice) < Position.OpenPrice)
+                else if (decimal.Parse(newPrice, CultureInfo.InvariantCulture) < Position.OpenPrice)
                 {
                     SL = newPrice;
                     IsSL = true;
@@ -736,12 +745,12 @@ namespace GarmeNix
             }
             else if (Position.BuySell == -1)
             {
-                if (decimal.Parse(newPrice) > Position.OpenPrice)
+                if (decimal.Parse(newPrice, CultureInfo.InvariantCulture) > Position.OpenPrice)
                 {
                     SL = newPrice;
                     IsSL = true;
                 }
-                else if (decimal.Parse(newPrice) < Position.OpenPrice)
+                else if (decimal.Parse(newPrice, CultureInfo.InvariantCulture) < Position.OpenPrice)
                 {
                     TP = newPrice;
                     IsSL = false;
@@ -776,7 +785,7 @@ namespace GarmeNix
                 }
                 // The price must be a whole multiple of PipValue × TickPip. For example, with
                 // 0.0001 × 5 = 0.0005, a price of 1.1003 is rejected.
-                if (decimal.Remainder(decimal.Parse(TP, NumberStyles.Float), (Position.PosSymbol.PipValue * Position.PosSymbol.TickPip)) != 0)
+                if (decimal.Remainder(decimal.Parse(TP, NumberStyles.Float, CultureInfo.InvariantCulture), (Position.PosSymbol.PipValue * Position.PosSymbol.TickPip)) != 0)
                 {
                     App.ToastMSG(LocalizationResourceManager.Current["TPMustMulOf"] + $" {Position.PosSymbol.PipValue * Position.PosSymbol.TickPip}", true, false);
                     App.SaveInJournal($"TP must be multiplication of {Position.PosSymbol.PipValue * Position.PosSymbol.TickPip} for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
@@ -784,13 +793,13 @@ namespace GarmeNix
                 }
                 // A sell's take-profit must be at least the limit offset below the ask, and a
                 // buy's must be at least the limit offset above the bid.
-                if (Position.BuySell == -1 && decimal.Parse(TP, NumberStyles.Float) >= (Position.PosSymbol.AskWithSpread - Position.PosSymbol.LimitOffsetValue))
+                if (Position.BuySell == -1 && decimal.Parse(TP, NumberStyles.Float, CultureInfo.InvariantCulture) >= (Position.PosSymbol.AskWithSpread - Position.PosSymbol.LimitOffsetValue))
                 {
                     App.ToastMSG(LocalizationResourceManager.Current["InvalidPrice"], true, false);
                     App.SaveInJournal($"Invalid Price for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                     return;
                 }
-                else if (Position.BuySell == 1 && decimal.Parse(TP, NumberStyles.Float) <= (Position.PosSymbol.BidWithSpread + Position.PosSymbol.LimitOffsetValue))
+                else if (Position.BuySell == 1 && decimal.Parse(TP, NumberStyles.Float, CultureInfo.InvariantCulture) <= (Position.PosSymbol.BidWithSpread + Position.PosSymbol.LimitOffsetValue))
                 {
                     App.ToastMSG(LocalizationResourceManager.Current["InvalidPrice"], true, false);
                     App.SaveInJournal($"Invalid Price for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
@@ -809,7 +818,7 @@ namespace GarmeNix
                     App.SaveInJournal($"Position managed partially can't update by draging position line for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                     return;
                 }
-                if (decimal.Remainder(decimal.Parse(SL, NumberStyles.Float), (Position.PosSymbol.PipValue * Position.PosSymbol.TickPip)) != 0)
+                if (decimal.Remainder(decimal.Parse(SL, NumberStyles.Float, CultureInfo.InvariantCulture), (Position.PosSymbol.PipValue * Position.PosSymbol.TickPip)) != 0)
                 {
                     App.ToastMSG(LocalizationResourceManager.Current["SLMustMulOf"] + $" {Position.PosSymbol.PipValue * Position.PosSymbol.TickPip}", true, false);
                     App.SaveInJournal($"SL must be multiplication of {Position.PosSymbol.PipValue * Position.PosSymbol.TickPip} for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
@@ -817,13 +826,13 @@ namespace GarmeNix
                 }
                 // A stop-loss must sit on the losing side of the market by at least the stop
                 // offset: above the ask for a sell, below the bid for a buy.
-                if (Position.BuySell == -1 && decimal.Parse(SL, NumberStyles.Float) <= (Position.PosSymbol.AskWithSpread + Position.PosSymbol.StopOffsetValue))
+                if (Position.BuySell == -1 && decimal.Parse(SL, NumberStyles.Float, CultureInfo.InvariantCulture) <= (Position.PosSymbol.AskWithSpread + Position.PosSymbol.StopOffsetValue))
                 {
                     App.ToastMSG(LocalizationResourceManager.Current["InvalidPrice"], true, false);
                     App.SaveInJournal($"Invalid Price for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                     return;
                 }
-                else if (Position.BuySell == 1 && decimal.Parse(SL, NumberStyles.Float) >= (Position.PosSymbol.BidWithSpread - Position.PosSymbol.StopOffsetValue))
+                else if (Position.BuySell == 1 && decimal.Parse(SL, NumberStyles.Float, CultureInfo.InvariantCulture) >= (Position.PosSymbol.BidWithSpread - Position.PosSymbol.StopOffsetValue))
                 {
                     App.ToastMSG(LocalizationResourceManager.Current["InvalidPrice"], true, false);
                     App.SaveInJournal($"Invalid Price for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
@@ -864,8 +873,8 @@ namespace GarmeNix
                     var order = VertexAppManager.Instance.DataBuffer.GetOrder(ticketId.Split('-')[1]);
                     // Only the dragged leg takes the new price. The other leg keeps the order's
                     // current value.
-                    string TP = isSL ? order.Tp.ToString() : newPrice;
-                    string SL = isSL ? newPrice : order.Sl.ToString();
+                    string TP = isSL ? order.Tp.ToString(CultureInfo.InvariantCulture) : newPrice;
+                    string SL = isSL ? newPrice : order.Sl.ToString(CultureInfo.InvariantCulture);
                     string Amount = order.Amount.ToString();
 
                     // The first comparison parses with NumberStyles.Float and the second with
@@ -896,14 +905,14 @@ namespace GarmeNix
                             App.SaveInJournal($"Position managed partially can't update by draging position line for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                             return;
                         }
-                        if (decimal.Remainder(decimal.Parse(TP, NumberStyles.Float), (order.OrderSymbol.PipValue * order.OrderSymbol.TickPip)) != 0)
+                        if (decimal.Remainder(decimal.Parse(TP, NumberStyles.Float, CultureInfo.InvariantCulture), (order.OrderSymbol.PipValue * order.OrderSymbol.TickPip)) != 0)
                         {
                             App.ToastMSG(LocalizationResourceManager.Current["TPMustMulOf"] + $" {order.OrderSymbol.PipValue * order.OrderSymbol.TickPip}", true, false);
                             App.SaveInJournal($"TP must be multiplication of {order.OrderSymbol.PipValue * order.OrderSymbol.TickPip} for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                             ReturnSLTPOrder(order, ticketId);
                             return;
                         }
-                        if (order.ManagedPosition.BuySell == -1 && decimal.Parse(TP, NumberStyles.Float) >= (order.OrderSymbol.AskWithSpread - order.OrderSymbol.LimitOffsetValue))
+                        if (order.ManagedPosition.BuySell == -1 && decimal.Parse(TP, NumberStyles.Float, CultureInfo.InvariantCulture) >= (order.OrderSymbol.AskWithSpread - order.OrderSymbol.LimitOffsetValue))
                         {
                             App.ToastMSG(LocalizationResourceManager.Current["InvalidPrice"], true, false);
                             App.SaveInJournal($"Invalid Price for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
@@ -911,7 +920,7 @@ namespace GarmeNix
                             return;
                         }
                         else if (order.ManagedPosition.BuySell == 1 && TP != "0" &&
-                            (decimal.Parse(TP, NumberStyles.Float) <= (order.OrderSymbol.BidWithSpread + order.OrderSymbol.LimitOffsetValue)))
+                            (decimal.Parse(TP, NumberStyles.Float, CultureInfo.InvariantCulture) <= (order.OrderSymbol.BidWithSpread + order.OrderSymbol.LimitOffsetValue)))
                         {
                             App.ToastMSG(LocalizationResourceManager.Current["InvalidPrice"], true, false);
                             App.SaveInJournal($"Invalid Price for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
@@ -931,7 +940,7 @@ namespace GarmeNix
                             App.SaveInJournal($"Position managed partially can't update by draging position line for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                             return;
                         }
-                        if (decimal.Remainder(decimal.Parse(SL, NumberStyles.Float), (order.OrderSymbol.PipValue * order.OrderSymbol.TickPip)) != 0)
+                        if (decimal.Remainder(decimal.Parse(SL, NumberStyles.Float, CultureInfo.InvariantCulture), (order.OrderSymbol.PipValue * order.OrderSymbol.TickPip)) != 0)
                         {
                             App.ToastMSG(LocalizationResourceManager.Current["SLMustMulOf"] + $" {order.OrderSymbol.PipValue * order.OrderSymbol.TickPip}", true, false);
                             App.SaveInJournal($"SL must be multiplication of {order.OrderSymbol.PipValue * order.OrderSymbol.TickPip} for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
@@ -939,14 +948,14 @@ namespace GarmeNix
                             return;
                         }
                         if (order.ManagedPosition.BuySell == -1 && SL != "0" &&
-                            decimal.Parse(SL, NumberStyles.Float) <= (order.OrderSymbol.AskWithSpread + order.OrderSymbol.StopOffsetValue))
+                            decimal.Parse(SL, NumberStyles.Float, CultureInfo.InvariantCulture) <= (order.OrderSymbol.AskWithSpread + order.OrderSymbol.StopOffsetValue))
                         {
                             App.ToastMSG(LocalizationResourceManager.Current["InvalidPrice"], true, false);
                             App.SaveInJournal($"Invalid Price for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
                             ReturnSLTPOrder(order, ticketId);
                             return;
                         }
-                        else if (order.ManagedPosition.BuySell == 1 && decimal.Parse(SL, NumberStyles.Float) >= (order.OrderSymbol.BidWithSpread - order.OrderSymbol.StopOffsetValue))
+                        else if (order.ManagedPosition.BuySell == 1 && decimal.Parse(SL, NumberStyles.Float, CultureInfo.InvariantCulture) >= (order.OrderSymbol.BidWithSpread - order.OrderSymbol.StopOffsetValue))
                         {
                             App.ToastMSG(LocalizationResourceManager.Current["InvalidPrice"], true, false);
                             App.SaveInJournal($"Invalid Price for {VertexAppManager.Instance.LoginViewModel.UserInfo.Username}: {VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID}");
@@ -969,7 +978,7 @@ namespace GarmeNix
                                     ticketId = "SL-" + order.Id.ToString(),
                                     action = 0,
                                     type = 0,
-                                    price = decimal.Parse(SL),
+                                    price = decimal.Parse(SL, CultureInfo.InvariantCulture),
                                     text = string.Format("{0} {1}  {2} #{3}", LocalizationResourceManager.Current["STOPLOSS"],
                                         LocalizationResourceManager.Current["At"], SL, order.Id),
                                     color = "#008080"
@@ -982,7 +991,7 @@ namespace GarmeNix
                                 ticketId = "TP-" + order.Id.ToString(),
                                 action = 0,
                                 type = 0,
-                                price = decimal.Parse(TP),
+                                price = decimal.Parse(TP, CultureInfo.InvariantCulture),
                                 text = string.Format("{0} {1}  {2} #{3}", LocalizationResourceManager.Current["TAKEPROFIT"],
                                     LocalizationResourceManager.Current["At"], TP, order.Id),
                                 color = "#097C08"
@@ -1002,7 +1011,7 @@ namespace GarmeNix
                     string Amount = Order.Amount.ToString();
 
 
-                    decimal at = decimal.Parse(newPrice);
+                    decimal at = decimal.Parse(newPrice, CultureInfo.InvariantCulture);
                     decimal tp = decimal.Parse(TP);
                     decimal sl = decimal.Parse(SL);
                     // The checks depend on BuySell: 1 and -1 are treated as limit-type entries
