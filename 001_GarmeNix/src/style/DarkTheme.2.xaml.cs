@@ -211,7 +211,7 @@ namespace GarmeNix.style
 			this.Add("GrdFilterTabBgColor", Color.FromRgb(31, 38, 48));
 
 			this.Add("LightOnBackgroundColor", Color.FromRgb(000, 000, 000));
-			this.Add("DarkOnBackgroundColor", Color.FromRgb(000, 000, 000));
+			this.Add("DarkOnBackgroundColor", Color.FromRgb(255, 255, 255));
 
 			this.Add("SliderBgColor", Color.FromRgb(32, 56, 123));
 			this.Add("BalanceTextColor", Color.FromRgb(255, 255, 255));
