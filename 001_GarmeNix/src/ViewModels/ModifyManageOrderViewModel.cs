@@ -206,7 +206,7 @@ namespace GarmeNix.ViewModels
             }
         }
         /// <summary>
-        /// Same bounds and fallback to MaxAmount as IncreaseAmount.
+        /// Same bounds as IncreaseAmount; a result below the minimum stops at the minimum.
         /// </summary>
         private void DecreaseAmount()
         {
@@ -216,7 +216,7 @@ namespace GarmeNix.ViewModels
                 if (amount >= Order.OrderSymbol.MinAmountPerDeal && amount <= MaxAmount)
                     Amount = amount.SetAmmount(Order.OrderSymbol);
                 else
-                    Amount = MaxAmount.SetAmmount(Order.OrderSymbol);
+                    Amount = (amount < Order.OrderSymbol.MinAmountPerDeal ? Order.OrderSymbol.MinAmountPerDeal : MaxAmount).SetAmmount(Order.OrderSymbol);
             }
         }
         public void IncreaseSL()
