@@ -411,6 +411,8 @@ namespace GarmeNix.Views
                             CartViewModel.DeliveryTotal = 0;
                             CartViewModel.RemaningBalance = CartViewModel.Position.Amount;
                         }
+                        CartViewModel.BucketList.Clear();
+                        SaveBucketList();
                     }
                 }
                 else
@@ -450,6 +452,8 @@ namespace GarmeNix.Views
                             CartViewModel.DeliveryTotal = 0;
                             CartViewModel.RemaningBalance = CartViewModel.Order.RemainingAmount;
                         }
+                        CartViewModel.BucketList.Clear();
+                        SaveBucketList();
                     }
                 }
                 else
@@ -489,6 +493,8 @@ namespace GarmeNix.Views
                             CartViewModel.DeliveryTotal = 0;
                             CartViewModel.RemaningBalance = CartViewModel.Order.RemainingAmount;
                         }
+                        CartViewModel.BucketList.Clear();
+                        SaveBucketList();
                     }
                 }
                 else
