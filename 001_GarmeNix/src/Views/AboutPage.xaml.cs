@@ -22,9 +22,14 @@ namespace GarmeNix.Views
             LI.IsVisible = VertexAppManager.Instance.SelectedServer.Linkedin != "";
         }
 
+        private bool isClosing;
+
         void TapGestureRecognizer_Tapped(object sender, System.EventArgs e)
         {
             // Both nested back-button views carry this handler.
+            if (isClosing)
+                return;
+            isClosing = true;
             Application.Current.MainPage.Navigation.PopAsync();
         }
     }

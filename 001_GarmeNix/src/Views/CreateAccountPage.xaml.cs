@@ -25,11 +25,16 @@ namespace GarmeNix.Views {
 
         }
 
+        private bool isClosing;
+
         /// <summary>
         /// Both nested effect views carry this handler.
         /// </summary>
         void TapGestureRecognizer_Tapped(object sender, System.EventArgs e)
         {
+            if (isClosing)
+                return;
+            isClosing = true;
             Application.Current.MainPage.Navigation.PopAsync();
 
         }

@@ -30,8 +30,13 @@ namespace GarmeNix.Views
             Mail.LoadMailDetails();
         }
 
+        private bool isClosing;
+
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
+            if (isClosing)
+                return;
+            isClosing = true;
             Application.Current.MainPage.Navigation.PopAsync();
         }
 

@@ -24,10 +24,16 @@ namespace GarmeNix.Views
         {
             UserDialogs.Instance.HideLoading();
         }
+
+        private bool isClosing;
+
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
-            // Both nested effects views attach this handler, so one tap may fire it twice and pop
-            // two pages.
+            // Both nested effects views attach this handler, so one tap may fire it twice; only
+            // the first pops.
+            if (isClosing)
+                return;
+            isClosing = true;
             App.Current.MainPage.Navigation.PopAsync();
         }
     }

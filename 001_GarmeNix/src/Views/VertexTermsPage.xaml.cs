@@ -32,9 +32,14 @@ namespace GarmeNix.Views
             Acr.UserDialogs.UserDialogs.Instance.HideLoading();
         }
 
+        private bool isClosing;
+
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             // Pops the main page's stack, so this page must have been pushed onto that stack.
+            if (isClosing)
+                return;
+            isClosing = true;
             Application.Current.MainPage.Navigation.PopAsync();
         }
     }

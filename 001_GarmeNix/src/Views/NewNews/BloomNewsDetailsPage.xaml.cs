@@ -22,9 +22,14 @@ namespace GarmeNix.Views.NewNews
             this.BindingContext = News;
         }
 
+        private bool isClosing;
+
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             // Pops from the main page's stack.
+            if (isClosing)
+                return;
+            isClosing = true;
             Application.Current.MainPage.Navigation.PopAsync();
         }
 

@@ -37,10 +37,15 @@ namespace GarmeNix.Views.NewNews
             wvBloomNews.Reload();
         }
 
+        private bool isClosing;
+
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             // This pops through the application's main page, not this page's own navigation, so
             // this page must sit on the main page's navigation stack.
+            if (isClosing)
+                return;
+            isClosing = true;
             Xamarin.Forms.Application.Current.MainPage.Navigation.PopAsync();
         }
     }
