@@ -25,9 +25,12 @@ class HandleOrdersRequest : ServerResult
     {
         try
         {
-            // The buffer is cleared right away while the adds are queued to the UI thread, so the
-            // list stays empty until those callbacks run.
-            VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Clear();
+            // Cleared on the main thread, queued ahead of the adds, so the list stays empty
+            // until those callbacks run.
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                VertexAppManager.Instance.DataBuffer.PendingOrdersBuffer.Clear();
+            });
 
             foreach (string OrderField in ProcessParameters)
             {
