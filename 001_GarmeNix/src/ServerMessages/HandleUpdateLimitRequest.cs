@@ -58,6 +58,10 @@ namespace GarmeNix.ServerMessages
                      VertexAppManager.Instance.LoginViewModel.UserInfo.AccountID));
 
             }
+            else if (ticket <= 0)
+            {
+                App.ToastMSG(Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current.GetValue("UnableUpdateLimit"), true, false);
+            }
             else
             {
                 // On success, the ticket number is placed between the localized "Order" and
