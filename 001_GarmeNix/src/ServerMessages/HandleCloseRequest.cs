@@ -300,7 +300,7 @@ namespace GarmeNix.ServerMessages
                 HistoryRow.HasPL = true;
                 HistoryRow.Ticket = long.Parse(closeRow[0]);
                 HistoryRow.DateTime = closeRow[1];
-                decimal.TryParse(closeRow[7], out decimal OpenSL);
+                decimal.TryParse(closeRow[7], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal OpenSL);
                 HistoryRow.OpenSl = OpenSL;
                 HistoryRow.Type = closeRow[2];
                 long.TryParse(closeRow[3], out long SymbolID);
@@ -310,21 +310,21 @@ namespace GarmeNix.ServerMessages
 
                 HistoryRow.SymbolName = symbol?.Name;
 
-                decimal.TryParse(closeRow[4], out decimal Amount);
+                decimal.TryParse(closeRow[4], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal Amount);
                 HistoryRow.Amount = Amount;
 
 
                 HistoryRow.BuySell = closeRow[5];
                 HistoryRow.OpenTime = closeRow[6];
-                decimal.TryParse(closeRow[8], out decimal CloseTP);
+                decimal.TryParse(closeRow[8], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal CloseTP);
                 HistoryRow.CloseTp = CloseTP;
-                decimal.TryParse(closeRow[9], out decimal DpWdAj);
+                decimal.TryParse(closeRow[9], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal DpWdAj);
                 HistoryRow.DpWdAj = DpWdAj;
-                decimal.TryParse(closeRow[10], out decimal Commissions);
+                decimal.TryParse(closeRow[10], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal Commissions);
                 // Commission is always stored as a negative value, whatever sign the server sends.
                 Commissions = Math.Abs(Commissions) * -1;
                 HistoryRow.Commission = Commissions.ToString();
-                decimal.TryParse(closeRow[11], out decimal Interest);
+                decimal.TryParse(closeRow[11], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal Interest);
                 HistoryRow.Interest = Interest.ToString();
                 if (closeRow[14] != "")
                 {
@@ -332,12 +332,12 @@ namespace GarmeNix.ServerMessages
                     // profit sent by the server.
                     if (VertexAppManager.Instance.DataBuffer.CurrentAccount.ComCalcType == Account.CommCalTypeEnum.ON_CLOSE_TYPE)
                     {
-                        HistoryRow.ProfitLoss = decimal.Parse(closeRow[14], NumberStyles.Float);
+                        HistoryRow.ProfitLoss = decimal.Parse(closeRow[14], NumberStyles.Float, CultureInfo.InvariantCulture);
                         HistoryRow.ProfitLoss += Commissions + Interest;
                     }
                     else
                     {
-                        HistoryRow.ProfitLoss = decimal.Parse(closeRow[14], NumberStyles.Float);
+                        HistoryRow.ProfitLoss = decimal.Parse(closeRow[14], NumberStyles.Float, CultureInfo.InvariantCulture);
                     }
                 }
                 else if (Openposition != null)
