@@ -65,14 +65,14 @@ namespace GarmeNix.ServerMessages
 
                         // The open price is rounded to the symbol's pip digits, with halves away
                         // from zero. For example, with PipLocation -4, 1.23455 becomes 1.2346.
-                        pos.OpenPrice = Math.Round(decimal.Parse(rec[7], NumberStyles.Float),
+                        pos.OpenPrice = Math.Round(decimal.Parse(rec[7], NumberStyles.Float, CultureInfo.InvariantCulture),
                             Math.Abs(pos.PosSymbol.PipLocation), MidpointRounding.AwayFromZero);
 
                         pos.Note = rec[15];
                         pos.Time = rec[3];
-                        pos.Interest = decimal.Parse(rec[13], NumberStyles.Float);
-                        pos.Amount = decimal.Parse(rec[5], NumberStyles.Float);
-                        var swap = decimal.Parse(rec[11], NumberStyles.Float);
+                        pos.Interest = decimal.Parse(rec[13], NumberStyles.Float, CultureInfo.InvariantCulture);
+                        pos.Amount = decimal.Parse(rec[5], NumberStyles.Float, CultureInfo.InvariantCulture);
+                        var swap = decimal.Parse(rec[11], NumberStyles.Float, CultureInfo.InvariantCulture);
                         pos.IsFreezed = rec[16] == "1";
 
                         // Buffer and summary updates run on the main thread, so the account totals
