@@ -39,11 +39,11 @@ namespace GarmeNix.ServerMessages
                         var tmp = ProcessParameters[i].Split(new string[] { "," }, StringSplitOptions.None);
                         ChartData chartData = new ChartData()
                         {
-                            open = decimal.Parse(tmp[1], System.Globalization.NumberStyles.Float),
-                            high = decimal.Parse(tmp[2], System.Globalization.NumberStyles.Float),
-                            low = decimal.Parse(tmp[3], System.Globalization.NumberStyles.Float),
-                            close = decimal.Parse(tmp[4], System.Globalization.NumberStyles.Float),
-                            volume = decimal.Parse(tmp[5], System.Globalization.NumberStyles.Float)
+                            open = decimal.Parse(tmp[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            high = decimal.Parse(tmp[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            low = decimal.Parse(tmp[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            close = decimal.Parse(tmp[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture),
+                            volume = decimal.Parse(tmp[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture)
                         };
                         // Bar times must be exactly "dd/MM/yyyy HH:mm"; any other shape throws and
                         // drops the whole reply.
