@@ -38,22 +38,22 @@ namespace GarmeNix.ServerMessages
                         clientSymbol.OffsetType = "1";
                     else
                         clientSymbol.OffsetType = "2";
-                    clientSymbol.SourcePlus = decimal.Parse(array[i + 2]);
-                    clientSymbol.LimitOffset = decimal.Parse(array[i + 3]);
-                    clientSymbol.StopOffset = decimal.Parse(array[i + 4]);
+                    clientSymbol.SourcePlus = decimal.Parse(array[i + 2], System.Globalization.CultureInfo.InvariantCulture);
+                    clientSymbol.LimitOffset = decimal.Parse(array[i + 3], System.Globalization.CultureInfo.InvariantCulture);
+                    clientSymbol.StopOffset = decimal.Parse(array[i + 4], System.Globalization.CultureInfo.InvariantCulture);
                     // Offsets are scaled by 10^PipLocation. Example: offset 5 with PipLocation -4
                     // gives 0.0005.
                     clientSymbol.LimitOffsetValue = clientSymbol.LimitOffset * (decimal)Math.Pow(10, clientSymbol.PipLocation);
                     clientSymbol.StopOffsetValue = clientSymbol.StopOffset * (decimal)Math.Pow(10, clientSymbol.PipLocation);
-                    clientSymbol.Commission = decimal.Parse(array[i + 5]);
-                    clientSymbol.MaxAmountPerDeal = decimal.Parse(array[i + 6]);
-                    clientSymbol.MinAmountPerDeal = decimal.Parse(array[i + 7]);
+                    clientSymbol.Commission = decimal.Parse(array[i + 5], System.Globalization.CultureInfo.InvariantCulture);
+                    clientSymbol.MaxAmountPerDeal = decimal.Parse(array[i + 6], System.Globalization.CultureInfo.InvariantCulture);
+                    clientSymbol.MinAmountPerDeal = decimal.Parse(array[i + 7], System.Globalization.CultureInfo.InvariantCulture);
                     // A minimum of 0 becomes 0.1.
                     if (clientSymbol.MinAmountPerDeal == 0)
                         clientSymbol.MinAmountPerDeal = 0.1m;
-                    clientSymbol.PriceOffset = decimal.Parse(array[i + 8]);
+                    clientSymbol.PriceOffset = decimal.Parse(array[i + 8], System.Globalization.CultureInfo.InvariantCulture);
                     // PriceOffset and SpreadDifference both come from field 8.
-                    clientSymbol.SpreadDifference = decimal.Parse(array[i + 8]);
+                    clientSymbol.SpreadDifference = decimal.Parse(array[i + 8], System.Globalization.CultureInfo.InvariantCulture);
                     clientSymbol.BinaryPayout = array[i + 9];
                     clientSymbol.BinaryPeriod = array[i + 10];
                     clientSymbol.InitialMargin = array[i + 11];
