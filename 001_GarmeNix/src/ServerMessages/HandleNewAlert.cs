@@ -31,7 +31,7 @@ namespace GarmeNix.ServerMessages
                     Alert Alert = new Alert();
                     Alert.AlertId = long.Parse(ProcessParameters[2]);
                     Alert.SymbolID = ProcessParameters[3];
-                    Alert.Value = decimal.Parse(ProcessParameters[5]);
+                    Alert.Value = decimal.Parse(ProcessParameters[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
                     Alert.Condition = int.Parse(ProcessParameters[4]);
                     // Conditions above 4 are not buffered, but the alerts page is still refreshed.
                     if (Alert.Condition <= 4)
