@@ -23,7 +23,7 @@ namespace GarmeNix.ServerMessages
             // An unknown alert is ignored, and in that case the loading indicator stays visible.
             if (alert == null) return;
             alert.SymbolID = ProcessParameters[3];
-            alert.Value = decimal.Parse(ProcessParameters[5]);
+            alert.Value = decimal.Parse(ProcessParameters[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
 
             alert.Condition = int.Parse(ProcessParameters[4]);
 
