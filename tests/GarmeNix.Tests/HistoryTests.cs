@@ -64,6 +64,7 @@ namespace GarmeNix.Tests
         {
             Xamarin.Essentials.Preferences.Set("CompaniesLogoUrl", $"http://127.0.0.1:{app.Server.HttpPort}/CompaniesLogo");
             Trade("XAUUSD");
+            var cancelled = CancelledLimit("EURUSD");
             var page = OpenStatement();
             Assert.Contains("Export data as", Phone.InvokeOnMainThread(() => Texts(page)));
             var pdf = System.IO.Path.Combine(Phone.DataDirectory, "Statement_Report.pdf");
@@ -79,6 +80,8 @@ namespace GarmeNix.Tests
             var rows = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.DataBuffer.StatementTransBuffer.ToList());
             Assert.Contains(rows, h => h.Type == "DP");
             Assert.Contains(rows, h => h.Type == "L" && h.SymbolName == "XAUUSD");
+            // Cancelled orders are left out unless the user asks for them.
+            Assert.DoesNotContain(rows, h => h.Ticket == cancelled);
             using (var document = PdfSharpCore.Pdf.IO.PdfReader.Open(pdf, PdfSharpCore.Pdf.IO.PdfDocumentOpenMode.Import))
             {
                 Assert.True(document.PageCount >= 2, "the open positions and the closed transactions pages");
@@ -148,6 +151,22 @@ namespace GarmeNix.Tests
             Assert.True(long.Parse(ticket) > 0, "the order filled: " + ticket);
             state.Close(5001, ticket, "0.1", pushes);
             pushes.ForEach(app.Server.Publish);
+        }
+
+        /// <summary>
+        /// Places a buy limit well under the symbol's price on the demo account and cancels it, as
+        /// another terminal of the same account would; returns its ticket.
+        /// </summary>
+        private long CancelledLimit(string symbolName)
+        {
+            var state = app.Server.State;
+            var symbol = state.Data.Symbols.First(s => s.Name == symbolName);
+            var pushes = new List<TradingServer.Push>();
+            var ticket = state.NewLimit(5001, symbol.Id, 1, 0.1m, symbol.Bid / 2, "", "", "", pushes)[0];
+            Assert.True(long.Parse(ticket) > 0, "the limit was placed: " + ticket);
+            state.DeleteOrders(5001, ticket, "LO", pushes);
+            pushes.ForEach(app.Server.Publish);
+            return long.Parse(ticket);
         }
 
         /// <summary>

@@ -158,6 +158,18 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
+        public void DeliveryBuysMenuOffersClosePositionInTheAppsLanguage()
+        {
+            // A broker that hides Close All gives a delivery buy its own menu.
+            app.LogIn("demo", "demo", "GarmeNix Gold");
+            var position = Open("XAUUSD", 1, 0.1m);
+            var list = List(ShowTrades(), "tradeList");
+            TapRowAction(list, row => (row as OpenPosition)?.Id == position.Id, "ClosePosition");
+            app.WaitFor(() => Phone.VisiblePage is PartialClosePage, "the close page");
+            Assert.Contains(Text("ClosePosition"), Phone.Dialogs.Last(d => d.Kind == "action sheet").Buttons);
+        }
+
+        [Fact]
         public void ClosingAnAmountOffTheLotStepIsRefused()
         {
             app.LogIn();
