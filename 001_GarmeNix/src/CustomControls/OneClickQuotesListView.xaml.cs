@@ -17,6 +17,7 @@ namespace GarmeNix.CustomControls
     public partial class OneClickQuotesListView : ContentView
     {
         QuoteViewModel QuoteViewModel;
+        private int swipeVersion = 0;
         public OneClickQuotesListView(QuoteViewModel quoteViewModel)
         {
             InitializeComponent();
@@ -120,18 +121,21 @@ namespace GarmeNix.CustomControls
 
         private void oneClickTradingQuoteList_SwipeStarted(object sender, SwipeStartedEventArgs e)
         {
+            System.Threading.Interlocked.Increment(ref swipeVersion);
             QuoteViewModel.SwipedSymbol = (KeyValuePair<long, MWSymbol>)oneClickTradingQuoteList.DataSource.GetItemAt(e.ItemIndex);
         }
 
         private void oneClickTradingQuoteList_SwipeReset(object sender, ResetSwipeEventArgs e)
         {
+            int versionAtReset = System.Threading.Volatile.Read(ref swipeVersion);
             Task.Run(async () =>
             {
                 // Clears the swiped symbol only after 200 ms, so commands from the swipe panel
                 // that fire during the reset still see the symbol.
                 await Task.Delay(200);
                 // A key of -1 with a null symbol marks that no row is swiped.
-                QuoteViewModel.SwipedSymbol = new KeyValuePair<long, MWSymbol>(-1, null);
+                if (System.Threading.Volatile.Read(ref swipeVersion) == versionAtReset)
+                    QuoteViewModel.SwipedSymbol = new KeyValuePair<long, MWSymbol>(-1, null);
             });
         }
 
