@@ -1,6 +1,6 @@
 // Stand-in for the broker's web services: a small HTTP/1.1 responder on 127.0.0.1. GET /servers
 // answers the broker list, the <servers> XML that the app reads with XmlSerializer
-// (Responses/Server.2.cs), every entry pointing at this server. GET
+// (Responses/Server.BrokerList.cs), every entry pointing at this server. GET
 // /webservice.svc/CreateDemoAccount opens a demo account (ClientService.CreateDemoAccount).
 // GET /open-account is the account-opening page a broker entry may name (CreateRealAccountURL
 // "/open-account" in the data file). GET /news/<feed> serves the market-news feeds built from
