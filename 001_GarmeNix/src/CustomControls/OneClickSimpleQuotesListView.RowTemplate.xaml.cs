@@ -10,7 +10,7 @@ namespace GarmeNix.CustomControls
 
     public partial class OneClickSimpleQuotesListView : ContentView
     {
-        private sealed partial class ph
+        private sealed partial class RowLoader
         {
             internal object[] parentValues;
 

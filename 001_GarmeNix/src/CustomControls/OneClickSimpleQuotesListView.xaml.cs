@@ -25,8 +25,8 @@ namespace GarmeNix.CustomControls
             QuoteViewModel = quoteViewModel;
             BindingContext = QuoteViewModel;
 
-            // The row template is built in code (ph); it finds the list through this view's names.
-            var rowLoader = new ph();
+            // The row template is built in code (RowLoader); it finds the list through this view's names.
+            var rowLoader = new RowLoader();
             var rowTemplate = new DataTemplate(rowLoader.LoadDataTemplate);
             rowLoader.parentValues = new object[] { rowTemplate, oneClickTradingQuoteList, this };
             oneClickTradingQuoteList.ItemTemplate = rowTemplate;

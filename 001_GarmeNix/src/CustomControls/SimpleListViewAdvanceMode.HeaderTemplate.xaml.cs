@@ -6,7 +6,7 @@ namespace GarmeNix.CustomControls
 {
     public partial class SimpleListViewAdvanceMode : ContentView
     {
-	private sealed partial class po
+	private sealed partial class HeaderLoader
 	{
 		internal object LoadDataTemplate()
 		{

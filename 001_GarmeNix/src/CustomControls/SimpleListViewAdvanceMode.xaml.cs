@@ -183,12 +183,12 @@ namespace GarmeNix.CustomControls
             quoteList.SetDynamicResource(SfListView.SelectionBackgroundColorProperty, "TransparentColor");
             quoteList.SetBinding(SfListView.TapCommandProperty, "QuotesTapCommand");
 
-            var headerLoader = new po { root = this };
+            var headerLoader = new HeaderLoader { root = this };
             var headerTemplate = new DataTemplate(headerLoader.LoadDataTemplate);
             headerLoader.parentValues = new object[] { headerTemplate, quoteList, this };
             quoteList.HeaderTemplate = headerTemplate;
 
-            var itemLoader = new pp { root = this };
+            var itemLoader = new ItemLoader { root = this };
             var itemTemplate = new DataTemplate(itemLoader.LoadDataTemplate);
             itemLoader.parentValues = new object[] { itemTemplate, quoteList, this };
             quoteList.ItemTemplate = itemTemplate;
@@ -205,7 +205,7 @@ namespace GarmeNix.CustomControls
             Content = quoteList;
         }
 
-        private sealed partial class po
+        private sealed partial class HeaderLoader
         {
             internal object[] parentValues;
             internal SimpleListViewAdvanceMode root;

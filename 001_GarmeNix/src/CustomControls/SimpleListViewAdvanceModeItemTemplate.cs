@@ -7,11 +7,11 @@ namespace GarmeNix.CustomControls
     public partial class SimpleListViewAdvanceMode : ContentView
     {
         /// <summary>
-        /// The advanced quote row, the item template beside the header template po: a favourite
+        /// The advanced quote row, the item template beside HeaderLoader: a favourite
         /// button, the symbol's name, and its bid and ask prices in their tick colours with the
         /// day's low and high beneath them. Each item is a (symbol id, symbol) pair.
         /// </summary>
-        private sealed class pp
+        private sealed class ItemLoader
         {
             internal object[] parentValues;
             internal SimpleListViewAdvanceMode root;
