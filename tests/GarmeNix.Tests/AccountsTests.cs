@@ -10,7 +10,7 @@ using static GarmeNix.Tests.Ui;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J10–J11: opening a demo account and a live account.
+    /// Opening a demo account and a live account.
     /// </summary>
     [Collection("App")]
     public class AccountsTests

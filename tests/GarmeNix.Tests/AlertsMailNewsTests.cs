@@ -13,7 +13,7 @@ using static GarmeNix.Tests.Ui;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J31–J36: price alerts, mail, the broker's news and the market-news feeds.
+    /// Price alerts, mail, the broker's news and the market-news feeds.
     /// </summary>
     [Collection("App")]
     public class AlertsMailNewsTests

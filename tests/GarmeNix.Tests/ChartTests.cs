@@ -11,7 +11,7 @@ using Xunit;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J37–J38: the price chart and trading from it, through the stand-in of the web view's renderer and chart
+    /// The price chart and trading from it, through the stand-in of the web view's renderer and chart
     /// script (GarmeNixDroid's HybridWebViewRenderer), which the fixture installs as the start does.
     /// </summary>
     [Collection("App")]

@@ -12,7 +12,7 @@ using static GarmeNix.Tests.Ui;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J27–J30: trade history, the account statement and its PDF, analytics, the journal.
+    /// Trade history, the account statement and its PDF, analytics, the journal.
     /// </summary>
     [Collection("App")]
     public class HistoryTests

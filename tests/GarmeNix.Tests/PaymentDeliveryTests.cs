@@ -13,7 +13,7 @@ using static GarmeNix.Tests.Ui;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J39–J40: a deposit by card (the gateway stand-in answers every payment unpaid; only the test's own
+    /// A deposit by card (the gateway stand-in answers every payment unpaid; only the test's own
     /// SetPaid makes one paid) and the delivery cart.
     /// </summary>
     [Collection("App")]
@@ -212,7 +212,7 @@ namespace GarmeNix.Tests
         }
 
         /// <summary>
-        /// Buys amount of the symbol at the ask, with the chart's Buy button (J38); returns the new position.
+        /// Buys amount of the symbol at the ask, with the chart's Buy button; returns the new position.
         /// </summary>
         private Responses.OpenPosition Buy(string name, decimal amount)
         {

@@ -14,7 +14,7 @@ using static GarmeNix.Tests.Ui;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J18–J26: the Trades tab (positions, pending orders, summary), closing, hedging, doubling, SL/TP,
+    /// The Trades tab (positions, pending orders, summary), closing, hedging, doubling, SL/TP,
     /// modifying and cancelling orders, net positions.
     /// </summary>
     [Collection("App")]

@@ -13,8 +13,8 @@ using Xunit;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J12: the live market watch; J13: customizing it (show or hide symbols, favourites, order);
-    /// J14: a symbol's details.
+    /// The live market watch; customizing it (show or hide symbols, favourites, order);
+    /// a symbol's details.
     /// </summary>
     [Collection("App")]
     public class QuotesTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J1 rests on the broker list: the servers XML that App reads with XmlSerializer.
+    /// Choosing a broker rests on the broker list: the servers XML that App reads with XmlSerializer.
     /// </summary>
     public class ServersTests
     {

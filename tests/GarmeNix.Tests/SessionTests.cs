@@ -15,7 +15,7 @@ using Xunit;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J1–J9: choosing a broker, logging in and out, the login code, the disclaimer, saved logins and
+    /// Choosing a broker, logging in and out, the login code, the disclaimer, saved logins and
     /// switching the trading account.
     /// </summary>
     [Collection("App")]

@@ -15,7 +15,7 @@ using static GarmeNix.Tests.Ui;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J41–J45: theme, language, password, preferences and the static pages.
+    /// Theme, language, password, preferences and the static pages.
     /// </summary>
     [Collection("App")]
     public class SettingsTests

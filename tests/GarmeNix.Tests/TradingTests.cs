@@ -15,7 +15,7 @@ using static GarmeNix.Tests.Ui;
 namespace GarmeNix.Tests
 {
     /// <summary>
-    /// J15–J17: market orders from the trade ticket (and requotes), one-click trading, pending entry orders.
+    /// Market orders from the trade ticket (and requotes), one-click trading, pending entry orders.
     /// </summary>
     [Collection("App")]
     public class TradingTests
