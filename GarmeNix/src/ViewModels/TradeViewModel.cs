@@ -583,17 +583,10 @@ namespace GarmeNix.ViewModels
                 if (VertexAppManager.Instance.ClientService == null)
                     return;
                 // Go to market cancels the limit order first and then sends a market order built
-                // from the limit's symbol, amount and side. The amount is checked before the
-                // cancel request is sent, so an invalid amount leaves the limit in place.
+                // from the limit's symbol, amount and side. GoToMarketCall checks the amount before
+                // it sends the cancel request, so an invalid amount leaves the limit in place.
                 if (order.TransType == "LO")
                 {
-                    if (order.Amount > order.OrderSymbol.MaxAmountPerDeal || order.Amount < order.OrderSymbol.MinAmountPerDeal
-                        || Decimal.Remainder(order.Amount, order.OrderSymbol.MinAmountPerDeal) != 0)
-                    {
-                        App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidAmount"));
-                        return;
-                    }
-                    VertexAppManager.Instance.ClientService.CancelSelectedLimits((order.Id).ToString());
                     OpenPosition pos = new OpenPosition
                     {
                         SymbolId = order.Symbol,
@@ -601,16 +594,17 @@ namespace GarmeNix.ViewModels
                         Amount = order.Amount,
                         BuySell = (int)order.BuySell
                     };
-                    GoToMarketCall(pos);
+                    GoToMarketCall(pos, order.Id);
                 }
             }
         }
         /// <summary>
-        /// Places a market order for pos. The amount must lie within [MinAmountPerDeal,
-        /// MaxAmountPerDeal] and be an exact multiple of MinAmountPerDeal. For example, with a
-        /// minimum of 0.5, an amount of 1.5 passes and 1.2 fails.
+        /// Cancels the limit order limitId and places a market order for pos in its place. The
+        /// amount, checked first, must lie within [MinAmountPerDeal, MaxAmountPerDeal] and be an
+        /// exact multiple of MinAmountPerDeal. For example, with a minimum of 0.5, an amount of 1.5
+        /// passes and 1.2 fails.
         /// </summary>
-        void GoToMarketCall(OpenPosition pos)
+        void GoToMarketCall(OpenPosition pos, long limitId)
         {
             //Check if amount exceeds maxallowed amount or is less than the minallowed amount
             if (pos.Amount > pos.PosSymbol.MaxAmountPerDeal || pos.Amount < pos.PosSymbol.MinAmountPerDeal)
@@ -627,6 +621,7 @@ namespace GarmeNix.ViewModels
                 App.ToastMSG(LocalizationResourceManager.Current.GetValue("InvalidAmount"));
                 return;
             }
+            VertexAppManager.Instance.ClientService.CancelSelectedLimits(limitId.ToString());
             // Funds sent with the order. A margin account sends FreeMargin. Any other account
             // sends Balance + Credit − NetProfit; for example, 1000 + 200 − 50 = 1150.
             decimal megin = 0;
