@@ -135,15 +135,27 @@ namespace GarmeNix.Tests
             var position = Open("EURUSD", 1, 0.2m);
             var list = List(ShowTrades(), "tradeList");
             var balance = Phone.InvokeOnMainThread(() => Buffer.AccountSummary.Balance);
+            var booked = BookedProfit();
             TapRowAction(list, row => (row as OpenPosition)?.Id == position.Id, "ClosePosition");
             app.WaitFor(() => Phone.VisiblePage is PartialClosePage, "the close page");
             CloseOnPage(0.1);
             app.WaitFor(() => position.Amount == 0.1m, "the position's amount halved");
-            app.WaitFor(() => Buffer.AccountSummary.Balance != balance, "the balance changed");
+            // The close may land at the open price, so the balance must move by what the server booked.
+            var profit = BookedProfit() - booked;
+            app.WaitFor(() => Buffer.AccountSummary.Balance == balance + profit, "the balance moved by the booked profit " + profit);
             TapRowAction(list, row => (row as OpenPosition)?.Id == position.Id, "ClosePosition");
             app.WaitFor(() => Phone.VisiblePage is PartialClosePage, "the close page");
             CloseOnPage(0.1);
             app.WaitFor(() => !Buffer.PositionsBuffer.Any(p => p.Id == position.Id), "the position closed");
+        }
+
+        /// <summary>
+        /// The net profit the server has booked for the app's account (its summary's fifth field).
+        /// </summary>
+        private decimal BookedProfit()
+        {
+            var accountId = Phone.InvokeOnMainThread(() => Buffer.CurrentAccount.AccountId);
+            return decimal.Parse(app.Server.State.Summary(0, accountId)[4], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private static void CloseOnPage(double amount)
