@@ -275,6 +275,17 @@ namespace GarmeNix.Tests
 
             Drag(last, after.Last());
             app.WaitFor(() => WatchNames().SequenceEqual(before) && StoredOrder(before), "the first order back");
+
+            // Beside a watchlist, a drop on the All tab stores the full list's order, not the watchlist's.
+            TapQuote(before[1]);
+            app.WaitFor(() => Phone.VisiblePage is PopupLib.Popup.Base.BasePopup, "the quote's options");
+            Phone.InvokeOnMainThread(() => Ui.Tap(Ui.Find<Button>(Phone.VisiblePage, b => b.Text == "Favorite")));
+            app.WaitFor(() => AppFixture.InMenu && HasWatchlistTab() && WatchNames().SequenceEqual(new[] { before[1] }), "the Watchlist tab");
+            var all = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.QuoteViewModel.SymbolGroupCollection.Single(g => g.GroupID == 99998));
+            Phone.InvokeOnMainThread(() => Ui.TapRow(VertexAppManager.Instance.QuotePage.FindByName<SfListView>("headerCollectionView"), row => Equals(row, all)));
+            app.WaitFor(() => all.IsSelected && WatchNames().SequenceEqual(before), "the full list under All");
+            Drag(last, before.First());
+            app.WaitFor(() => WatchNames().SequenceEqual(after) && StoredOrder(after), "the order under All shown and stored");
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace GarmeNix.CustomControls
                     {
                         // Computed once before the loop, so every row in one drop is written to
                         // the same index field (favorites, grouping or all).
-                        var isFavGroupSelected = QuoteViewModel.IsGroupingListExist && QuoteViewModel.SymbolGroupCollection.Any(x => String.Equals(x.Name, "watchlist", StringComparison.OrdinalIgnoreCase));
+                        var isFavGroupSelected = QuoteViewModel.IsGroupingListExist && QuoteViewModel.SymbolGroupCollection.Any(x => x.IsSelected && x.GroupID == 99999);
                         // Waits 250 ms before reading DisplayItems, so the list has already
                         // applied the dropped item's new position and the saved order matches what
                         // is shown.

@@ -73,7 +73,7 @@ namespace GarmeNix.CustomControls
                 {
                     Task.Run(async () =>
                     {
-                        bool isFavGroupSelected = QuoteViewModel.IsGroupingListExist && QuoteViewModel.SymbolGroupCollection.Any(x => string.Equals(x.Name, "watchlist", StringComparison.OrdinalIgnoreCase));
+                        bool isFavGroupSelected = QuoteViewModel.IsGroupingListExist && QuoteViewModel.SymbolGroupCollection.Any(x => x.IsSelected && x.GroupID == 99999);
                         // The index field written depends on which list is shown: the watchlist
                         // group writes the favourite order, grouping writes the group order, and
                         // everything else writes the overall order. Each view therefore keeps its

@@ -36,7 +36,7 @@ namespace GarmeNix.CustomControls
                     // task starts are tracked.
                     _ = Task.Run(async () =>
                     {
-                        var isFavGroupSelected = QuoteViewModel.IsGroupingListExist && QuoteViewModel.SymbolGroupCollection.Any(x => string.Equals(x.Name, "watchlist", StringComparison.OrdinalIgnoreCase));
+                        var isFavGroupSelected = QuoteViewModel.IsGroupingListExist && QuoteViewModel.SymbolGroupCollection.Any(x => x.IsSelected && x.GroupID == 99999);
                         // The short wait lets the list apply the drop (DragDropController has
                         // UpdateSource="True") before DisplayItems is read, so the saved indexes
                         // follow the new on-screen order.

@@ -41,10 +41,10 @@ namespace GarmeNix.CustomControls
                     // caught by the surrounding try block.
                     _ = Task.Run(async () =>
                     {
-                        // Computed once per drop: if any group named "watchlist" (any casing)
-                        // exists, the drop saves favourite indexes, otherwise grouping or
-                        // full-list indexes.
-                        var isFavGroupSelected = QuoteViewModel.IsGroupingListExist && QuoteViewModel.SymbolGroupCollection.Any(x => string.Equals(x.Name, "watchlist", StringComparison.OrdinalIgnoreCase));
+                        // Computed once per drop: while the Watchlist tab is the selected one,
+                        // the drop saves favourite indexes, otherwise grouping or full-list
+                        // indexes.
+                        var isFavGroupSelected = QuoteViewModel.IsGroupingListExist && QuoteViewModel.SymbolGroupCollection.Any(x => x.IsSelected && x.GroupID == 99999);
                         // Waits briefly after the drop so DisplayItems reflects the new order
                         // before indexes are read; with UpdateSource set the source changes too,
                         // so reading at once could persist the old order.
