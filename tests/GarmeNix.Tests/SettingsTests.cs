@@ -94,6 +94,28 @@ namespace GarmeNix.Tests
         }
 
         [Fact]
+        public void ChoosingTheLanguageKeepsEachMenuEntryThatTheBrokerGives()
+        {
+            // A broker that opens live accounts, with no payment and no demo, gives mail, news,
+            // alerts and the live account; one that opens no accounts keeps its alerts.
+            var forex = new[] { "MenuQuotes", "MenuAccountsTree", "MenuNetTrade", "MenuChart", "StatementReport", "MenuAnalytics", "MenuJournal",
+                "MenuMails", "MenuNews", "MenuAlerts", "MenuOpenLiveAccount", "MenuSettings", "MenuAbout" };
+            app.LogIn("demo", "demo", "GarmeNix Forex");
+            Assert.Equal(forex.Select(Text), MenuNames());
+            // The trade tab loads a second after the login; the user logs out only after that.
+            app.WaitFor(() => VertexAppManager.Instance.TradeViewModel != null, "the trade tab");
+
+            var gold = forex.Where(key => key != "MenuOpenLiveAccount").Select(Text).ToList();
+            app.LogIn("demo", "demo", "GarmeNix Gold");
+            Assert.Equal(gold, MenuNames());
+            var items = Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.MenuItems);
+            ChooseLanguage(OpenSettings(), "English");
+            app.WaitFor(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.MenuItems != items && MenuNames().SequenceEqual(gold), "the same entries after English is chosen");
+            OpenMenu("MenuAlerts");
+            app.WaitFor(() => Phone.VisiblePage is AlertsPage, "the alerts page");
+        }
+
+        [Fact]
         public void NewPasswordIsKeptByTheBrokerAndNeededAtTheNextLogin()
         {
             app.LogIn();
@@ -282,6 +304,8 @@ namespace GarmeNix.Tests
         /// The settings page's switches: biometric, keep screen on, one-click, grouping, chart trading.
         /// </summary>
         private static List<Switch> Switches(Page settings) => Phone.InvokeOnMainThread(() => All<Switch>(settings));
+
+        private static List<string> MenuNames() => Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.MenuItems.Select(x => x.Name).ToList());
 
         private ContentPage OpenSettings()
         {

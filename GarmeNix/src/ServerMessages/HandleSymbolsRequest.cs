@@ -32,9 +32,9 @@ namespace GarmeNix.ServerMessages
         /// <summary>
         /// Runs in three stages. First it queues a side-menu rebuild on the main thread. Then it
         /// parses every record into an MWSymbol and stores the sorted list in the data buffer.
-        /// Last, it queues the screen change and asks the server for more account data. Any
-        /// exception in parsing or storing lands in the catch at the end. That leaves the whole
-        /// list unstored and skips the follow-up requests.
+        /// Last, it queues the screen change and asks the server for more account data. A record
+        /// that can't be parsed is skipped. Any other exception lands in the catch at the end. That
+        /// leaves the whole list unstored and skips the follow-up requests.
         /// </summary>
         public void DoAction(List<string> ProcessParameters)
         {
@@ -177,9 +177,10 @@ namespace GarmeNix.ServerMessages
                                                          new FlyoutPage1FlyoutMenuItem { Name = LocalizationResourceManager.Current.GetValue("StatementReport"), Index = 15, Image = "stmticon",Badge="" },
                                                         new FlyoutPage1FlyoutMenuItem { Index = 5, Name = LocalizationResourceManager.Current.GetValue("MenuAnalytics"), Image = "analytics" ,Badge=""},
                                                         new FlyoutPage1FlyoutMenuItem { Index = 6, Name = LocalizationResourceManager.Current.GetValue("MenuJournal"), Image = "journal" ,Badge=""},
-                                                         new FlyoutPage1FlyoutMenuItem { Index = 8, Name = LocalizationResourceManager.Current.GetValue("MenuNews"), Image = "news" ,Badge=""},
-                                                         new FlyoutPage1FlyoutMenuItem { Index = 9, Name = LocalizationResourceManager.Current.GetValue("MenuAlerts"), Image = "alert" ,Badge=""},
-                                new FlyoutPage1FlyoutMenuItem { Index = 10, Name = LocalizationResourceManager.Current.GetValue("MenuQuotes"), Image = "realaccount" ,Badge=""},
+                                                         new FlyoutPage1FlyoutMenuItem { Index = 8, Name = LocalizationResourceManager.Current.GetValue("MenuMails"), Image = "mail" ,Badge=""},
+                                                         new FlyoutPage1FlyoutMenuItem { Index = 9, Name = LocalizationResourceManager.Current.GetValue("MenuNews"), Image = "news" ,Badge=""},
+                                new FlyoutPage1FlyoutMenuItem { Index = 10, Name = LocalizationResourceManager.Current.GetValue("MenuAlerts"), Image = "alert" ,Badge=""},
+                                                          new FlyoutPage1FlyoutMenuItem { Index = 12, Name = LocalizationResourceManager.Current.GetValue("MenuOpenLiveAccount"), Image = "realaccount" ,Badge=""},
                                                          new FlyoutPage1FlyoutMenuItem { Index = 13, Name = LocalizationResourceManager.Current.GetValue("MenuSettings"), Image = "settings" ,Badge=""},
                                                         new FlyoutPage1FlyoutMenuItem { Index = 14, Name = LocalizationResourceManager.Current.GetValue("MenuAbout"), Image = "abouticon" ,Badge=""},
                                                     });
@@ -219,7 +220,7 @@ namespace GarmeNix.ServerMessages
                                                         new FlyoutPage1FlyoutMenuItem { Index = 6, Name = LocalizationResourceManager.Current.GetValue("MenuJournal"), Image = "journal",Badge="" },
                                                         new FlyoutPage1FlyoutMenuItem { Index = 8, Name = LocalizationResourceManager.Current.GetValue("MenuMails"), Image = "mail" ,Badge=""},
                                                          new FlyoutPage1FlyoutMenuItem { Index = 9, Name = LocalizationResourceManager.Current.GetValue("MenuNews"), Image = "news",Badge="" },
-                                new FlyoutPage1FlyoutMenuItem { Index = 11, Name = LocalizationResourceManager.Current.GetValue("MenuAlerts"), Image = "alert" ,Badge=""},
+                                new FlyoutPage1FlyoutMenuItem { Index = 10, Name = LocalizationResourceManager.Current.GetValue("MenuAlerts"), Image = "alert" ,Badge=""},
                                                          new FlyoutPage1FlyoutMenuItem { Index = 13, Name = LocalizationResourceManager.Current.GetValue("MenuSettings"), Image = "settings",Badge="" },
                                                         new FlyoutPage1FlyoutMenuItem { Index = 14, Name = LocalizationResourceManager.Current.GetValue("MenuAbout"), Image = "abouticon",Badge="" },
                                                     });
@@ -238,149 +239,157 @@ namespace GarmeNix.ServerMessages
                 List<MWSymbol> alSymbols = new List<MWSymbol>();
                 foreach (string symbol in ProcessParameters)
                 {
-
-                    // Fields are separated by the literal "R,@". StringSplitOptions.None keeps
-                    // empty fields, so positions stay fixed even when a value is blank.
-                    symbolData = symbol.Split(new string[] { "R,@" }, StringSplitOptions.None);
-                    long pid;
-                    // TryParse leaves pid at 0 when field 21 is empty or not a number, so ParentId
-                    // becomes 0 instead of throwing.
-                    long.TryParse(symbolData[21], out pid);
-                    // Field map: 0 Id, 1 Name, 2 Type, 3 PipLocation, 4 RefSymbol, 5 IsUsed, 6
-                    // Ask, 7 Bid, 8 quote time, 9 High, 10 Low, 11 factor, 12 and 13 price cases,
-                    // 15 Spread. An empty field 3 gives PipLocation 0. Other numeric fields throw
-                    // when empty. LastQuoteTime1 keeps the text before the first space of field 8.
-                    // If field 8 has no space, IndexOf returns -1, Substring throws, and the whole
-                    // list is dropped. Prices use NumberStyles.Float, so exponent forms such as
-                    // "1.5E-3" are accepted. Both colors start gray before any price change is
-                    // seen.
-                    MWSymbol symbolobj = new MWSymbol()
+                    // A record that can't be read is skipped and logged, so the other symbols
+                    // still load.
+                    try
                     {
-                        SourcePlus = 0,
-                        PipLocation = symbolData[3] == "" ? 0 : int.Parse(symbolData[3]),
-                        Id = long.Parse(symbolData[0]),
-                        Name = symbolData[1],
-                        Spread = symbolData[15],
-                        RefPriceCase = decimal.Parse(symbolData[13]),
-                        PriceCase = decimal.Parse(symbolData[12]),
-                        SymbolFactor = decimal.Parse(symbolData[11]),
-                        LastQuoteTime = symbolData[8],
-                        LastQuoteTime1 = symbolData[8].Substring(0, symbolData[8].IndexOf(" ")),
-
-                        Low = decimal.Parse(symbolData[10], NumberStyles.Float),
-                        High = decimal.Parse(symbolData[9], NumberStyles.Float),
-                        Bid = decimal.Parse(symbolData[7], NumberStyles.Float),
-                        Ask = decimal.Parse(symbolData[6], NumberStyles.Float),
-                        AskColor = Color.Gray,
-                        BidColor = Color.Gray,
-                        IsUsed = symbolData[5] == "1",
-                        IsDisplay = true,
-                        IsVisible = true,
-                        RefSymbol = int.Parse(symbolData[4]),
-                        Type = int.Parse(symbolData[2]),
-                    };
-                    // An empty field 30 means no expiry, and ExpDate is left unset. Otherwise the
-                    // field must match "dd/MM/yyyy HH:mm" exactly, or ParseExact throws. Only the
-                    // date part is kept, in "dd/MM/yyyy".
-                    if (symbolData[30] != "")
-                    {
-                        DateTime date = DateTime.ParseExact(symbolData[30], "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture);
-                        symbolobj.ExpDate = date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
-                    }
-
-                    // Fields 17, 18 and 20 must be whole numbers. An empty value throws here.
-                    symbolobj.PriceOffset = long.Parse(symbolData[18]);
-                    symbolobj.SpreadOffset = long.Parse(symbolData[17]);
-                    symbolobj.AmountUnitId = long.Parse(symbolData[20]);
-                    symbolobj.ParentId = pid;
-                    symbolobj.Reqoutable = symbolData[22] == "1";
-                    symbolobj.SymbolDesc = symbolData[25];
-                    symbolobj.SpreadType = int.Parse(symbolData[26]);
-                    symbolobj.HasPriv = symbolData[27] == "1";
-                    symbolobj.JustClose = symbolData[28] == "1";
-                    symbolobj.BuyOnly = symbolData[29] == "1";
-                    // TradingType is cast from the integer in field 29. A value with no matching
-                    // enum member is still stored without error.
-                    symbolobj.TradingType = (MWSymbol.TrdaingTypeEnum)(int.Parse(symbolData[29]));
-                    symbolobj.ClosePrice = decimal.Parse(symbolData[32], NumberStyles.Float);
-                    symbolobj.Commission = 0;
-
-                    // An empty field 14 means no tick pip and is stored as 0.
-                    if (symbolData[14] == "")
-                        symbolobj.TickPip = 0;
-                    else
-                        symbolobj.TickPip = long.Parse(symbolData[14]);
-
-                    // Field 34 is read only when the record has more than 34 fields. Otherwise
-                    // IsDelivery keeps its default.
-                    if (symbolData.Length > 34)
-                    {
-                        symbolobj.IsDelivery = symbolData[34] == "1";
-                    }
-                    // This compares against the text "True", not "1" like the other flags. Any
-                    // other value, including "true", gives false.
-                    symbolobj.StopTradeIfNoPrices = symbolData[38] == "True";
-                    symbolobj.StopTradeAfterSeconds = symbolData[39];
-                    // Trading hours are read only for Type 1 instruments. Other types keep the
-                    // default times and days.
-                    if (symbolobj.Type == 1)
-                    {
-
-                        // Daily sessions come in three close/open pairs. GetdayTimeSpan turns an
-                        // empty or unreadable value into midnight instead of throwing.
-                        symbolobj.DailyCloseTime1 = GetdayTimeSpan(symbolData[40]);
-                        symbolobj.DailyOpenTime1 = GetdayTimeSpan(symbolData[41]);
-                        symbolobj.DailyCloseTime2 = GetdayTimeSpan(symbolData[42]); ;
-                        symbolobj.DailyOpenTime2 = GetdayTimeSpan(symbolData[43]);
-                        symbolobj.DailyCloseTime3 = GetdayTimeSpan(symbolData[44]);
-                        symbolobj.DailyOpenTime3 = GetdayTimeSpan(symbolData[45]);
-                        // Unlike the daily times, the weekly times use ParseExact directly. An
-                        // empty or malformed field 46 or 47 throws and drops the whole list.
-                        symbolobj.WeeklyOpenTime = DateTime.ParseExact(symbolData[46], "HH:mm", CultureInfo.InvariantCulture).TimeOfDay;
-                        symbolobj.WeeklyCloseTime = DateTime.ParseExact(symbolData[47], "HH:mm", CultureInfo.InvariantCulture).TimeOfDay;
-                        // Fields 48 and 49 are stored twice, as day text and as day number,
-                        // without conversion.
-                        symbolobj.WeeklyOpenDay = symbolData[48];
-                        symbolobj.WeeklyCloseDay = symbolData[49];
-                        symbolobj.OpenDayNumber = symbolData[48];
-                        symbolobj.CloseDayNumber = symbolData[49];
-                    }
-                    // Field 50 is an optional comma list of recent prices for the small chart.
-                    // Points are numbered from 1 in list order. For "1.10,1.30,1.20" the points
-                    // are (1,1.10), (2,1.30) and (3,1.20), and DataMinimum is 1.10. A blank item
-                    // inside the list makes Double.Parse throw.
-                    if (symbolData.Length >= 51 && !string.IsNullOrEmpty(symbolData[50]))
-                    {
-                        String[] points = symbolData[50].Split(',');
-                        int j = 1;
-                        foreach (String str in points)
+                        // Fields are separated by the literal "R,@". StringSplitOptions.None keeps
+                        // empty fields, so positions stay fixed even when a value is blank.
+                        symbolData = symbol.Split(new string[] { "R,@" }, StringSplitOptions.None);
+                        long pid;
+                        // TryParse leaves pid at 0 when field 21 is empty or not a number, so ParentId
+                        // becomes 0 instead of throwing.
+                        long.TryParse(symbolData[21], out pid);
+                        // Field map: 0 Id, 1 Name, 2 Type, 3 PipLocation, 4 RefSymbol, 5 IsUsed, 6
+                        // Ask, 7 Bid, 8 quote time, 9 High, 10 Low, 11 factor, 12 and 13 price cases,
+                        // 15 Spread. An empty field 3 gives PipLocation 0. Other numeric fields throw
+                        // when empty. LastQuoteTime1 keeps the text before the first space of field 8.
+                        // If field 8 has no space, IndexOf returns -1, Substring throws, and the
+                        // record is skipped. Prices use NumberStyles.Float, so exponent forms such as
+                        // "1.5E-3" are accepted. Both colors start gray before any price change is
+                        // seen.
+                        MWSymbol symbolobj = new MWSymbol()
                         {
-                            Model model = new Model(j, Double.Parse(str, NumberStyles.Float));
-                            symbolobj.SimpleChartData.Add(model);
-                            j++;
+                            SourcePlus = 0,
+                            PipLocation = symbolData[3] == "" ? 0 : int.Parse(symbolData[3]),
+                            Id = long.Parse(symbolData[0]),
+                            Name = symbolData[1],
+                            Spread = symbolData[15],
+                            RefPriceCase = decimal.Parse(symbolData[13], CultureInfo.InvariantCulture),
+                            PriceCase = decimal.Parse(symbolData[12], CultureInfo.InvariantCulture),
+                            SymbolFactor = decimal.Parse(symbolData[11], CultureInfo.InvariantCulture),
+                            LastQuoteTime = symbolData[8],
+                            LastQuoteTime1 = symbolData[8].Substring(0, symbolData[8].IndexOf(" ")),
+
+                            Low = decimal.Parse(symbolData[10], NumberStyles.Float, CultureInfo.InvariantCulture),
+                            High = decimal.Parse(symbolData[9], NumberStyles.Float, CultureInfo.InvariantCulture),
+                            Bid = decimal.Parse(symbolData[7], NumberStyles.Float, CultureInfo.InvariantCulture),
+                            Ask = decimal.Parse(symbolData[6], NumberStyles.Float, CultureInfo.InvariantCulture),
+                            AskColor = Color.Gray,
+                            BidColor = Color.Gray,
+                            IsUsed = symbolData[5] == "1",
+                            IsDisplay = true,
+                            IsVisible = true,
+                            RefSymbol = int.Parse(symbolData[4]),
+                            Type = int.Parse(symbolData[2]),
+                        };
+                        // An empty field 30 means no expiry, and ExpDate is left unset. Otherwise the
+                        // field must match "dd/MM/yyyy HH:mm" exactly, or ParseExact throws. Only the
+                        // date part is kept, in "dd/MM/yyyy".
+                        if (symbolData[30] != "")
+                        {
+                            DateTime date = DateTime.ParseExact(symbolData[30], "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture);
+                            symbolobj.ExpDate = date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                         }
 
-                        symbolobj.DataMinimum = (double)symbolobj.SimpleChartData.Min(x => x.Value);
+                        // Fields 17, 18 and 20 must be whole numbers. An empty value throws here.
+                        symbolobj.PriceOffset = long.Parse(symbolData[18]);
+                        symbolobj.SpreadOffset = long.Parse(symbolData[17]);
+                        symbolobj.AmountUnitId = long.Parse(symbolData[20]);
+                        symbolobj.ParentId = pid;
+                        symbolobj.Reqoutable = symbolData[22] == "1";
+                        symbolobj.SymbolDesc = symbolData[25];
+                        symbolobj.SpreadType = int.Parse(symbolData[26]);
+                        symbolobj.HasPriv = symbolData[27] == "1";
+                        symbolobj.JustClose = symbolData[28] == "1";
+                        symbolobj.BuyOnly = symbolData[29] == "1";
+                        // TradingType is cast from the integer in field 29. A value with no matching
+                        // enum member is still stored without error.
+                        symbolobj.TradingType = (MWSymbol.TrdaingTypeEnum)(int.Parse(symbolData[29]));
+                        symbolobj.ClosePrice = decimal.Parse(symbolData[32], NumberStyles.Float, CultureInfo.InvariantCulture);
+                        symbolobj.Commission = 0;
+
+                        // An empty field 14 means no tick pip and is stored as 0.
+                        if (symbolData[14] == "")
+                            symbolobj.TickPip = 0;
+                        else
+                            symbolobj.TickPip = long.Parse(symbolData[14]);
+
+                        // Field 34 is read only when the record has more than 34 fields. Otherwise
+                        // IsDelivery keeps its default.
+                        if (symbolData.Length > 34)
+                        {
+                            symbolobj.IsDelivery = symbolData[34] == "1";
+                        }
+                        // This compares against the text "True", not "1" like the other flags. Any
+                        // other value, including "true", gives false.
+                        symbolobj.StopTradeIfNoPrices = symbolData[38] == "True";
+                        symbolobj.StopTradeAfterSeconds = symbolData[39];
+                        // Trading hours are read only for Type 1 instruments. Other types keep the
+                        // default times and days.
+                        if (symbolobj.Type == 1)
+                        {
+
+                            // Daily sessions come in three close/open pairs. GetdayTimeSpan turns an
+                            // empty or unreadable value into midnight instead of throwing.
+                            symbolobj.DailyCloseTime1 = GetdayTimeSpan(symbolData[40]);
+                            symbolobj.DailyOpenTime1 = GetdayTimeSpan(symbolData[41]);
+                            symbolobj.DailyCloseTime2 = GetdayTimeSpan(symbolData[42]); ;
+                            symbolobj.DailyOpenTime2 = GetdayTimeSpan(symbolData[43]);
+                            symbolobj.DailyCloseTime3 = GetdayTimeSpan(symbolData[44]);
+                            symbolobj.DailyOpenTime3 = GetdayTimeSpan(symbolData[45]);
+                            // Unlike the daily times, the weekly times use ParseExact directly. An
+                            // empty or malformed field 46 or 47 throws and skips the record.
+                            symbolobj.WeeklyOpenTime = DateTime.ParseExact(symbolData[46], "HH:mm", CultureInfo.InvariantCulture).TimeOfDay;
+                            symbolobj.WeeklyCloseTime = DateTime.ParseExact(symbolData[47], "HH:mm", CultureInfo.InvariantCulture).TimeOfDay;
+                            // Fields 48 and 49 are stored twice, as day text and as day number,
+                            // without conversion.
+                            symbolobj.WeeklyOpenDay = symbolData[48];
+                            symbolobj.WeeklyCloseDay = symbolData[49];
+                            symbolobj.OpenDayNumber = symbolData[48];
+                            symbolobj.CloseDayNumber = symbolData[49];
+                        }
+                        // Field 50 is an optional comma list of recent prices for the small chart.
+                        // Points are numbered from 1 in list order. For "1.10,1.30,1.20" the points
+                        // are (1,1.10), (2,1.30) and (3,1.20), and DataMinimum is 1.10. A blank item
+                        // inside the list makes Double.Parse throw.
+                        if (symbolData.Length >= 51 && !string.IsNullOrEmpty(symbolData[50]))
+                        {
+                            String[] points = symbolData[50].Split(',');
+                            int j = 1;
+                            foreach (String str in points)
+                            {
+                                Model model = new Model(j, Double.Parse(str, NumberStyles.Float, CultureInfo.InvariantCulture));
+                                symbolobj.SimpleChartData.Add(model);
+                                j++;
+                            }
+
+                            symbolobj.DataMinimum = (double)symbolobj.SimpleChartData.Min(x => x.Value);
+                        }
+                        // Only "1" counts as trading on. Any other value, including empty or a
+                        // record without field 51, gives false.
+                        symbolobj.TradingStatus = symbolData.Length > 51 && symbolData[51] == "1";
+                        // This copies SymbolIsLocked after all fields above are set, so it reflects
+                        // the parsed values.
+                        symbolobj.SymbolIsClosed = symbolobj.SymbolIsLocked;
+                        // Display choices the user saved earlier are looked up by instrument name.
+                        // They override the defaults set above. An instrument with no saved row stays
+                        // displayed, with default indexes.
+                        var dbResult = VertexAppManager.Instance.DBConn.SelectSymbol(symbolobj.Name);
+                        if (dbResult != null)
+                        {
+                            symbolobj.IsDisplay = dbResult.IsVisible;
+                            symbolobj.FavoritIndex = dbResult.FavIndex;
+                            symbolobj.AllIndex = dbResult.Index;
+                            symbolobj.GroupingIndex = dbResult.GroupingIndex;
+                            symbolobj.IsFavorite = dbResult.IsFavorite;
+                        }
+                        alSymbols.Add(symbolobj);
                     }
-                    // Only "1" counts as trading on. Any other value, including empty, gives
-                    // false.
-                    symbolobj.TradingStatus = symbolData[51] == "1";
-                    // This copies SymbolIsLocked after all fields above are set, so it reflects
-                    // the parsed values.
-                    symbolobj.SymbolIsClosed = symbolobj.SymbolIsLocked;
-                    // Display choices the user saved earlier are looked up by instrument name.
-                    // They override the defaults set above. An instrument with no saved row stays
-                    // displayed, with default indexes.
-                    var dbResult = VertexAppManager.Instance.DBConn.SelectSymbol(symbolobj.Name);
-                    if (dbResult != null)
+                    catch (Exception ex)
                     {
-                        symbolobj.IsDisplay = dbResult.IsVisible;
-                        symbolobj.FavoritIndex = dbResult.FavIndex;
-                        symbolobj.AllIndex = dbResult.Index;
-                        symbolobj.GroupingIndex = dbResult.GroupingIndex;
-                        symbolobj.IsFavorite = dbResult.IsFavorite;
+                        VertexAppManager.Instance.TrackError(ex);
                     }
-                    alSymbols.Add(symbolobj);
                 }
 
                 // The list is sorted by name before buffering. Saved ordering indexes are kept on
@@ -401,7 +410,7 @@ namespace GarmeNix.ServerMessages
                         }
                         else
                         {
-                            await VertexAppManager.Instance.Navigation.PopAsync().ConfigureAwait(false);
+                            await VertexAppManager.Instance.Navigation.PopAsync();
                             UserDialogs.Instance.HideLoading();
                             // The loading overlay and the login loading state are cleared
                             // together, so the login screen does not stay busy.
