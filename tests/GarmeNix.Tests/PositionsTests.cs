@@ -290,6 +290,7 @@ namespace GarmeNix.Tests
             var list = List(ShowTrades(), "tradeList");
             TapRowAction(list, row => (row as OpenPosition)?.Id == buy.Id, "CloseByHedge");
             app.WaitFor(() => Phone.VisiblePage is CloseByHedgePage, "the close-by-hedge page");
+            var model = Phone.InvokeOnMainThread(() => Phone.VisiblePage.BindingContext);
             Phone.InvokeOnMainThread(() =>
             {
                 var page = Phone.VisiblePage;
@@ -298,6 +299,11 @@ namespace GarmeNix.Tests
                 Ui.Tap((Button)typeof(CloseByHedgePage).GetField("CloseBtn", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page));
             });
             app.WaitFor(() => !Buffer.PositionsBuffer.Any(p => p.Id == buy.Id || p.Id == sell.Id), "both positions closed by hedge");
+            // The page is gone, and its view model no longer follows the symbol's prices.
+            var eurusd = Phone.InvokeOnMainThread(() => Buffer.SymbolsBuffer.Values.First(s => s.Name == "EURUSD"));
+            app.Server.State.SetBid((int)eurusd.Id, 1.25m);
+            app.WaitFor(() => Math.Abs(eurusd.BidWithSpread - 1.25m) < 0.01m, "EURUSD at its new price");
+            Assert.NotEqual(Phone.InvokeOnMainThread(() => eurusd.FormattedBidWithSpread), Phone.InvokeOnMainThread(() => model.GetType().GetProperty("BidPrice").GetValue(model)));
             var gold = new[] { Open("XAUUSD", 1, 0.4m), Open("XAUUSD", -1, 0.1m), Open("XAUUSD", -1, 0.2m) };
             TapRowAction(list, row => (row as OpenPosition)?.Id == gold[0].Id, "CloseAllByHedge", suffix: " (XAUUSD)");
             app.WaitFor(() => gold[0].Amount == 0.1m && !Buffer.PositionsBuffer.Any(p => p.Id == gold[1].Id || p.Id == gold[2].Id)

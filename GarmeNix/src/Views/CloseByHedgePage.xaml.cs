@@ -30,6 +30,15 @@ namespace GarmeNix.Views
             PosPicker.SelectedIndex = 0;
             base.OnAppearing();
         }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Detaches the view model's handler, so the symbol stops updating and holding the view
+            // model once the page is left. A page built without a position has no view model.
+            if (closeByHedgeViewModel != null)
+                closeByHedgeViewModel.Position.PosSymbol.PropertyChanged -= closeByHedgeViewModel.PosSymbol_PropertyChanged;
+        }
         /// <summary>
         /// The page closes this position against the ticket chosen in the picker.
         /// </summary>
@@ -80,7 +89,7 @@ namespace GarmeNix.Views
                 }
                 else
                 { 
-                    VertexAppManager.Instance.ClientService.CloseByHedge(position.Id.ToString(), SelectedID.ToString(), txtAmount.Value.ToString(), position.PosSymbol.ReferenceSymbol.AskWithSpread, position.PosSymbol.ReferenceSymbol.BidWithSpread);
+                    VertexAppManager.Instance.ClientService.CloseByHedge(position.Id.ToString(), SelectedID.ToString(), txtAmount.Value.ToString(), position.PosSymbol.ReferenceSymbol?.AskWithSpread ?? 1, position.PosSymbol.ReferenceSymbol?.BidWithSpread ?? 1);
 
                     VertexAppManager.Instance.Navigation.PopAsync();
                 }

@@ -169,7 +169,7 @@ namespace GarmeNix.ViewsModels
         /// <summary>
         /// Only the two spread prices are handled; other property names are ignored.
         /// </summary>
-        private void PosSymbol_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        public void PosSymbol_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             switch (e.PropertyName)
             {
