@@ -99,7 +99,7 @@ namespace GarmeNix.ServerMessages
                         decimal PosValue = 0;
                         VertexAppManager.Instance.DataBuffer.PositionsBuffer.ToList().ForEach(a =>
                         {
-                            RefPrice = a.BuySell == 1 ? a.PosSymbol.RefPriceCaseVal(a.PosSymbol.ReferenceSymbol.BidWithSpread) : a.PosSymbol.RefPriceCaseVal(a.PosSymbol.ReferenceSymbol.AskWithSpread);
+                            RefPrice = a.BuySell == 1 ? a.PosSymbol.RefPriceCaseVal(a.PosSymbol.ReferenceSymbol?.BidWithSpread ?? 1) : a.PosSymbol.RefPriceCaseVal(a.PosSymbol.ReferenceSymbol?.AskWithSpread ?? 1);
                             FPL += a.ProfitLoss;
                             // BuySell is 1 or -1, so the value is signed by side. For example
                             // factor 1, amount 2, ref 1, price 1.5, buy, commission -0.1 gives

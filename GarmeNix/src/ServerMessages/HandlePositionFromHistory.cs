@@ -46,9 +46,9 @@ class HandlePositionFromHistory : ServerResult
             pos.Interest = decimal.Parse(ParamtersPositionField[13], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
             pos.Amount = decimal.Parse(ParamtersPositionField[5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
 
-            // A zero amount likewise stops processing of all remaining lines.
+            // A zero amount skips this line only.
             if (pos.Amount == 0)
-                return;
+                continue;
 
             MainThread.BeginInvokeOnMainThread(() =>
             {
@@ -84,9 +84,9 @@ class HandlePositionFromHistory : ServerResult
                 decimal tempPrice;
 
                 if (pos.BuySell == (long)BSType.Buying)
-                    tempPrice = pos.PosSymbol.RefPriceCaseVal(pos.PosSymbol.ReferenceSymbol.BidWithSpread);
+                    tempPrice = pos.PosSymbol.RefPriceCaseVal(pos.PosSymbol.ReferenceSymbol?.BidWithSpread ?? 1);
                 else
-                    tempPrice = pos.PosSymbol.RefPriceCaseVal(pos.PosSymbol.ReferenceSymbol.AskWithSpread);
+                    tempPrice = pos.PosSymbol.RefPriceCaseVal(pos.PosSymbol.ReferenceSymbol?.AskWithSpread ?? 1);
 
                 // Holding value is factor × amount × reference price × current price, signed by
                 // side, plus commission; for example 1 × 10 × 1 × 5 × 1 + 2 = 52.

@@ -102,9 +102,9 @@ namespace GarmeNix.ServerMessages
                             decimal opPrice;
                             decimal Holding = 0;
                             if (pos.BuySell == 1)
-                                opPrice = pos.PosSymbol.RefPriceCaseVal(pos.PosSymbol.ReferenceSymbol.BidWithSpread);
+                                opPrice = pos.PosSymbol.RefPriceCaseVal(pos.PosSymbol.ReferenceSymbol?.BidWithSpread ?? 1);
                             else
-                                opPrice = pos.PosSymbol.RefPriceCaseVal(pos.PosSymbol.ReferenceSymbol.AskWithSpread);
+                                opPrice = pos.PosSymbol.RefPriceCaseVal(pos.PosSymbol.ReferenceSymbol?.AskWithSpread ?? 1);
 
                             // The holding value uses the bid for buys and the ask for sells, is
                             // signed by BuySell, and includes the commission.

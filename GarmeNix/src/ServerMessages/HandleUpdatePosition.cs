@@ -94,11 +94,11 @@ namespace GarmeNix.ServerMessages
                     {
                         // Buys are valued at the reference symbol's bid and sells at its ask, each
                         // with spread applied.
-                        pv = NewPosition.PosSymbol.RefPriceCaseVal(NewPosition.PosSymbol.ReferenceSymbol.BidWithSpread);
+                        pv = NewPosition.PosSymbol.RefPriceCaseVal(NewPosition.PosSymbol.ReferenceSymbol?.BidWithSpread ?? 1);
                     }
                     else
                     {
-                        pv = NewPosition.PosSymbol.RefPriceCaseVal(NewPosition.PosSymbol.ReferenceSymbol.AskWithSpread);
+                        pv = NewPosition.PosSymbol.RefPriceCaseVal(NewPosition.PosSymbol.ReferenceSymbol?.AskWithSpread ?? 1);
                     }
                     // BuySell is +1 or -1, so the value is signed by direction, and commission is
                     // added afterwards.

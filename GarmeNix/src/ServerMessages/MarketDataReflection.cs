@@ -111,11 +111,11 @@ namespace GarmeNix.ServerMessages
                         rp = 0;
 						if (a.BuySell == 1)
 						{
-                          rp = a.PosSymbol.RefPriceCaseVal(a.PosSymbol.ReferenceSymbol.BidWithSpread);
+                          rp = a.PosSymbol.RefPriceCaseVal(a.PosSymbol.ReferenceSymbol?.BidWithSpread ?? 1);
 						}
 						else
 						{
-						  rp = a.PosSymbol.RefPriceCaseVal(a.PosSymbol.ReferenceSymbol.AskWithSpread);
+						  rp = a.PosSymbol.RefPriceCaseVal(a.PosSymbol.ReferenceSymbol?.AskWithSpread ?? 1);
 						}
 						// Profit and holding value are summed over every net trade, replacing the
 						// incrementally adjusted values.

@@ -825,8 +825,8 @@ namespace GarmeNix.ViewModels
                 return;
             }
 
-            // ReferenceSymbol is read here with no null check, unlike the close-selected paths.
-            VertexAppManager.Instance.ClientService.CloseByHedge(BuyTickets, SellTickets, Lots, pos.PosSymbol.ReferenceSymbol.AskWithSpread, pos.PosSymbol.ReferenceSymbol.BidWithSpread);
+            // A missing reference symbol sends 1 for both of its prices, as the bulk close methods do.
+            VertexAppManager.Instance.ClientService.CloseByHedge(BuyTickets, SellTickets, Lots, pos.PosSymbol.ReferenceSymbol?.AskWithSpread ?? 1, pos.PosSymbol.ReferenceSymbol?.BidWithSpread ?? 1);
 
 
 
