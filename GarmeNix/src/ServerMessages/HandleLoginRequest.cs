@@ -164,13 +164,13 @@ namespace GarmeNix.ServerMessages
                 long.TryParse(ProcessParameters[1], out VertexAppManager.Instance.ClientService.SID);
                 VertexAppManager.Instance.ClientService.SetGlobals(ProcessParameters[3]);
 
-                VertexAppManager.Instance.DataBuffer.GmtOffset = double.Parse(ProcessParameters[14]);
+                VertexAppManager.Instance.DataBuffer.GmtOffset = double.Parse(ProcessParameters[14], System.Globalization.CultureInfo.InvariantCulture);
                 VertexAppManager.Instance.DataBuffer.ReadOnly = ProcessParameters[16] == "1" ? true : false;
                 VertexAppManager.Instance.DataBuffer.EnableNews = ProcessParameters[18] == "1" ? true : false;
                 VertexAppManager.Instance.DataBuffer.GWStep = long.Parse(ProcessParameters[27]);
                 VertexAppManager.Instance.DataBuffer.TermsAccepted = ProcessParameters[30] == "1" ? true : false;
                 VertexAppManager.Instance.DataBuffer.LastTickTime = ProcessParameters[20];
-                VertexAppManager.Instance.DataBuffer.GlobalsBuffer.ServerGmt = double.Parse(ProcessParameters[15]);
+                VertexAppManager.Instance.DataBuffer.GlobalsBuffer.ServerGmt = double.Parse(ProcessParameters[15], System.Globalization.CultureInfo.InvariantCulture);
                 VertexAppManager.Instance.LoginViewModel.UserInfo.Connected = true;
 
                 App.SaveInJournal("Client " + VertexAppManager.Instance.LoginViewModel.UserInfo.Username + " is Connected Under " + VertexAppManager.Instance.LoginViewModel.UserInfo.ServerName + " Server.");
