@@ -1786,6 +1786,9 @@ namespace GarmeNix
             catch (Exception ex)
             {
                 VertexAppManager.Instance.TrackError(ex);
+                // A reply whose handler threw has already cleared IsWaiting, so the queued
+                // requests are sent on; while a reply is still awaited this sends nothing.
+                SendToServer();
             }
         }
         /// <summary>
