@@ -22,8 +22,9 @@ namespace GarmeNix.Views
 		{
 
 			// Detaches the handler from the current Symbol instance, so Symbol must still be the
-			// object it was attached to.
-			alertsViewModel.Symbol.PropertyChanged -= alertsViewModel.Symbol_PropertyChanged;
+			// object it was attached to. A page built without an alert has no view model.
+			if (alertsViewModel != null)
+				alertsViewModel.Symbol.PropertyChanged -= alertsViewModel.Symbol_PropertyChanged;
 			base.OnDisappearing();
 		}
 	}
