@@ -89,8 +89,8 @@ namespace GarmeNix.Tests
         public static bool InMenu => Phone.App.MainPage is NavigationPage nav && nav.CurrentPage is FlyoutPage1;
 
         /// <summary>
-        /// Brings the app to the menu of this user on this broker, with the quotes loaded: closes the pages a
-        /// test left open, logs out another user through the menu, and logs in through the login page.
+        /// Brings the app to the menu of this user on this broker, with the quotes and the history loaded: closes
+        /// the pages a test left open, logs out another user through the menu, and logs in through the login page.
         /// </summary>
         public void LogIn(string username = "demo", string password = "demo", string broker = "GarmeNix Demo")
         {
@@ -110,19 +110,21 @@ namespace GarmeNix.Tests
             var same = Phone.InvokeOnMainThread(() => InMenu && VertexAppManager.Instance.ClientService?.IsConnectedToServer == true
                 && string.Equals(VertexAppManager.Instance.CurrentUserData?.Username, username, StringComparison.OrdinalIgnoreCase)
                 && VertexAppManager.Instance.SelectedServer?.CompanyName == broker);
-            if (same)
+            if (!same)
             {
-                return;
+                if (Phone.InvokeOnMainThread(() => InMenu))
+                {
+                    Phone.QueueAnswer(Phone.InvokeOnMainThread(() => Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current.GetValue("Yes")));
+                    Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.LogoutCommand.Execute(null));
+                }
+                TypeLogin(username, password, broker);
+                WaitFor(() => InMenu && VertexAppManager.Instance.DataBuffer.SymbolsBuffer?.Count > 0, "the menu with the quotes");
+                // The quotes tab loads just after the menu shows; the session takes one request at a time.
+                WaitFor(() => VertexAppManager.Instance.QuoteViewModel != null, "the quotes tab loaded");
             }
-            if (Phone.InvokeOnMainThread(() => InMenu))
-            {
-                Phone.QueueAnswer(Phone.InvokeOnMainThread(() => Xamarin.CommunityToolkit.Helpers.LocalizationResourceManager.Current.GetValue("Yes")));
-                Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.LogoutCommand.Execute(null));
-            }
-            TypeLogin(username, password, broker);
-            WaitFor(() => InMenu && VertexAppManager.Instance.DataBuffer.SymbolsBuffer?.Count > 0, "the menu with the quotes");
-            // The quotes tab loads just after the menu shows; the session takes one request at a time.
-            WaitFor(() => VertexAppManager.Instance.QuoteViewModel != null, "the quotes tab loaded");
+            // The history tab loads 1.5 s after the login and asks for the day's history from the main thread; a
+            // request a test sends meanwhile could lose its reply's callback to it.
+            WaitFor(() => VertexAppManager.Instance.HistoryPageViewModel != null, "the history tab loaded");
             WaitFor(() => !VertexAppManager.Instance.ClientService.IsWaiting && VertexAppManager.Instance.ClientService.Queue.Count == 0, "the session idle");
         }
 

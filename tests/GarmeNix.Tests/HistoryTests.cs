@@ -113,12 +113,17 @@ namespace GarmeNix.Tests
             Phone.InvokeOnMainThread(() => VertexAppManager.Instance.FlyoutPage1FlyoutViewModel.NavigateCommand.Execute(5));
             app.WaitFor(() => Phone.VisiblePage is Views.VertexAnalytics, "the analytics page");
             var page = Phone.InvokeOnMainThread(() => (Views.VertexAnalytics)Phone.VisiblePage);
+            // The page opens on the last week; its figures are in before another period is asked for, and
+            // the figures of all history are the next ones rebuilt.
+            app.WaitFor(() => page.ViewModel.BarChartSeries.Any(p => p.Name == "EURUSD"), "the EURUSD figure of the last week");
+            var rebuilt = false;
             Phone.InvokeOnMainThread(() =>
             {
+                page.ViewModel.OnDataupdate += (sender, e) => rebuilt = true;
                 var picker = Ui.Find<Picker>(page);
                 picker.SelectedIndex = picker.ItemsSource.Cast<ViewModels.KeyPair>().ToList().FindIndex(f => f.ID == "-1");
             });
-            app.WaitFor(() => page.ViewModel.BarChartSeries.Any(p => p.Name == "EURUSD"), "the EURUSD figure");
+            app.WaitFor(() => rebuilt && page.ViewModel.BarChartSeries.Any(p => p.Name == "EURUSD"), "the EURUSD figure of all history");
             var expected = Phone.InvokeOnMainThread(() => (double)VertexAppManager.Instance.DataBuffer.HistoryAnalyticsBuffer.Where(h => h.SymbolName == "EURUSD").Sum(h => h.ProfitLoss));
             Assert.Contains(Phone.InvokeOnMainThread(() => Ui.Find<StackLayout>(page, s => BindableLayout.GetItemsSource(s) != null).Children.OfType<Label>().Select(l => l.Text).ToList()),
                 text => text == new ViewModels.KeyPair { Name = "EURUSD", Value = expected }.Description);
